@@ -1,0 +1,17 @@
+using UnitOfInformation;
+using System.Runtime.Serialization;
+using Serialization;
+
+/// <summary>
+/// Contract members serialize by name, so renaming one breaks stored values.
+/// </summary>
+[DataContract]
+public enum HofType
+{
+    [EnumMember]
+    None,
+    [EnumMember]
+    Weekly,
+    [EnumMember]
+    AllTime
+};

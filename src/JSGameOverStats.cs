@@ -1,0 +1,53 @@
+using System;
+using System.Text;
+using UnityEngine;
+
+[Serializable]
+public class JSGameOverStats
+{
+  /// <summary>
+  /// Upper limit on the number of graph samples written to GraphPath.
+  /// </summary>
+  public const int MaxPoints = 100;
+  public string KillReasonText;
+  public string GraphPath;
+  public int TimeAlive;
+  public int BestScore;
+  public int BestRank;
+  public int CellsLeeched;
+  public int CellsSpawned;
+
+  public JSGameOverStats(FungiStatsSampler statsSampler, int bestRank)
+  {
+    if ((UnityEngine.Object) statsSampler == (UnityEngine.Object) null)
+    {
+      // Logs the error and leaves every field at its default, so no NullReferenceException is
+      // thrown.
+      Debug.LogError((object) "Stats sampler is null");
+    }
+    else
+    {
+      // The text is empty when a kill was requested; otherwise the death is reported as running
+      // out of moves.
+      this.KillReasonText = statsSampler.KillRequested ? string.Empty : "Out of moves!";
+      this.BestRank = bestRank;
+      this.TimeAlive = statsSampler.TimeAlive;
+      this.BestScore = statsSampler.MaxScore;
+      this.CellsLeeched = statsSampler.CellsLeeched;
+      this.CellsSpawned = statsSampler.CellsSpawned;
+      StringBuilder stringBuilder = new StringBuilder();
+      float[] graphOnce = statsSampler.GetGraphOnce();
+      for (int index = 0; index < Mathf.Min(100, graphOnce.Length); ++index)
+      {
+        // Truncates each sample toward negative infinity at three decimals, so 1.23456 becomes
+        // 1.234.
+        float num = Mathf.Floor(graphOnce[index] * 1000f) / 1000f;
+        stringBuilder.Append(num.ToString() + " ");
+      }
+      // Removes the trailing space. With an empty graph the length is 0 and this Remove call
+      // throws.
+      stringBuilder.Remove(stringBuilder.Length - 1, 1);
+      this.GraphPath = stringBuilder.ToString();
+    }
+  }
+}

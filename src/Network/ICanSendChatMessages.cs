@@ -1,0 +1,11 @@
+using UnityEngine;
+using Network.Bidirectional;
+
+namespace Network {
+    /// <summary>
+    /// Anything that can post a chat line given as a plain string.
+    /// </summary>
+    public interface ICanSendChatMessages {
+        void SendChatMessage (string message);
+    }
+}

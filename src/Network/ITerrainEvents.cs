@@ -1,0 +1,11 @@
+using UnityEngine;
+using Network.Commands;
+
+namespace Network {
+    /// <summary>
+    /// The only terrain event is a change of petri radius.
+    /// </summary>
+    public interface ITerrainEvents {
+        void OnPetriRadiusChange(PetriRadiusChangeMsg msg);
+    }
+}
