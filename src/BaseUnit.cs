@@ -17,6 +17,7 @@ public abstract class BaseUnit : Pool.PoolEntity, ISerializableUnit
     protected Mods mods;
     
     public bool WasDeserialized = false;
+    protected Vector2 _position;
 
     public abstract UnitTypes UnitType { get; }
     public abstract int Energy { get; }

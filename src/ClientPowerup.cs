@@ -1,7 +1,6 @@
 using UnityEngine;
 using Vector2 = UnityEngine.Vector2;
 using JetBrains.Annotations;
-using static Util.GlobalFunctions;
 
 // Client possesses very limited powerup functionality.
 public class ClientPowerup : Powerup, ISyncable {

@@ -220,14 +220,14 @@ public class Console
 			"mapupsampling? [1-8] - Terrain cutoff map upsampling\n" +
 			"fogdownsampling? [1-16] - Fog downsampling\n" + 
 			"glass [true,false,?] - Render glass effect\n" + 
-			"presetdir? - Get preset directory\n" + 
+			"modpresetdir? - Get preset directory\n" + 
 			"vsync [0-2] - Set vsync count, 0 is off\n" + 
 			"targetframerate [fps, ?] - Set target framerate\n" + 
 			"mouseedgescroll [true, false, ?] - Disable/enable mouse edge scrolling\n" + 
 			"zoomsens [float, ?] - Adjust zoom sensitivity\n" + 
 			"invertzoom [true,false, ?] - Invert zoom direction\n" +
 			"magnifier [true,false, ?] - Enable/disable magnifier\n" + 
-			"scrollsens [float, ?] - Adjust scroll sensitivity/ndebug - Toggle debug\n" +
+			"scrollsens [float, ?] - Adjust scroll sensitivity\ndebug - Toggle debug\n" +
 			"block - [true,false]\n" +
 			"temptargetfps - [fps, ?] - Adjust target FPS (-1 is free)\n" +
 			"quality - [hq,lq] Override settings with quality preset\n" +

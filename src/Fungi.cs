@@ -8,10 +8,7 @@ using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
 using Util;
 using Vector2 = UnityEngine.Vector2;
-using static Util.MathUtil;
-using static Util.GlobalFunctions;
 using static UnitManager;
-using static UserSettingsHolder;
 
 /// <summary>
 /// A collection of nodes & axons, representing a player

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Networking;
 using UI;
 using Util;
 using Ripple;
@@ -47,6 +46,9 @@ public class FungiLocalInputController : FungiController, IEventTarget, IFindTar
     public System.Action<Node> OnAnchorButtonHoverEnd;
 
     public System.Action<Node> OnCantBurst;
+    public System.Action<InputSpawnHandle> OnSpawnStart;
+    public System.Action<InputSpawnHandle> OnSpawnEnd;
+    protected InputSpawnHandle spawnHandle;
     public System.Action<Axon> OnCantInvertAxon;
     public System.Action<Powerup> OnPowerupGrab;
 
@@ -900,6 +902,19 @@ public class FungiLocalInputController : FungiController, IEventTarget, IFindTar
         // Detection runs again so hover state matches whatever is under the pointer after the
         // spawn.
         inputDetection.ForceNewDetection();
+    }
+
+    /// <summary>
+    /// Without the polished UI, the hover panels are drawn here through UI.Hovers.
+    /// </summary>
+    private void OnGUI()
+    {
+        if (WebUI || Blocked) return;
+        if (spawnHandle != null) Hovers.DrawSpawningNode(spawnHandle.SpawnVirtualNode);
+        else if (hoveredNode != null && IsOwned(hoveredNode)) Hovers.DrawOwnedNode(hoveredNode, OnBurstButtonClick, OnRangeUpgradeButtonClick, OnAnchorButtonClick, onRangeUpgradeButtonStartHover, onRangeUpgradeButtonEndHover, onBurstButtonStartHover, onBurstButtonEndHover, onAnchorButtonStartHover, onAnchorButtonEndHover);
+        else if (hoveredNode != null) Hovers.DrawOtherNode(hoveredNode);
+        else if (hoveredFood != null) Hovers.DrawFood(hoveredFood);
+        else if (hoveredPowerup != null) Hovers.DrawPowerup(hoveredPowerup);
     }
 
     IEnumerator refreshSpawnHandle()

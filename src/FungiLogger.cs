@@ -3,7 +3,6 @@ using System;
 using Util;
 using UnityEngine.Profiling;
 using Mobile;
-using DG.Tweening;
 using System.Security.Principal;
 
 public class FungiLogger : MonoBehaviour

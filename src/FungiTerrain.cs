@@ -1,5 +1,5 @@
 using Network;
-using Network.Commands;
+using static Network.Commands;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,8 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Monolith.GameLiftClientAPI;
 using Network;
-using Network.Commands;
-using Network.Structures;
+using static Network.Commands;
 using UnityEngine;
 
 public partial class GameSessionWrapper : MonoBehaviour
@@ -275,6 +274,8 @@ public partial class GameSessionWrapper : MonoBehaviour
     public System.Action<Powerup> OnPowerupHoverEnd;
     public System.Action<Node> OnOtherNodeHoverStart;
     public System.Action<Node> OnOtherNodeHoverEnd;
+    public System.Action<InputSpawnHandle> OnSpawnStart;
+    public System.Action<InputSpawnHandle> OnSpawnEnd;
     public System.Action<Node> OnCantBurst;
     public System.Action<Axon> OnCantInvertAxon;
     public System.Action<bool> OnBursted;
@@ -988,9 +989,9 @@ public partial class GameSessionWrapper : MonoBehaviour
 
         Debug.Log("GameSessionWrapper: CLIENT SESSION WILL DESTROY");
 
-        // Recovery options must be read before clientSession is cleared. They are also read when
-        // the leave was voluntary.
-        LastRecoveryOptions = clientSession.GetRecoverOptions(Protocol);
+        // Recovery options are read from the session being destroyed, since the migrate and recover
+        // paths clear clientSession first. They are also read when the leave was voluntary.
+        LastRecoveryOptions = ((NetworkClientSession)client).GetRecoverOptions(Protocol);
 
         clientSession = null;
         myController = null;
@@ -1087,9 +1088,9 @@ public partial class GameSessionWrapper : MonoBehaviour
 
         // The tips flag is set once all four listed powerup types have been engaged within the
         // current session.
-        if( puTips.Contains((int)Powerups.PowerupTypes.Virus)
-            && puTips.Contains((int)Powerups.PowerupTypes.Boost)
-            && puTips.Contains((int)Powerups.PowerupTypes.Pepper)
+        if( puTips.Contains((int)Powerups.PowerupTypes.Long)
+            && puTips.Contains((int)Powerups.PowerupTypes.Cut)
+            && puTips.Contains((int)Powerups.PowerupTypes.AutoLeech)
             && puTips.Contains((int)Powerups.PowerupTypes.Haste)
         )
         {

@@ -1,6 +1,4 @@
-using UnitOfInformation;
 using System.Runtime.Serialization;
-using Serialization;
 
 /// <summary>
 /// Contract members serialize by name, so renaming one breaks stored values.

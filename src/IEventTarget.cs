@@ -21,6 +21,9 @@ public interface IEventTarget
     void OnPowerupHoverStart(Powerup powerup);
     void OnPowerupHoverEnd(Powerup powerup);
     void OnEligableForDragChange(bool onCore);
+    void OnNodeDragStart(Node node, Vector2 worldPos, bool powerup);
+    void OnNodeDrag(Node node, Vector2 worldPos);
+    void OnNodeDragEnd(Node node, Vector2 worldPos, bool dragWasLongerThanMinDuration);
     bool IsOwned(BaseUnit unit);
     bool IsOwnedAndCanSpawn(BaseUnit unit);
     Fungi Fungi { get; }

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Network.Bidirectional;
+using static Network.Bidirectional;
 
 /// <summary>
 /// Applies commands from remote controllers; each bool return reports the outcome of that command.

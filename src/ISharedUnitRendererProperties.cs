@@ -26,4 +26,7 @@ public interface ISharedUnitRendererProperties {
     void Reset ();
     void OnPowerubGrab (Node grabber);
     void OnEngage(Node onNode);
+    Color Tint { get; }
+    Vector2 AxonPosition(Axon axon);
+    Vector2 ShakeOffset { get; }
 }

@@ -7,4 +7,5 @@ public interface ISprite {
     /// </summary>
     int RangeLevel { set; }
     bool UIQueue { set; }
+    Color Color { set; }
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Fungus;
 using System.Collections.Generic;
 using System;
 
@@ -202,7 +201,7 @@ public abstract class IngameTipManager : MonoBehaviour
 						firstNodeTip.UpdateText("Drop anywhere within the circle");
 					}
 				}
-				else if(spawnHandle.FinishMethod == InputSpawnHandle.SpawnFinishMethod.Start)
+				else if(spawnHandle.FinishMethod == SpawnOptions.SpawnTypes.New)
 				{
 					firstNodeTip.Destroy();
 					firstNodeTip = null;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Fungus;
 using Mobile;
 
 public class IngameTipManagerMobile : IngameTipManager

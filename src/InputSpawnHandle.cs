@@ -7,6 +7,22 @@ using UnityEngine;
 /// GrabPU or an axon inversion, and previews the origin's leftover energy.
 /// </summary>
 public class InputSpawnHandle : SpawnHandle {
+    EnergyUnit targetUnit;
+    Vector2 targetPosition;
+    VirtualNode virtualNode;
+    VirtualAxon virtualAxon;
+    VirtualPowerup virtualPowerup;
+    int lastUpdatedFrame;
+    HashSet<int> prevBlinkers;
+    Action FinishCallback;
+    IFindTargetUnit controllerFindTargetUnit;
+    bool AllowAxonInversion;
+    bool IsReplacingAxon;
+    bool ReplacingAxonShouldInvert;
+    int invertAxonKey;
+    Axon OriginalAxon;
+    public SpawnOptions.SpawnTypes FinishMethod { get; private set; }
+    public bool Invalid { get; private set; }
     public Node Origin { get { return originNode; } }
     public Node SpawnVirtualNode { get { return virtualNode; } }
     public bool TooCloseToOrigin { get { return Vector2.Distance(OriginPosition, targetPosition) < 1.725f; } }

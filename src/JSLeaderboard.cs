@@ -68,6 +68,7 @@ public partial class JSLeaderboard
     public string Color;
     public int Score;
     public string Key;
+    [NonSerialized] public Color _color;
 
     /// <summary>
     /// Reversed comparison so that higher scores come first.

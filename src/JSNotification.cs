@@ -7,4 +7,6 @@ public class JSNotification
   public string From;
   public string Message;
   public string Color;
+
+  public static class Type { public const int DEFAULT = 0, CHAT = 1, ALERT = 2, SPAWN = 3; }
 }

@@ -94,6 +94,7 @@ public partial class MobileLeaderboard : MonoBehaviour {
   public partial class Entry : IComparable {
     public string PlayerName;
     public int Energy;
+    public Color Color;
     public readonly bool IsLocalPlayer;
     public readonly int FungiID;
 

@@ -40,11 +40,11 @@ public class NetworkGameWithUI : MonoBehaviour
 
     protected void OpenClientCancelDialog(string body, string title, UnityAction onCancel)
     {
-        clientDialog = SimpleDialog.Create(body, title, cancelButton, (i) => onCancel());
+        clientDialog = SimpleDialog.Create(title, body, cancelButton, (i) => onCancel());
     }
     protected void OpenServerCancelDialog(string body, string title, UnityAction onCancel)
     {
-        serverDialog = SimpleDialog.Create(body, title, cancelButton, (i) => onCancel());
+        serverDialog = SimpleDialog.Create(title, body, cancelButton, (i) => onCancel());
     }
 
     /// <summary>

@@ -1,5 +1,5 @@
 using Network;
-using Network.Commands;
+using static Network.Commands;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -71,6 +71,7 @@ public class PetriTerrainRenderer : TerrainRenderer
     }
 
     float prevZoom;
+    Vector2 prevUpperleft, prevBottomRight;
     public void Update()
     {
         var cam = ViewportController.Instance.GetCameraOrCaptureCamera;

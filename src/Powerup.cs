@@ -13,6 +13,8 @@ public class Powerup : EnergyUnit
     Action<Powerup> AutoLeechFunction = null;
 
     public Action<Powerup> OnStateChange = null;
+    Func<Vector2, Vector2> ScatterFunction = null;
+    Vector2 freePosition;
 
     private void Awake ()
     {

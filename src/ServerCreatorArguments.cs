@@ -1,4 +1,4 @@
-using Network.Commands;
+using static Network.Commands;
 using UnityEngine;
 
 public class ServerCreatorArguments

@@ -9,6 +9,7 @@ public partial class SimpleNotifications : MonoBehaviour
         public float PushedTime;
         public string Message;
         public bool Clickable;
+        public Vector2 WorldPos;
         /// <summary>
         /// The check uses Time.time, so the timeout pauses when timeScale is zero, and each
         /// notification can set its own Duration.
@@ -320,7 +321,7 @@ public partial class SimpleNotifications : MonoBehaviour
             Clickable = true,
             WorldPos = leeched.Position,
 
-            Message = Util.ColorHelper.EncloseRichTextColor("<b>" + leecher.Fungi.name + "</b>", leecher.Fungi.Color)
+            Message = Util.ColorHelper.EncloseRichTextColor("<b>" + leecher.Fungi.PlayerName + "</b>", leecher.Fungi.Color)
                         + "<color=black>" + " is leeching from" + "</color>" + " "
                         + "<b>" + Util.ColorHelper.EncloseRichTextColor(this.forLocalPlayer ? "you" : leeched.Fungi.PlayerName , leeched.Fungi.Color) + "</b>"
                         + "<color=black>!" + "</color>",

@@ -55,7 +55,8 @@ public partial class SpawnOptions {
         New,
         Merge,
         Leech,
-        GrabPU
+        GrabPU,
+        Invalid
     }
 
     public static SpawnOptions FromMessage(Network.Bidirectional.SpawnOptionsMsg msg)

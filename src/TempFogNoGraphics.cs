@@ -2,7 +2,6 @@ using SuperGrid2D;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Experimental.Rendering;
-using RTSFog;
 
 public class TempFogNoGraphics : TempFog
 {

@@ -1,4 +1,4 @@
-using Network.Commands;
+using static Network.Commands;
 using System;
 using System.Collections;
 using System.Collections.Generic;

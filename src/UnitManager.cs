@@ -1,7 +1,7 @@
 using System.IO;
 using System.Collections.Generic;
 using UnityEngine;
-using Network.Commands;
+using static Network.Commands;
 using Network;
 
 public class UnitManager : MonoBehaviour, IUnitEvents

@@ -6,6 +6,7 @@ public class UnitMouseInputDetection : UnitInputDetection
 	private bool mouseConsideredStill;
 	private float ambiTimer;
 	private bool wasEligableForDragOnMouseDown;
+	private Vector2 mouseWorldPos, prevMouseWorldPos, scrollOnMouseDown;
 
 	public override UnitInputDetection.InputDetectionTypes InputDetectionType
 	{
@@ -91,7 +92,7 @@ public class UnitMouseInputDetection : UnitInputDetection
 		BaseUnit closestUnit = null;
 		foreach (BaseUnit unit in this.uiGrid.ContactWhich(new SuperGrid2D.Circle(this.mouseWorldPos, this.WorldFocusRadius(powerupIsPresent)), (BaseUnit u) => !u.IsReturningToPoolOrInPool && u.SharedRenderer.Visible))
 		{
-			if (unit.UnitType != BaseUnit.UnitTypes.Powerup || (unit as Powerup).State == default(Powerup.States))
+			if (unit.UnitType != BaseUnit.UnitTypes.Powerup || (unit as Powerup).State == default(Powerup.PowerupState))
 			{
 				if (unit.SharedRenderer.Visible)
 				{

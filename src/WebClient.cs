@@ -13,6 +13,7 @@ public partial class WebClient : MonoBehaviour
     private Node hoveredNode;
     private Food hoveredFood;
     private Powerup hoveredPowerup;
+    private InputSpawnHandle spawn;
     private bool inOverview;
     private Coroutine leaderboardUpdateRoutine;
     private int bestRank = -1;
@@ -469,7 +470,7 @@ public partial class WebClient : MonoBehaviour
         {
             if(viaButton && GameOptions.BurstTipsGotten < 5)
             {
-                GameOptions.IncreaseBurstTip();
+                GameOptions.IncreaseBurstTip(false);
                 JSBridge.OnNotification(new JSNotification()
                 {
                     Message = "Pro tip: you can also burst by right clicking on a cell.",

@@ -1,6 +1,4 @@
 using System;
-using CommandTerminal;
-using FungiSockets;
 using UnityEngine;
 
 namespace AI {

@@ -1,4 +1,3 @@
-using CommandTerminal;
 namespace AI {
 	/// <summary>
 	/// Requests a range upgrade only if the node key still exists; otherwise it does nothing.

@@ -1,5 +1,4 @@
 using System;
-using CommandTerminal;
 namespace AI {
 	/// <summary>
 	/// Performs nothing; it only carries a frame count for the caller to wait.

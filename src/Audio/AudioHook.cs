@@ -187,7 +187,7 @@ namespace Audio
         {
             if (node.IsLeeching)
             {
-                if (node.LeechingFrom.UnitType == BaseUnit.BaseUnitType.Triangle)
+                if (node.LeechingFrom is Triangle)
                     AudioManager.Instance.Play(AudioClips.Leech, source => { PanSound(node, source); ZoomSound(source); });
                 DoTransport();
             }

@@ -2,11 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Flow;
-using FungiMMO;
 using Mobile;
 using Monolith.GameLiftClientAPI;
 using Network;
-using Network.Commands;
+using static Network.Commands;
 using UnityEngine;
 using UnityEngine.UI;
 using Util;
@@ -264,7 +263,7 @@ namespace Mobile
             }
 
             // Client pools are set up before Play, ahead of any session callbacks.
-            FungiMMO.Pool.Pools.InitClientPools();
+            Pool.Pools.InitClientPools();
 
             // Held until onSessionStarts. A reconnect through migration does not call it again.
             onStartCallback = OnStart;
@@ -573,7 +572,7 @@ namespace Mobile
             {
                 if (viaButton && GameOptions.BurstTipsGotten < 5)
                 {
-                    GameOptions.IncreaseBurstTip();
+                    GameOptions.IncreaseBurstTip(false);
                     MobileConsole.Instance.NewNotification(Color.gray, $"Pro tip: you can also burst with a double tap", 5f);
                 }
             }

@@ -30,6 +30,7 @@ namespace Mobile
 
         // Input
         private Node hoveredNode;
+        private InputSpawnHandle spawn;
         private float hoverStartTime;
         private Coroutine hoverDelayRoutine;
         private bool holdingUpgrade = false;

@@ -14,6 +14,7 @@ public partial class MobileJoystick : MonoBehaviour,IPointerDownHandler,IPointer
     public RectTransform parentRT;
     RectTransform myRT;
     bool _isActing = false;
+    Vector2 centerScreenPos, beginDragScreenPos, targetVelocity, currentVelocity, currentVelocityRef;
     public static bool IsActing
     {
         get

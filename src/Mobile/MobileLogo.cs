@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FungiMMO;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -14,6 +14,7 @@ public partial class MobileZoomerButton : MonoBehaviour,IPointerDownHandler,IPoi
     public System.Action OnEnd;
     RectTransform myRT;
     bool _isActing = false;
+    Vector2 beginDragScreenPos, viewPosBeforeHold;
     public static bool IsActing
     {
         get

@@ -1,6 +1,5 @@
-using Commands;
+using static Network.Commands;
 using UnityEngine;
-using EventHook;
 namespace Network
 {
     /// <summary>

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Commands;
+using static Network.Commands;
 using UnityEngine;
 namespace Network
 {

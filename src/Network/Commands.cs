@@ -622,7 +622,7 @@ namespace Network
                 // use Count to know how many entries are meaningful.
                 writer.WritePackedUInt32((uint)Count);
                 GeneratedNetworkCode._WriteArrayInt32_None(writer, Key);
-                GeneratedNetworkCode.aws(writer, Energy);
+                GeneratedNetworkCode._WriteArrayInt32_None(writer, Energy);
             }
 
             public override void Deserialize(NetworkReader reader)

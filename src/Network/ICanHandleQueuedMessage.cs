@@ -1,6 +1,6 @@
 using UnityEngine;
-using Network.Bidirectional;
-using Network.Commands;
+using static Network.Bidirectional;
+using static Network.Commands;
 
 namespace Network {
     /// <summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Network.Bidirectional;
+using static Network.Bidirectional;
 
 namespace Network {
     /// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
 
-using Network.Bidirectional;
+using static Network.Bidirectional;
 
 namespace Network {
     /// <summary>

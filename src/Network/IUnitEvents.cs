@@ -1,5 +1,5 @@
 using UnityEngine;
-using Network.Commands;
+using static Network.Commands;
 
 namespace Network {
     /// <summary>

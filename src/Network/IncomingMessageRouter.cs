@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Events;
-using Commands;
+using static Network.Commands;
 using Network;
 
 namespace Network {

@@ -64,7 +64,7 @@ namespace Network {
         }
 
         // track ongoing migration, then set this action to trigger the callback in TryRecoverSessionInBackground
-        public System.Action<ClientMigrateInfo> OnWillMigrate;
+        public System.Action<Network.ClientMigrateInfo> OnWillMigrate;
 
         /// <summary>
         /// Static so the reason stays readable after the session object that set it has been
@@ -741,7 +741,7 @@ namespace Network {
             Blocked = true;
             Client.LogWarning("Server will migrate: " + msg.MigrateId);
 
-            OnWillMigrate?.Invoke(new ClientMigrateInfo { MigrateId = msg.MigrateId, QueueName = msg.QueueName, ControllerKey = MyControllerKey });
+            OnWillMigrate?.Invoke(new Network.ClientMigrateInfo { MigrateId = msg.MigrateId, QueueName = msg.QueueName, ControllerKey = MyControllerKey });
         }
 
         public void OnClientNotReady(NetworkConnection conn) {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
-using Helpers;
-using Commands;
+using static Network.Commands;
 
 namespace Network {
 	public class Requests {

@@ -1,4 +1,4 @@
-using Commands;
+using static Network.Commands;
 using System;
 using System.Collections.Generic;
 using System.IO;

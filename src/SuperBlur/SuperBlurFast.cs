@@ -46,9 +46,9 @@ namespace SuperBlur
             // texture.
             m_Camera.targetTexture = null;
 
-            // FullBlur draws the blurred image straight to the screen; UI and OnlyUI blur in place
+            // Screen draws the blurred image straight to the screen; UI and OnlyUI blur in place
             // and hand the texture to the UI material.
-            if (renderMode == RenderMode.FullBlur)
+            if (renderMode == RenderMode.Screen)
             {
                 Blur(rt, null);
             }

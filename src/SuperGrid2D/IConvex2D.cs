@@ -13,5 +13,15 @@ namespace SuperGrid2D {
         /// </summary>
         bool NoContactCertainty(IConvex2D shape);
 
+        /// <summary>
+        /// Squared distance from the position to the shape; zero inside it.
+        /// </summary>
+        float DistanceSquared(Vector2 position);
+
+        /// <summary>
+        /// Projects the shape onto the normal, giving the interval it covers on that axis.
+        /// </summary>
+        void Project(Vector2 normal, ref float min, ref float max);
+
     }
 }

@@ -25,6 +25,8 @@ namespace SuperGrid2D {
     /// 100 over 10 columns is 10 per cell.
     /// </summary>
     public interface IGridDimensions2D {
+        Vector2 TopLeft { get; }
+        Vector2 CellSize { get; }
         float Width { get; }
         float Height { get; }
         int Columns { get; }

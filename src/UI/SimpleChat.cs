@@ -82,9 +82,23 @@ namespace UI
 
 		private void Update () {
 			if (Input.GetKeyDown (KeyCode.Return)) {
+				if (this.isEntering) { this.stopInput (this.message); return; }
 				this.isEntering = true;
 				this.startInput ();
 			}
+		}
+
+		/// <summary>
+		/// While entering, draws the input line in the strip that startInput reserves at the
+		/// bottom, and keeps the keyboard focus on it.
+		/// </summary>
+		private void OnGUI () {
+			if (!isEntering) {
+				return;
+			}
+			GUI.SetNextControlName ("SimpleChat");
+			message = GUI.TextField (new Rect (0f, Screen.height - SimpleLayout.BottomOffset, Screen.width, SimpleLayout.BottomOffset), message, MaxMsgLength);
+			GUI.FocusControl ("SimpleChat");
 		}
 
 		private void startInput () {

@@ -46,5 +46,17 @@ namespace UI
 		public void UnregisterSimpleMenu(SimpleMenu menu) {
 			simpleMenus.Remove (menu);
 		}
+
+		/// <summary>
+		/// Stacks the registered menus at the bottom right, above the chat line's BottomOffset.
+		/// </summary>
+		private void OnGUI () {
+			GUILayout.BeginArea (new Rect (Screen.width - 210f, 10f, 200f, Screen.height - 20f - BottomOffset));
+			GUILayout.FlexibleSpace ();
+			for (int i = 0; i < simpleMenus.Count; ++i) {
+				simpleMenus [i].OnDrawGUI ();
+			}
+			GUILayout.EndArea ();
+		}
 	}
 }

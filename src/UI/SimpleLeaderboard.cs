@@ -122,6 +122,7 @@ namespace UI
 
 			private string PlayerName;
 			private int Energy;
+			public Color Color;
 			public readonly bool IsLocalPlayer;
 			public readonly int FungiID;
 

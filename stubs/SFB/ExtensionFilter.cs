@@ -1,0 +1,2 @@
+// Stand-in for the Standalone File Browser's ExtensionFilter.
+namespace SFB { public struct ExtensionFilter { } }

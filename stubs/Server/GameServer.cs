@@ -1,0 +1,227 @@
+// Stand-in for the game server: answers the client's handshake and relays each action back as the queued
+// message the clients apply (with fresh unit keys and the tick moving on); it does not simulate the game.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using Network;
+using UnityEngine;
+using UnityEngine.Networking;
+using static Network.Bidirectional;
+using static Network.Commands;
+
+namespace StandInServer
+{
+    public class GameServer
+    {
+        class Player { public int Key; public string Name; public Color Color; public NetworkConnection Conn; public bool Migrating; public int FungiKey = -1; }
+        class FungiUnits { public int Controller; public List<int> Nodes = new List<int>(); public List<int> Axons = new List<int>(); }
+        class Handshake { public CompatibilityMessage Comp; public bool Synced; }
+
+        readonly NetworkServerSimple2 server = new NetworkServerSimple2();
+        readonly ModOptionsMsg mods = new ModOptionsMsg();
+        readonly Stopwatch clock = Stopwatch.StartNew();
+        readonly System.Random random = new System.Random();
+        readonly List<(short type, MessageBase msg)> history = new List<(short, MessageBase)>();
+        readonly Dictionary<int, Handshake> handshakes = new Dictionary<int, Handshake>();
+        readonly Dictionary<int, Player> players = new Dictionary<int, Player>();
+        readonly Dictionary<int, FungiUnits> fungis = new Dictionary<int, FungiUnits>();
+        int order, nextUnitKey = 1, nextControllerKey = 1, migrations;
+
+        public int Port => server.listenPort;
+        public int Tick => (int)(clock.Elapsed.TotalSeconds / mods.UpdateTime);
+
+        public GameServer(int port)
+        {
+            if (!server.Listen(port)) throw new IOException("Cannot listen on 127.0.0.1:" + port);
+            server.RegisterHandler(MsgType.Disconnect, OnDisconnect);
+            server.RegisterHandler(CompatibilityType, m => {
+                var comp = m.ReadMessage<CompatibilityMessage>();
+                handshakes[m.conn.connectionId] = new Handshake { Comp = comp };
+                m.conn.Send(CompatibilityType, new CompatibilityMessage { CompVersion = NetworkCompatibilityVersion, ServerID = "standin-1", RoomId = "room-1", QueueName = "default", Protocol = "TCP" });
+            });
+            server.RegisterHandler(Requests.ClientModsRequestType, m => m.conn.Send(ModOptionsType, mods));
+            server.RegisterHandler(Requests.ClientBoundaryRequestType, m => m.conn.Send(BoundaryOptionsType, Terrain()));
+            server.RegisterHandler(Requests.ClientSyncRequestType, OnSyncRequest);
+            server.RegisterHandler(Requests.SyncHandlePartialConfirmType, m => { });
+            server.RegisterHandler(Requests.ClientRequestOwnedControllerType, OnRequestController);
+            server.RegisterHandler(ChatMessageType, m => {
+                var chat = m.ReadMessage<ChatMessage>();
+                if (!PlayerOf(m.conn, out var p)) return;
+                chat.ControllerKey = p.Key;
+                foreach (var h in handshakes) if (h.Value.Synced) Conn(h.Key)?.Send(ChatMessageType, chat);
+            });
+            server.RegisterHandler(AccessCommandType, OnAccessCommand);
+            server.RegisterHandler(SpawnFungiType, m => Relay<SpawnFungiMsg>(m, (p, msg) => {
+                if (p.FungiKey >= 0) return false;
+                msg.FungiKey = nextUnitKey++;
+                msg.NodeKey = nextUnitKey++;
+                p.FungiKey = msg.FungiKey;
+                fungis[msg.FungiKey] = new FungiUnits { Controller = p.Key, Nodes = { msg.NodeKey } };
+                return true;
+            }));
+            server.RegisterHandler(SpawnOptionsType, m => Relay<SpawnOptionsMsg>(m, (p, msg) => {
+                if (!fungis.TryGetValue(msg.FungiKey, out var units) || units.Controller != p.Key) return false;
+                msg.NewNodeKey = nextUnitKey++;
+                msg.NewAxonKey = nextUnitKey++;
+                var type = (SpawnOptions.SpawnTypes)msg.SpawnType;
+                if (type == SpawnOptions.SpawnTypes.New || type == SpawnOptions.SpawnTypes.Leech) units.Nodes.Add(msg.NewNodeKey);
+                if (type != SpawnOptions.SpawnTypes.GrabPU) units.Axons.Add(msg.NewAxonKey);
+                return true;
+            }));
+            server.RegisterHandler(KillFungiType, m => Relay<KillFungiMsg>(m, (p, msg) => {
+                if (p.FungiKey < 0) return false;
+                msg.FungiKey = p.FungiKey;
+                return true;
+            }, (p, msg) => DestroyFungiUnits(p)));
+            server.RegisterHandler(InvertAxonType, m => Relay<InvertAxonMsg>(m));
+            server.RegisterHandler(DetachAxonType, m => Relay<DetachAxonMsg>(m));
+            server.RegisterHandler(UpgradeNodeRangeType, m => Relay<UpgradeNodeRangeMsg>(m));
+            server.RegisterHandler(BurstType, m => Relay<BurstMsg>(m));
+            server.RegisterHandler(AnchorType, m => Relay<AnchorMsg>(m));
+            server.RegisterHandler(ChangeColorType, m => Relay<ChangeColorMsg>(m, (p, msg) => {
+                p.Color = new Color(msg.Red / 255f, msg.Green / 255f, msg.Blue / 255f, 1f);
+                return true;
+            }));
+
+            // Some food and powerups at start.
+            for (int i = 0; i < 40; i++)
+                Queue(SpawnFoodType, new SpawnFoodMsg { WorldPos = RandomPosition(), Energy = random.Next(30, 400), Key = nextUnitKey++ });
+            foreach (var type in new[] { Powerups.PowerupTypes.Haste, Powerups.PowerupTypes.Long, Powerups.PowerupTypes.Cut, Powerups.PowerupTypes.AutoLeech })
+                Queue(SpawnPowerupType, new SpawnPowerupMsg { WorldPos = RandomPosition(), PowerupType = (int)type, Key = nextUnitKey++ });
+        }
+
+        /// <summary>Runs the queued connects and messages (the player loop also does it when it runs).</summary>
+        public void Update() => server.Update();
+
+        public void Stop() => server.Stop();
+
+        static TerrainOptionsMsg Terrain()
+        {
+            // A plain disc: every terrain node far outside with a tiny weight.
+            var nodes = new Vector3[TerrainData.TerrainSteps];
+            for (int i = 0; i < nodes.Length; i++) nodes[i] = new Vector3(5000f + i, 5000f, 0.001f);
+            return new TerrainOptionsMsg { Nodes = nodes, LowerTreshold = TerrainData.DefaultSymTreshold, CurrentRadius = 60f, MaxRadius = 200f, AreaPerPlayer = 3000f };
+        }
+
+        Vector2 RandomPosition()
+        {
+            double angle = random.NextDouble() * Math.PI * 2, radius = Math.Sqrt(random.NextDouble()) * 50;
+            return new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
+        }
+
+        NetworkConnection Conn(int connectionId)
+        {
+            foreach (var c in server.connections) if (c.connectionId == connectionId) return c;
+            return null;
+        }
+
+        bool PlayerOf(NetworkConnection conn, out Player player)
+        {
+            foreach (var p in players.Values) if (p.Conn == conn) { player = p; return true; }
+            player = null;
+            return false;
+        }
+
+        /// <summary>Gives the queued message the next order and the current tick, keeps it for later joiners and sends it to every synced client.</summary>
+        void Queue(short type, MessageBase msg)
+        {
+            var queued = (IQueuedMessage)msg;
+            queued.Order = order++;
+            queued.Ticks = Tick;
+            history.Add((type, msg));
+            foreach (var h in handshakes) if (h.Value.Synced) Conn(h.Key)?.Send(type, msg);
+        }
+
+        void Relay<T>(NetworkMessage m, Func<Player, T, bool> prepare = null, Action<Player, T> after = null) where T : MessageBase, IControllerEvent, new()
+        {
+            var msg = m.ReadMessage<T>();
+            if (!PlayerOf(m.conn, out var p)) return;
+            ((IControllerEvent)msg).ControllerKey = p.Key;
+            if (prepare != null && !prepare(p, msg)) return;
+            Queue(TypeOf(msg), msg);
+            after?.Invoke(p, msg);
+        }
+
+        static short TypeOf(MessageBase msg) => msg switch
+        {
+            SpawnFungiMsg => SpawnFungiType, SpawnOptionsMsg => SpawnOptionsType, KillFungiMsg => KillFungiType,
+            InvertAxonMsg => InvertAxonType, DetachAxonMsg => DetachAxonType, UpgradeNodeRangeMsg => UpgradeNodeRangeType,
+            BurstMsg => BurstType, AnchorMsg => AnchorType, _ => ChangeColorType
+        };
+
+        void DestroyFungiUnits(Player p)
+        {
+            if (!fungis.TryGetValue(p.FungiKey, out var units)) return;
+            fungis.Remove(p.FungiKey);
+            p.FungiKey = -1;
+            foreach (var key in units.Axons) Queue(BaseUnitDestroyType, new BaseUnitDestroyMsg { Key = key });
+            foreach (var key in units.Nodes) Queue(BaseUnitDestroyType, new BaseUnitDestroyMsg { Key = key });
+        }
+
+        /// <summary>An empty LZF snapshot (no controllers, food or powerups) at order 0, then every queued message so far, then the finish.</summary>
+        void OnSyncRequest(NetworkMessage m)
+        {
+            if (!handshakes.TryGetValue(m.conn.connectionId, out var h)) return;
+            var raw = new MemoryStream();
+            using (var w = new BinaryWriter(raw)) { w.Write(0); w.Write(0); w.Write(0); }
+            var data = CLZF2.Compress(raw.ToArray());
+            int chunk = NetworkOptions.DefaultStateSyncMaxBytesPerMessage;
+            for (int start = 0; start < data.Length; start += chunk)
+            {
+                var payload = new byte[Math.Min(chunk, data.Length - start)];
+                Array.Copy(data, start, payload, 0, payload.Length);
+                m.conn.Send(SyncHandleType, new SyncHandleMsg { OrderIndex = 0, Ticks = 0, TotalSize = data.Length, Payload = payload, IsPartial = data.Length > chunk, PayloadStart = start });
+            }
+            foreach (var (type, msg) in history) m.conn.Send(type, msg);
+            h.Synced = true;
+            m.conn.Send(SyncFinishType, new SyncFinishMsg { Ticks = Tick });
+        }
+
+        void OnRequestController(NetworkMessage m)
+        {
+            var request = m.ReadMessage<Requests.ClientRequestOwnedControllerMsg>();
+            if (!handshakes.TryGetValue(m.conn.connectionId, out var h) || PlayerOf(m.conn, out _)) return;
+            int claim = h.Comp.ClientMigrated ? h.Comp.MigrateControllerKey : h.Comp.ClientRecovery ? h.Comp.RecoverControllerKey : -1;
+            if (players.TryGetValue(claim, out var old) && old.Migrating)
+            {
+                old.Conn = m.conn;
+                old.Migrating = false;
+                Queue(NewRemoteControllerType, new NewRemoteControllerMsg { Key = old.Key, VerificationNumber = request.VerificationNumber, PlayerName = old.Name, ControllerColor = old.Color, IsMigrationClaim = true });
+                return;
+            }
+            var p = new Player { Key = nextControllerKey++, Name = string.IsNullOrEmpty(request.PlayerName) ? "Player" : request.PlayerName, Conn = m.conn };
+            var palette = new[] { new Color(0.95f, 0.3f, 0.3f, 1f), new Color(0.3f, 0.8f, 0.4f, 1f), new Color(0.3f, 0.5f, 0.95f, 1f), new Color(0.95f, 0.8f, 0.2f, 1f), new Color(0.8f, 0.4f, 0.9f, 1f) };
+            p.Color = palette[(p.Key - 1) % palette.Length];
+            players[p.Key] = p;
+            Queue(NewRemoteControllerType, new NewRemoteControllerMsg { Key = p.Key, VerificationNumber = request.VerificationNumber, PlayerName = p.Name, ControllerColor = p.Color });
+        }
+
+        void OnAccessCommand(NetworkMessage m)
+        {
+            var command = m.ReadMessage<AccessCommand>().Command?.Trim() ?? string.Empty;
+            string answer;
+            if (command == "migrate" && PlayerOf(m.conn, out var p))
+            {
+                p.Migrating = true;
+                m.conn.Send(WillMigrateMessageType, new WillMigrateMessage { MigrateId = "migrate-" + (++migrations), QueueName = "default" });
+                answer = "Migrating to this server again";
+            }
+            else answer = "Stand-in server: " + players.Count + " players, tick " + Tick + ". Commands: migrate";
+            m.conn.Send(JSONDataType, new JSONData { Data = answer });
+        }
+
+        void OnDisconnect(NetworkMessage m)
+        {
+            handshakes.Remove(m.conn.connectionId);
+            if (!PlayerOf(m.conn, out var p) || p.Migrating) return;
+            if (p.FungiKey >= 0)
+            {
+                Queue(KillFungiType, new KillFungiMsg { ControllerKey = p.Key, FungiKey = p.FungiKey });
+                DestroyFungiUnits(p);
+            }
+            players.Remove(p.Key);
+            Queue(RemovedRemoteControllerType, new RemovedRemoteControllerMsg { Key = p.Key });
+        }
+    }
+}

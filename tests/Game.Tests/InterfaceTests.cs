@@ -1,0 +1,303 @@
+// Tests of the menus, the mobile and developer interface: flow, scene slides, theme, leaderboard row, dialogs, chat limit.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Flow;
+using Mobile;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+[Collection("PlayerLoop")]
+public class InterfaceTests : IDisposable
+{
+    const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+    public InterfaceTests()
+    {
+        Environment.SetEnvironmentVariable("GAME_PLAYERPREFS", Path.Combine(Path.GetTempPath(), "interface-tests-prefs-" + Guid.NewGuid() + ".json"));
+        Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:1");
+        PlayerLoop.Reset();
+        SceneManager.Builders.Clear();
+        InviteParams.Consume();
+        Branch.LinkParameters = null;
+        foreach (var f in typeof(SceneLoader).GetFields(Any)) if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+        typeof(SceneLoader).GetProperty("InTransition").SetValue(null, false);
+        typeof(MenuContainer).GetField("_instance", Any).SetValue(null, null);
+        typeof(Loading).GetField("_instance", Any).SetValue(null, null);
+        typeof(MobileClient).GetProperty("Instance").SetValue(null, null);
+        typeof(BranchManager).GetProperty("Instance").SetValue(null, null);
+        SceneManager.Builders["MobileMenuContainer"] = () => Make<MenuContainer>("MenuContainer", m =>
+        {
+            m.gameObject.AddComponent<RectTransform>();
+            m.ContainerGO = new GameObject("Container");
+            m.TopGO = new GameObject("Top", typeof(RectTransform));
+            m.BottomGO = new GameObject("Bottom", typeof(RectTransform));
+            m.ContentGO = new GameObject("Content", typeof(RectTransform));
+            m.HamburgerGO = new GameObject("Hamburger");
+            m.BackGO = new GameObject("Back");
+            m.LocationText = new GameObject("Location").AddComponent<TMP_Text>();
+            m.CanvasGroup = m.gameObject.AddComponent<CanvasGroup>();
+        });
+    }
+
+    public void Dispose()
+    {
+        PlayerLoop.Reset();
+        SceneManager.Builders.Clear();
+    }
+
+    /// <summary>Adds T to a new object while it is inactive, lets wire set its fields, then activates it (Awake runs).</summary>
+    static T Make<T>(string name, Action<T> wire = null) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        wire?.Invoke(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    static void Run(float seconds)
+    {
+        for (float t = 0; t < seconds; t += 1 / 60f) PlayerLoop.RunFrame(1 / 60f);
+    }
+
+    static TMP_Text Text() => new GameObject("Text").AddComponent<TMP_Text>();
+
+    /// <summary>The mobile flavour's scene: loading overlay, MobileClient and FlowManager, with the main menu as a scene.</summary>
+    static GameSessionWrapper StartMobile()
+    {
+        PlayerPrefs.SetInt("MobileChat", 0);
+        var region = Activator.CreateInstance(typeof(Monolith.GameLiftClientAPI.GetRegionsResponse.Region));
+        region.GetType().GetField("name").SetValue(region, "eu");
+        var regions = Activator.CreateInstance(typeof(List<>).MakeGenericType(region.GetType()));
+        regions.GetType().GetMethod("Add").Invoke(regions, new[] { region });
+        typeof(RegionRetreiver).GetField("cachedRegions", Any).SetValue(null, regions);
+        SceneManager.Builders["MobileMainMenu"] = () => Make<MainMenu>("MainMenu", m =>
+        {
+            m.gameObject.AddComponent<RectTransform>();
+            m.UsernameInputField = new GameObject("Name").AddComponent<InputField>();
+            m.NoAdsGO = new GameObject("NoAds");
+            var hof = new GameObject("Hof");
+            hof.SetActive(false);
+            m.hof = hof.AddComponent<MobileHOF>();
+            m.hof.ContentParent = new GameObject("Rows").transform;
+            m.hof.ErrorMsgText = Text();
+        });
+        Make<Loading>("Loading", l => l.canvasGroup = l.gameObject.AddComponent<CanvasGroup>());
+        Make<MobileChatButton>("Chat");
+        var client = Make<MobileClient>("MobileClient", c =>
+        {
+            c.HamburgerGO = new GameObject("Hamburger");
+            c.Zoomer = Make<MobileZoomerButton>("Zoomer", z => z.Dragger = Make<MobileZoomerDragger>("Dragger"));
+        });
+        // Started after the client, so an invitation it brings finds the client's session wrapper.
+        Make<BranchManager>("Branch");
+        Make<FlowManager>("Flow", f => f.MobileClient = client);
+        Run(1.5f);
+        return (GameSessionWrapper)typeof(MobileClient).GetField("container", Any).GetValue(client);
+    }
+
+    static void PlayAs(string name)
+    {
+        Assert.True(MainMenu.IsOpen);
+        Assert.False(SceneLoader.InTransition);
+        MainMenu.Instance.UsernameInputField.text = name;
+        MainMenu.Instance.OnPlayButtonClick();
+    }
+
+    [Fact]
+    public void MainMenuPlay_StartsTheGameWithTheSavedNameOnTheInvitationsQueue_AndUsesTheInvitationOnce()
+    {
+        Branch.LinkParameters = new Dictionary<string, object> { ["Playername"] = "bob", ["QueueName"] = "friends", ["RoomId"] = "room7" };
+        var container = StartMobile();
+        Assert.True(InviteParams.HasInvite);
+        Assert.Contains("bob", MainMenu.Instance.hof.ErrorMsgText.text);
+
+        PlayAs("ann");
+
+        Assert.Equal("ann", GameOptions.Native_GetLastUsedPlayername());
+        Assert.False(InviteParams.HasInvite);
+        Assert.True(SceneLoader.InTransition);
+        Run(0.4f);
+        Assert.Equal("ann", container.PlayerData.PlayerName);
+        Assert.Equal("friends", container.QueueName);
+        Assert.Equal("room7", container.RoomId);
+    }
+
+    [Fact]
+    public void MainMenuPlay_WithoutInvitation_UsesTheCurrentRegionsQueue()
+    {
+        var container = StartMobile();
+
+        PlayAs("cy");
+        Run(0.4f);
+
+        Assert.Equal("cy", container.PlayerData.PlayerName);
+        Assert.Equal("eu", container.QueueName);
+        Assert.Null(container.RoomId);
+    }
+
+    [Fact]
+    public void SceneLoader_IsInTransitionUntilTheSlideEnds_AndUnloadsThePreviousMenu()
+    {
+        MenuContainer.LoadOnce();
+        PlayerLoop.RunFrame(1 / 60f);
+        foreach (var name in new[] { "A", "B" })
+            SceneManager.Builders[name] = () => new GameObject(name, typeof(RectTransform));
+        var calls = new List<string>();
+
+        SceneLoader.LoadScene("A", true, false, () => calls.Add("load " + (GameObject.Find("A") != null)), s => calls.Add("loaded " + s.name));
+        Assert.True(SceneLoader.InTransition);
+        PlayerLoop.RunFrame(1 / 60f);
+        Assert.Equal(new[] { "load True" }, calls);
+        Run(SceneLoader.SlideTime + 0.1f);
+        Assert.Equal(new[] { "load True", "loaded A" }, calls);
+        Assert.False(SceneLoader.InTransition);
+
+        SceneLoader.LoadScene("B", false, true, null, null);
+        Run(SceneLoader.SlideTime + 0.1f);
+        Assert.Null(GameObject.Find("A"));
+        Assert.NotNull(GameObject.Find("B"));
+
+        SceneLoader.CloseLastScene(true, false);
+        Assert.True(SceneLoader.InTransition);
+        Run(SceneLoader.SlideTime + 0.1f);
+        Assert.False(SceneLoader.InTransition);
+        Assert.Null(GameObject.Find("B"));
+    }
+
+    [Fact]
+    public void Theme_NewCoreColourReachesARegisteredButton_UntilItIsDestroyed()
+    {
+        var caption = Text();
+        var button = Make<TextButton>("Button", b => caption.transform.SetParent(b.transform));
+
+        Theme.CoreColor = Color.red;
+        Assert.Equal(Color.red, caption.color);
+        button.SetIsGray(true);
+        Assert.Equal(Theme.ButtonGrayColor, caption.color);
+        button.SetIsGray(false);
+        Object.Destroy(button.gameObject);
+        PlayerLoop.RunFrame(1 / 60f);
+        Theme.CoreColor = Color.blue;
+        Assert.Equal(Color.red, caption.color);
+    }
+
+    [Fact]
+    public void LeaderboardRow_ShowsRankNameAndEnergyInThePlayersColour()
+    {
+        var row = Make<MobileLeaderboardEntry>("Row", r => { r.RankText = Text(); r.NameText = Text(); r.EnergyText = Text(); });
+        row.gameObject.SetActive(false);
+
+        row.Set(new MobileLeaderboard.Entry("ann", 12345, Color.green, 4, true), 7);
+
+        Assert.True(row.gameObject.activeSelf);
+        Assert.Equal("7.", row.RankText.text);
+        Assert.Equal("ann", row.NameText.text);
+        Assert.Equal("12,345", row.EnergyText.text);
+        Assert.Equal(Color.green, row.EnergyText.color);
+    }
+
+    [Fact]
+    public void GameOverMenu_ShowsRankScoreAndTimeAliveFormatted()
+    {
+        MenuContainer.LoadOnce();
+        SceneManager.Builders["MobileGameOverMenu"] = () => Make<GameOverMenu>("GameOver", g =>
+        {
+            g.TopPositionText = Text(); g.BestScoreText = Text(); g.TimeAliveText = Text();
+            g.CellsSpawnedText = Text(); g.CellsLeechedText = Text(); g.RewardedRespawnText = Text();
+        });
+        var stats = Make<FungiStatsSampler>("Stats");
+        typeof(FungiStatsSampler).GetProperty("MaxScore").SetValue(stats, 1234567);
+        typeof(FungiStatsSampler).GetField("dead", Any).SetValue(stats, true);
+        typeof(FungiStatsSampler).GetField("endTime", Any).SetValue(stats, 3609.5f);
+
+        GameOverMenu.Open(stats, 3, false, false, r => { });
+        Run(SceneLoader.SlideTime + 0.1f);
+
+        var menu = (GameOverMenu)typeof(GameOverMenu).GetField("_instance", Any).GetValue(null);
+        Assert.Equal("#3", menu.TopPositionText.text);
+        Assert.Equal("1,234,567", menu.BestScoreText.text);
+        Assert.Equal("1:00:09", menu.TimeAliveText.text);
+    }
+
+    [Fact]
+    public void DirectConnectDialog_ReportsTheAddressWithThePlayersNameAndItself()
+    {
+        GameOptions.NativeSetLastUsedPlayername("dee");
+        UI.SimpleNetworkDialog.SimpleNetworkDialogResult result = null;
+        var dialog = UI.SimpleNetworkDialog.Open(r => result = r);
+        var connect = new SimpleClientDirectConnectTab.SimpleClientDirectConnectResult { Address = "127.0.0.1", Port = 7777, RecoverControllerKey = -1 };
+
+        // The IMGUI stand-in never clicks "Connect", so the tab's callback is called as its button would.
+        typeof(UI.SimpleNetworkDialog).GetMethod("report", Any).Invoke(dialog, new object[] { UI.SimpleNetworkDialog.SimpleNetworkDialogResult.NetworkTypes.DirectClient, connect });
+
+        Assert.Same(dialog, result.Window);
+        Assert.Equal(UI.SimpleNetworkDialog.SimpleNetworkDialogResult.NetworkTypes.DirectClient, result.Action);
+        Assert.Same(connect, result.directClientResult);
+        Assert.Equal("dee", result.playerResult.PlayerName);
+    }
+
+    class RecordingConnection : NetworkConnection
+    {
+        public int Sent;
+        public override bool Send(short msgType, MessageBase msg) { Sent++; return true; }
+    }
+
+    [Fact]
+    public void Chat_AfterTwoMessagesIsTooChattyForFiveSeconds()
+    {
+        var container = GameSessionWrapper.Create();
+        var go = new GameObject("Player");
+        go.SetActive(false);
+        var player = go.AddComponent<Network.RemoteClientPlayerController>();
+        var connection = new RecordingConnection();
+        typeof(Network.RemoteClientPlayerController).GetField("connection", Any).SetValue(player, connection);
+        typeof(GameSessionWrapper).GetProperty("myController", Any).SetValue(container, player);
+        PlayerLoop.RunFrame(1 / 60f);
+
+        Assert.True(container.Chat("hi"));
+        Assert.True(container.Chat("there"));
+        Assert.False(container.Chat("again"));
+        Assert.False(container.Chat("   "));
+        Assert.Equal(2, connection.Sent);
+        Run(5.1f);
+        Assert.True(container.Chat("again"));
+        Assert.Equal(3, connection.Sent);
+    }
+
+    [Fact]
+    public void InviteParams_LinkWithoutRoomClearsTheEarlierInvitation()
+    {
+        InviteParams.Test();
+        Assert.True(InviteParams.HasInvite);
+
+        InviteParams.Set(new Dictionary<string, string> { ["Playername"] = "bob", ["QueueName"] = "q" });
+
+        Assert.False(InviteParams.HasInvite);
+        Assert.Null(InviteParams.QueueName);
+    }
+
+    [Fact]
+    public void MenuContainer_ShowsInSessionOnlyAtGameOver()
+    {
+        MenuContainer.LoadOnce();
+        PlayerLoop.RunFrame(1 / 60f);
+        var container = Object.FindObjectOfType<MenuContainer>().ContainerGO;
+
+        MenuContainer.InSession = true;
+        Assert.False(container.activeSelf);
+        MenuContainer.InGameOver = true;
+        Assert.True(container.activeSelf);
+        MenuContainer.InGameOver = false;
+        MenuContainer.InSession = false;
+        Assert.True(container.activeSelf);
+    }
+}

@@ -1,0 +1,230 @@
+// Tests of the rendering part: fog visibility and discovery, renderer grow-in and pooling, blob buckets, camera, view locks and drag input.
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[Collection("PlayerLoop")]
+public class RenderTests
+{
+    /// <summary>A plain local session whose web page shows the interface (no IMGUI dialogs needed).</summary>
+    class WebSession : Session
+    {
+        public override bool WebUI => true;
+        public static WebSession Make()
+        {
+            var session = new GameObject("Session").AddComponent<WebSession>();
+            // No food or powerups are handed out, so only the test's units are near the fungi.
+            var preset = new ModPreset();
+            preset.DistOptions.targetEnergyPerFungi = 0;
+            preset.DistOptions.powerupsPerPlayer = 0;
+            preset.DistOptions.targetTrianglesPerFungi = 0;
+            session.Initialize(preset);
+            return session;
+        }
+    }
+
+    class CountingDiscoverer : IDiscoverer
+    {
+        public readonly Dictionary<int, int> Told = new Dictionary<int, int>();
+        public void OnDiscover(BaseUnit unit) => Told[unit.Key] = Told.TryGetValue(unit.Key, out var n) ? n + 1 : 1;
+    }
+
+    static void Frames(int n)
+    {
+        for (int i = 0; i < n; i++) PlayerLoop.RunFrame(1f / 30f);
+    }
+
+    static GameObject Template(string name)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    /// <summary>An inactive unit template: the unit, its renderer and sprite, wired as the inspector would.</summary>
+    static GameObject Prefab<TUnit, TRenderer, TSprite, TBase>(System.Action<TRenderer, TUnit> wire = null)
+        where TUnit : TBase where TBase : BaseUnit where TRenderer : UnitRenderer<TBase, TSprite> where TSprite : Component, ISprite
+    {
+        var go = Template(typeof(TUnit).Name);
+        var sprite = go.AddComponent<TSprite>();
+        var renderer = go.AddComponent<TRenderer>();
+        var unit = go.AddComponent<TUnit>();
+        renderer.Unit = unit;
+        renderer.coreRenderer = sprite;
+        wire?.Invoke(renderer, unit);
+        return go;
+    }
+
+    /// <summary>What a scene holds for a local game: camera with viewport controller, the unit prefabs, a session with fog and
+    /// a local controller whose fungi starts at the origin.</summary>
+    static (WebSession session, FungiLocalInputController controller) Scene()
+    {
+        PlayerLoop.Reset();
+        // The pools are static: drop those of an earlier scene, whose entities are destroyed.
+        foreach (var f in typeof(Pool.Pools).GetFields(BindingFlags.Static | BindingFlags.NonPublic)) f.SetValue(null, null);
+        var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+        camera.AddComponent<Camera>().orthographic = true;
+        camera.AddComponent<ViewportControllerDesktop>();
+
+        var prefabs = new GameObject("PrefabManager").AddComponent<PrefabManager>();
+        prefabs.NodePrefab = Prefab<Node, NodeCoreRenderer, CoreSprite, Node>();
+        prefabs.FoodPrefab = Prefab<Food, FoodCoreRenderer, CoreSprite, Food>();
+        prefabs.TrianglePrefab = Prefab<Triangle, FoodCoreRenderer, CoreSprite, Food>();
+        prefabs.VirtualNodePrefab = Prefab<VirtualNode, VirtualNodeRenderer, CoreSprite, Node>((r, u) => r.VirtualNode = u);
+        prefabs.AxonPrefab = Prefab<Axon, AxonRenderer, AxonSprite, Axon>();
+        prefabs.VirtualAxonPrefab = Prefab<VirtualAxon, VirtualAxonRenderer, AxonSprite, Axon>((r, u) => r.VirtualAxon = u);
+        prefabs.VirtualGrabAxonPrefab = Prefab<VirtualGrabAxon, VirtualAxonGrabRenderer, AxonSprite, Axon>();
+        prefabs.PowerupPrefab = Prefab<Powerup, PowerupRenderer, PowerupSprite, Powerup>();
+        prefabs.VirtualPowerupPrefab = Prefab<VirtualPowerup, VirtualPowerupRenderer, PowerupSprite, Powerup>((r, u) => r.VirtualPowerup = u);
+        var blob = Template("BlobRenderer");
+        var blobRenderer = blob.AddComponent<BlobRenderer>();
+        blobRenderer.meshFilter = blob.AddComponent<MeshFilter>();
+        blobRenderer.meshRenderer = blob.AddComponent<MeshRenderer>();
+        prefabs.BlobRendererPrefab = blob;
+
+        var session = WebSession.Make();
+        var controller = FungiLocalInputController.Create("me", Color.red, session, session.NewControllerKey);
+        controller.ExecuteSpawnFungi(Vector2.zero, session.Mods.SpawnEnergy, Color.red, session.UnitManager.NewKey, session.UnitManager.NewKey);
+        Frames(2);
+        return (session, controller);
+    }
+
+    [Fact]
+    public void FogShowsUnitsInOwnRangeOnlyAndNoFogHackShowsAll()
+    {
+        var (session, controller) = Scene();
+        var node = controller.Fungi.Nodes[0];
+        float range = node.FogRange;
+        ViewportController.Instance.ScrollToImmediately(node.Position, range + 10);
+        var near = session.UnitManager.SpawnFood(node.Position + new Vector2(2, 0), 5);
+        var far = session.UnitManager.SpawnFood(node.Position + new Vector2(range + 4, 0), 5);
+        Frames(30);
+
+        Assert.True(near.SharedRenderer.Visible);
+        Assert.False(far.SharedRenderer.Visible);
+        Assert.Equal(1, controller.Fog.RenderedNodes);
+
+        controller.Fog.NoFogHack = true;
+        Frames(1);
+        Assert.True(far.SharedRenderer.Visible);
+    }
+
+    [Fact]
+    public void FogTellsADiscovererOfAUnitOnce()
+    {
+        var (session, controller) = Scene();
+        var node = controller.Fungi.Nodes[0];
+        var food = session.UnitManager.SpawnFood(node.Position + new Vector2(1, 1), 5);
+        var discoverer = new CountingDiscoverer();
+        controller.Fog.BindDiscoverer2(discoverer);
+        Frames(20);
+
+        Assert.Equal(1, discoverer.Told[food.Key]);
+        Assert.Equal(1, discoverer.Told[node.Key]);
+    }
+
+    [Fact]
+    public void RendererGrowsInAndAReturnedUnitGoesToItsPoolAfterDestroyTime()
+    {
+        var (session, controller) = Scene();
+        var food = session.UnitManager.SpawnFood(new Vector2(2, 0), 5);
+        var renderer = (FoodCoreRenderer)food.SharedRenderer;
+        Frames(3);
+        Assert.InRange(renderer.SpawnScale, 0.001f, 0.5f);
+        Frames((int)(renderer.SpawnTime * 30) + 1);
+        Assert.Equal(1f, renderer.SpawnScale);
+
+        int free = Pool.Pools.FoodPool.FreeCount;
+        food.SmoothDestroy();
+        Frames((int)(renderer.DestroyTime * 30) - 3);
+        Assert.False(food.IsInPool);
+        Assert.InRange(renderer.SpawnScale, 0f, 0.5f);
+        Frames(6);
+        Assert.True(food.IsInPool);
+        Assert.Equal(free + 1, Pool.Pools.FoodPool.FreeCount);
+    }
+
+    [Fact]
+    public void BlobBucketsMergeNearbyNodesAndAnswerIsOnFungi()
+    {
+        var (session, controller) = Scene();
+        var node = controller.Fungi.Nodes[0];
+        controller.RequestSpawnOptions(new SpawnHandle(node, false, session).New(node.Position + new Vector2(2, 0)));
+        Frames(60);
+
+        var buckets = session.UnitManager.Buckets;
+        Assert.Equal(2, controller.Fungi.Nodes.Count);
+        var own = new List<BlobBucket>();
+        foreach (BlobBucket bucket in buckets.conservativeGrid)
+            if (bucket.CategoryKey == node.CategoryKey) own.Add(bucket);
+        Assert.Single(own);
+        Assert.Equal(2, own[0].Count);
+        Assert.True(buckets.IsOnFungi(node.Position));
+        Assert.False(buckets.IsOnFungi(node.Position, controller.Fungi.Key));
+        Assert.False(buckets.IsOnFungi(node.Position + new Vector2(100, 100)));
+    }
+
+    [Fact]
+    public void CameraMapsScreenToWorldAndBackAndZoomsWithinBounds()
+    {
+        Scene();
+        var view = ViewportController.Instance;
+        var center = new Vector2(10, 5);
+        view.ScrollToImmediately(center, 14);
+
+        Vector2 corner = view.Camera.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height, 0));
+        Assert.Equal(view.BottomRight.x, corner.x, 3);
+        Assert.Equal(view.BottomRight.y, corner.y, 3);
+        Vector2 back = view.Camera.WorldToScreenPoint(corner);
+        Assert.Equal(Screen.width, back.x, 2);
+        Assert.Equal(28f, view.ScreenDeltaToWorldDelta(new Vector2(0, Screen.height)).y, 3);
+        Assert.True(view.PointOnScreen(center));
+        Assert.False(view.PointOnScreen(center + new Vector2(0, 15)));
+
+        view.Zoom(0.1f, center);
+        Assert.Equal(ViewportController.MinOrthoSize, view.OrthoSize);
+        view.Zoom(1e9f, center);
+        Assert.Equal(view.MaxOrthoSize, view.OrthoSize);
+    }
+
+    [Fact]
+    public void ViewLockIsSavedByItsDigitAndApplied()
+    {
+        var (session, controller) = Scene();
+        var view = ViewportController.Instance;
+        view.ScrollToImmediately(new Vector2(4, -3), 20);
+        int saved = -1;
+        controller.ViewportHotkeys.OnSaveLock += n => saved = n;
+        Input.SetKey(KeyCode.Alpha3, true);
+        Frames(1);
+        Input.SetKey(KeyCode.Alpha3, false);
+        Assert.Equal(3, saved);
+
+        view.ScrollToImmediately(new Vector2(40, 40), 8);
+        controller.ViewportHotkeys.GotoLock(3);
+        Assert.Equal(new Vector2(4, -3), view.Position);
+        Assert.Equal(20f, view.OrthoSize);
+    }
+
+    [Fact]
+    public void DragFromOwnNodeIsReportedToTheControllerAsASpawnDrag()
+    {
+        var (session, controller) = Scene();
+        var node = controller.Fungi.Nodes[0];
+        var camera = ViewportController.Instance.Camera;
+        InputSpawnHandle started = null;
+        controller.OnSpawnStart += h => started = h;
+
+        Input.mousePosition = camera.WorldToScreenPoint(node.Position);
+        Frames(3);
+        Input.SetMouseButton(0, true);
+        Frames(1);
+        Input.mousePosition = camera.WorldToScreenPoint(node.Position + new Vector2(1, 0));
+        Frames(1);
+
+        Assert.NotNull(started);
+        Assert.Same(node, started.Origin);
+        Assert.Same(started, controller.CurrentSpawnHandle);
+    }
+}
