@@ -22,7 +22,8 @@ namespace StandInServer
         readonly ModOptionsMsg mods = new ModOptionsMsg();
         readonly Stopwatch clock = Stopwatch.StartNew();
         readonly System.Random random = new System.Random();
-        readonly List<(short type, MessageBase msg)> history = new List<(short, MessageBase)>();
+        /// <summary>The queued messages a joining client replays; those of a dead fungi or a gone player are dropped.</summary>
+        readonly List<(short type, MessageBase msg, int fungi, int controller)> history = new List<(short, MessageBase, int, int)>();
         readonly Dictionary<int, Handshake> handshakes = new Dictionary<int, Handshake>();
         readonly Dictionary<int, Player> players = new Dictionary<int, Player>();
         readonly Dictionary<int, FungiUnits> fungis = new Dictionary<int, FungiUnits>();
@@ -124,12 +125,12 @@ namespace StandInServer
         }
 
         /// <summary>Gives the queued message the next order and the current tick, keeps it for later joiners and sends it to every synced client.</summary>
-        void Queue(short type, MessageBase msg)
+        void Queue(short type, MessageBase msg, int fungi = -1, int controller = -1)
         {
             var queued = (IQueuedMessage)msg;
             queued.Order = order++;
             queued.Ticks = Tick;
-            history.Add((type, msg));
+            history.Add((type, msg, fungi, controller));
             foreach (var h in handshakes) if (h.Value.Synced) Conn(h.Key)?.Send(type, msg);
         }
 
@@ -139,7 +140,7 @@ namespace StandInServer
             if (!PlayerOf(m.conn, out var p)) return;
             ((IControllerEvent)msg).ControllerKey = p.Key;
             if (prepare != null && !prepare(p, msg)) return;
-            Queue(TypeOf(msg), msg);
+            Queue(TypeOf(msg), msg, msg is ChangeColorMsg ? -1 : p.FungiKey, p.Key);
             after?.Invoke(p, msg);
         }
 
@@ -152,28 +153,34 @@ namespace StandInServer
 
         void DestroyFungiUnits(Player p)
         {
-            if (!fungis.TryGetValue(p.FungiKey, out var units)) return;
-            fungis.Remove(p.FungiKey);
+            int fungiKey = p.FungiKey;
+            if (!fungis.TryGetValue(fungiKey, out var units)) return;
+            fungis.Remove(fungiKey);
             p.FungiKey = -1;
             foreach (var key in units.Axons) Queue(BaseUnitDestroyType, new BaseUnitDestroyMsg { Key = key });
             foreach (var key in units.Nodes) Queue(BaseUnitDestroyType, new BaseUnitDestroyMsg { Key = key });
+            history.RemoveAll(e => e.fungi == fungiKey || (e.msg is BaseUnitDestroyMsg d && (units.Nodes.Contains(d.Key) || units.Axons.Contains(d.Key))));
         }
 
-        /// <summary>An empty LZF snapshot (no controllers, food or powerups) at order 0, then every queued message so far, then the finish.</summary>
+        /// <summary>An empty LZF snapshot (no controllers, food or powerups), then the kept queued messages renumbered to end where the live ones go on, then the finish.</summary>
         void OnSyncRequest(NetworkMessage m)
         {
             if (!handshakes.TryGetValue(m.conn.connectionId, out var h)) return;
             var raw = new MemoryStream();
             using (var w = new BinaryWriter(raw)) { w.Write(0); w.Write(0); w.Write(0); }
             var data = CLZF2.Compress(raw.ToArray());
-            int chunk = NetworkOptions.DefaultStateSyncMaxBytesPerMessage;
+            int chunk = NetworkOptions.DefaultStateSyncMaxBytesPerMessage, first = order - history.Count;
             for (int start = 0; start < data.Length; start += chunk)
             {
                 var payload = new byte[Math.Min(chunk, data.Length - start)];
                 Array.Copy(data, start, payload, 0, payload.Length);
-                m.conn.Send(SyncHandleType, new SyncHandleMsg { OrderIndex = 0, Ticks = 0, TotalSize = data.Length, Payload = payload, IsPartial = data.Length > chunk, PayloadStart = start });
+                m.conn.Send(SyncHandleType, new SyncHandleMsg { OrderIndex = first, Ticks = 0, TotalSize = data.Length, Payload = payload, IsPartial = data.Length > chunk, PayloadStart = start });
             }
-            foreach (var (type, msg) in history) m.conn.Send(type, msg);
+            for (int i = 0; i < history.Count; i++)
+            {
+                ((IQueuedMessage)history[i].msg).Order = first + i;
+                m.conn.Send(history[i].type, history[i].msg);
+            }
             h.Synced = true;
             m.conn.Send(SyncFinishType, new SyncFinishMsg { Ticks = Tick });
         }
@@ -187,14 +194,14 @@ namespace StandInServer
             {
                 old.Conn = m.conn;
                 old.Migrating = false;
-                Queue(NewRemoteControllerType, new NewRemoteControllerMsg { Key = old.Key, VerificationNumber = request.VerificationNumber, PlayerName = old.Name, ControllerColor = old.Color, IsMigrationClaim = true });
+                Queue(NewRemoteControllerType, new NewRemoteControllerMsg { Key = old.Key, VerificationNumber = request.VerificationNumber, PlayerName = old.Name, ControllerColor = old.Color, IsMigrationClaim = true }, -1, old.Key);
                 return;
             }
             var p = new Player { Key = nextControllerKey++, Name = string.IsNullOrEmpty(request.PlayerName) ? "Player" : request.PlayerName, Conn = m.conn };
             var palette = new[] { new Color(0.95f, 0.3f, 0.3f, 1f), new Color(0.3f, 0.8f, 0.4f, 1f), new Color(0.3f, 0.5f, 0.95f, 1f), new Color(0.95f, 0.8f, 0.2f, 1f), new Color(0.8f, 0.4f, 0.9f, 1f) };
             p.Color = palette[(p.Key - 1) % palette.Length];
             players[p.Key] = p;
-            Queue(NewRemoteControllerType, new NewRemoteControllerMsg { Key = p.Key, VerificationNumber = request.VerificationNumber, PlayerName = p.Name, ControllerColor = p.Color });
+            Queue(NewRemoteControllerType, new NewRemoteControllerMsg { Key = p.Key, VerificationNumber = request.VerificationNumber, PlayerName = p.Name, ControllerColor = p.Color }, -1, p.Key);
         }
 
         void OnAccessCommand(NetworkMessage m)
@@ -217,11 +224,12 @@ namespace StandInServer
             if (!PlayerOf(m.conn, out var p) || p.Migrating) return;
             if (p.FungiKey >= 0)
             {
-                Queue(KillFungiType, new KillFungiMsg { ControllerKey = p.Key, FungiKey = p.FungiKey });
+                Queue(KillFungiType, new KillFungiMsg { ControllerKey = p.Key, FungiKey = p.FungiKey }, p.FungiKey, p.Key);
                 DestroyFungiUnits(p);
             }
             players.Remove(p.Key);
             Queue(RemovedRemoteControllerType, new RemovedRemoteControllerMsg { Key = p.Key });
+            history.RemoveAll(e => e.controller == p.Key || (e.msg is RemovedRemoteControllerMsg r && r.Key == p.Key));
         }
     }
 }

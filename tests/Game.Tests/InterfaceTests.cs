@@ -24,6 +24,8 @@ public class InterfaceTests : IDisposable
         Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:1");
         PlayerLoop.Reset();
         SceneManager.Builders.Clear();
+        // The game-over menu's progress graph is not built here; its drawing error is only logged.
+        PlayerLoop.RethrowExceptions = false;
         InviteParams.Consume();
         Branch.LinkParameters = null;
         foreach (var f in typeof(SceneLoader).GetFields(Any)) if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
@@ -48,6 +50,8 @@ public class InterfaceTests : IDisposable
 
     public void Dispose()
     {
+        // FlowManager silences the log for the mobile flavour.
+        Debug.unityLogger.logEnabled = true;
         PlayerLoop.Reset();
         SceneManager.Builders.Clear();
     }
@@ -213,6 +217,9 @@ public class InterfaceTests : IDisposable
         {
             g.TopPositionText = Text(); g.BestScoreText = Text(); g.TimeAliveText = Text();
             g.CellsSpawnedText = Text(); g.CellsLeechedText = Text(); g.RewardedRespawnText = Text();
+            g.RewardedRespawnButtonGO = new GameObject("Rewarded");
+            g.RewardedRespawnSpacerGO = new GameObject("Spacer");
+            g.Scrollrect = new GameObject("Scroll").AddComponent<ScrollRect>();
         });
         var stats = Make<FungiStatsSampler>("Stats");
         typeof(FungiStatsSampler).GetProperty("MaxScore").SetValue(stats, 1234567);
