@@ -338,6 +338,8 @@ public partial class GameSessionWrapper : MonoBehaviour
             if (msg.Length == 0)
                 return false;
 
+            // Set before the command runs: a console command's reply is echoed at once.
+            consoleMessageWasSent = true;
             //always do this, it's how console and access system works
             if (!HandleSendConsoleMessage(msg))
             {
@@ -363,10 +365,6 @@ public partial class GameSessionWrapper : MonoBehaviour
                 {
                     return false;
                 }
-            }
-            else
-            {
-                consoleMessageWasSent = true;
             }
 
             return true;

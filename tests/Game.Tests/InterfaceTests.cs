@@ -18,9 +18,13 @@ public class InterfaceTests : IDisposable
 {
     const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
+    readonly string prefs = Environment.GetEnvironmentVariable("GAME_PLAYERPREFS"), api = Environment.GetEnvironmentVariable("GAME_API_URL");
+    readonly string prefsFile = Path.Combine(Path.GetTempPath(), "interface-tests-prefs-" + Guid.NewGuid() + ".json");
+
     public InterfaceTests()
     {
-        Environment.SetEnvironmentVariable("GAME_PLAYERPREFS", Path.Combine(Path.GetTempPath(), "interface-tests-prefs-" + Guid.NewGuid() + ".json"));
+        // Own player prefs, and a back end that refuses at once, so no request leaves the machine.
+        Environment.SetEnvironmentVariable("GAME_PLAYERPREFS", prefsFile);
         Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:1");
         PlayerLoop.Reset();
         SceneManager.Builders.Clear();
@@ -54,6 +58,9 @@ public class InterfaceTests : IDisposable
         Debug.unityLogger.logEnabled = true;
         PlayerLoop.Reset();
         SceneManager.Builders.Clear();
+        File.Delete(prefsFile);
+        Environment.SetEnvironmentVariable("GAME_PLAYERPREFS", prefs);
+        Environment.SetEnvironmentVariable("GAME_API_URL", api);
     }
 
     /// <summary>Adds T to a new object while it is inactive, lets wire set its fields, then activates it (Awake runs).</summary>

@@ -5,8 +5,11 @@ using UnityEngine;
 using Xunit;
 
 [Collection("PlayerLoop")]
-public class RenderTests
+public class RenderTests : System.IDisposable
 {
+    /// <summary>Leaves no local controller or fog behind for the tests that follow.</summary>
+    public void Dispose() => PlayerLoop.Reset();
+
     /// <summary>A plain local session whose web page shows the interface (no IMGUI dialogs needed).</summary>
     class WebSession : Session
     {
@@ -35,27 +38,6 @@ public class RenderTests
         for (int i = 0; i < n; i++) PlayerLoop.RunFrame(1f / 30f);
     }
 
-    static GameObject Template(string name)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
-
-    /// <summary>An inactive unit template: the unit, its renderer and sprite, wired as the inspector would.</summary>
-    static GameObject Prefab<TUnit, TRenderer, TSprite, TBase>(System.Action<TRenderer, TUnit> wire = null)
-        where TUnit : TBase where TBase : BaseUnit where TRenderer : UnitRenderer<TBase, TSprite> where TSprite : Component, ISprite
-    {
-        var go = Template(typeof(TUnit).Name);
-        var sprite = go.AddComponent<TSprite>();
-        var renderer = go.AddComponent<TRenderer>();
-        var unit = go.AddComponent<TUnit>();
-        renderer.Unit = unit;
-        renderer.coreRenderer = sprite;
-        wire?.Invoke(renderer, unit);
-        return go;
-    }
-
     /// <summary>What a scene holds for a local game: camera with viewport controller, the unit prefabs, a session with fog and
     /// a local controller whose fungi starts at the origin.</summary>
     static (WebSession session, FungiLocalInputController controller) Scene()
@@ -68,20 +50,7 @@ public class RenderTests
         camera.AddComponent<ViewportControllerDesktop>();
 
         var prefabs = new GameObject("PrefabManager").AddComponent<PrefabManager>();
-        prefabs.NodePrefab = Prefab<Node, NodeCoreRenderer, CoreSprite, Node>();
-        prefabs.FoodPrefab = Prefab<Food, FoodCoreRenderer, CoreSprite, Food>();
-        prefabs.TrianglePrefab = Prefab<Triangle, FoodCoreRenderer, CoreSprite, Food>();
-        prefabs.VirtualNodePrefab = Prefab<VirtualNode, VirtualNodeRenderer, CoreSprite, Node>((r, u) => r.VirtualNode = u);
-        prefabs.AxonPrefab = Prefab<Axon, AxonRenderer, AxonSprite, Axon>();
-        prefabs.VirtualAxonPrefab = Prefab<VirtualAxon, VirtualAxonRenderer, AxonSprite, Axon>((r, u) => r.VirtualAxon = u);
-        prefabs.VirtualGrabAxonPrefab = Prefab<VirtualGrabAxon, VirtualAxonGrabRenderer, AxonSprite, Axon>();
-        prefabs.PowerupPrefab = Prefab<Powerup, PowerupRenderer, PowerupSprite, Powerup>();
-        prefabs.VirtualPowerupPrefab = Prefab<VirtualPowerup, VirtualPowerupRenderer, PowerupSprite, Powerup>((r, u) => r.VirtualPowerup = u);
-        var blob = Template("BlobRenderer");
-        var blobRenderer = blob.AddComponent<BlobRenderer>();
-        blobRenderer.meshFilter = blob.AddComponent<MeshFilter>();
-        blobRenderer.meshRenderer = blob.AddComponent<MeshRenderer>();
-        prefabs.BlobRendererPrefab = blob;
+        ClientPrefabs.Build(prefabs);
 
         var session = WebSession.Make();
         var controller = FungiLocalInputController.Create("me", Color.red, session, session.NewControllerKey);

@@ -1,0 +1,194 @@
+// Tests of the network part: message serialization, the play request over HTTP, and a session against the stand-in server.
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Monolith.GameLiftClientAPI;
+using Network;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+[Collection("PlayerLoop")]
+public class NetworkTests
+{
+    /// <summary>Runs frames of 1/60 s (real time passing too, for the sockets) until the condition holds or 15 s have passed.</summary>
+    static void RunUntil(Func<bool> condition)
+    {
+        var end = DateTime.UtcNow.AddSeconds(15);
+        while (!condition() && DateTime.UtcNow < end)
+        {
+            PlayerLoop.RunFrame(1f / 60f);
+            Thread.Sleep(2);
+        }
+        Assert.True(condition(), "timed out");
+    }
+
+    /// <summary>The objects a scene holds for a client session: main camera with its viewport controller, and the prefabs.</summary>
+    static void ClientScene()
+    {
+        PlayerLoop.Reset();
+        var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+        camera.AddComponent<Camera>().orthographic = true;
+        camera.AddComponent<ViewportControllerDesktop>();
+        ClientPrefabs.Build(new GameObject("PrefabManager").AddComponent<PrefabManager>());
+    }
+
+    static NetworkClientSession Connect(StandInServer.GameServer server)
+    {
+        NetworkClientSession.NetworkClientSessionConnectResult result = null;
+        NetworkClientSession.CreateAndConnect(new GameSessionWrapperArguments
+        {
+            ip = "127.0.0.1",
+            port = server.Port,
+            NetworkOptions = new SerializableNetworkOptions { StateSyncMaxBytesPerMessage = 4500, DisconnectTimeout = 5000, AcksType = 128 },
+            initialPreferredPlayerName = "ann",
+            UsePolishedUI = true,
+            MigrateControllerKey = -1,
+            RecoverControllerKey = -1
+        }, r => result = r);
+        RunUntil(() => result != null);
+        Assert.False(result.HasError, result.ErrorString);
+        return result.ClientSession;
+    }
+
+    [Fact]
+    public void PlayRequest_IsSentToGameApiUrlAndItsAnswerParsed()
+    {
+        PlayerLoop.Reset();
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        listener.Start();
+        string path = null, body = null;
+        listener.BeginGetContext(ar =>
+        {
+            var context = listener.EndGetContext(ar);
+            path = context.Request.Url.AbsolutePath;
+            body = new StreamReader(context.Request.InputStream).ReadToEnd();
+            var answer = Encoding.UTF8.GetBytes("{\"Status\":\"OK\",\"PlayerSession\":{\"IpAddress\":\"127.0.0.1\",\"Port\":7777},\"NetworkOptions\":{\"DisconnectTimeout\":5000,\"AcksType\":64}}");
+            context.Response.OutputStream.Write(answer, 0, answer.Length);
+            context.Response.Close();
+        }, null);
+        Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:" + port);
+
+        PlayGameResponse response = null;
+        string error = null;
+        new PlayRequest { Params = new PlayRequest.PlayGameParams { QueueName = "eu" } }.Send(e => error = e, r => response = r);
+        RunUntil(() => response != null || error != null);
+
+        Assert.Null(error);
+        Assert.EndsWith("/mono", path);
+        Assert.Contains("\"Function\":\"play\"", body);
+        Assert.Contains("\"QueueName\":\"eu\"", body);
+        Assert.Equal("OK", response.Status);
+        Assert.Equal(7777, response.PlayerSession.Port);
+        Assert.Equal(ConnectionAcksType.Acks64, new NetworkOptions(response.NetworkOptions).AcksType);
+    }
+
+    [Fact]
+    public void ClientSession_ConnectsToTheStandInServerAndGetsItsOwnControllerAndFungi()
+    {
+        ClientScene();
+        var server = new StandInServer.GameServer(0);
+        try
+        {
+            var session = Connect(server);
+            Assert.Equal(NetworkClientSession.SessionState.Ready, session.ClientState);
+            var mine = Assert.IsType<RemoteClientPlayerController>(session.Controllers[session.MyControllerKey]);
+            Assert.Equal("ann", mine.PlayerName);
+            Assert.True(session.UnitManager.AllFood.Count > 0);
+            // Its Start asks the server for a fungi; the fungi exists once the echo comes back.
+            RunUntil(() => mine.Fungi != null);
+        }
+        finally { server.Stop(); PlayerLoop.Reset(); }
+    }
+
+    [Fact]
+    public void RemoteController_AppliesTheActionTheServerRelays()
+    {
+        ClientScene();
+        var server = new StandInServer.GameServer(0);
+        try
+        {
+            var session = Connect(server);
+            // A second player, speaking the protocol by hand: join, claim a controller, spawn.
+            var other = new NetworkClient();
+            int otherKey = -1;
+            other.RegisterHandler(MsgType.Connect, m => other.Send(Bidirectional.CompatibilityType, new Bidirectional.CompatibilityMessage { CompVersion = 22 }));
+            other.RegisterHandler(Bidirectional.CompatibilityType, m => other.Send(Requests.ClientSyncRequestType, new Requests.ClientSyncRequestMsg()));
+            other.RegisterHandler(Commands.SyncFinishType, m => other.Send(Requests.ClientRequestOwnedControllerType, new Requests.ClientRequestOwnedControllerMsg { VerificationNumber = 77, PlayerName = "bo" }));
+            other.RegisterHandler(Commands.NewRemoteControllerType, m =>
+            {
+                var msg = m.ReadMessage<Commands.NewRemoteControllerMsg>();
+                if (msg.VerificationNumber != 77) return;
+                otherKey = msg.Key;
+                other.Send(Bidirectional.SpawnFungiType, new Bidirectional.SpawnFungiMsg { WorldPos = new Vector2(5, 5), Energy = 1000, Color = Color.blue });
+            });
+            other.Connect("127.0.0.1", server.Port);
+
+            RunUntil(() => otherKey >= 0 && session.Controllers.ContainsKey(otherKey) && session.Controllers[otherKey].Fungi != null);
+            var remote = Assert.IsType<RemoteClientController>(session.Controllers[otherKey]);
+            Assert.Equal("bo", remote.PlayerName);
+            Assert.Equal(new Vector2(5, 5), remote.Fungi.Nodes[0].Position);
+
+            other.Shutdown();
+            RunUntil(() => !session.Controllers.ContainsKey(otherKey));
+        }
+        finally { server.Stop(); PlayerLoop.Reset(); }
+    }
+    static object SampleValue(Type t, System.Random rnd)
+    {
+        if (t == typeof(int)) return rnd.Next(int.MinValue, int.MaxValue);
+        if (t == typeof(byte)) return (byte)rnd.Next(256);
+        if (t == typeof(bool)) return rnd.Next(2) == 1;
+        if (t == typeof(float)) return (float)rnd.NextDouble() * 1000f - 500f;
+        if (t == typeof(string)) return "näme " + rnd.Next();
+        if (t == typeof(Vector2)) return new Vector2(rnd.Next(-99, 99) * 0.5f, rnd.Next(-99, 99) * 0.25f);
+        if (t == typeof(Vector3)) return new Vector3(rnd.Next(-99, 99), rnd.Next(-99, 99), rnd.Next(1, 9) * 0.125f);
+        if (t == typeof(Color)) return new Color(rnd.Next(256) / 255f, rnd.Next(256) / 255f, rnd.Next(256) / 255f, 1f);
+        if (t.IsArray)
+        {
+            var array = Array.CreateInstance(t.GetElementType(), rnd.Next(1, 70));
+            for (int i = 0; i < array.Length; i++) array.SetValue(SampleValue(t.GetElementType(), rnd), i);
+            return array;
+        }
+        throw new NotSupportedException(t.Name);
+    }
+
+    [Fact]
+    public void EveryMessageClass_ReadsBackWhatItWrote()
+    {
+        var rnd = new System.Random(3);
+        var types = typeof(Commands).Assembly.GetTypes()
+            .Where(t => t.IsSubclassOf(typeof(MessageBase)) && t.Namespace == "Network" && t.GetConstructor(Type.EmptyTypes) != null).ToList();
+        Assert.True(types.Count >= 35, "message classes found: " + types.Count);
+        foreach (var type in types)
+        {
+            var fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
+            var sent = (MessageBase)Activator.CreateInstance(type);
+            foreach (var f in fields) f.SetValue(sent, SampleValue(f.FieldType, rnd));
+            var writer = new NetworkWriter();
+            sent.Serialize(writer);
+            var bytes = writer.ToArray();
+            var reader = new NetworkReader(bytes);
+            var received = (MessageBase)Activator.CreateInstance(type);
+            received.Deserialize(reader);
+            Assert.True(reader.Position == bytes.Length, type.Name + " left bytes unread");
+            foreach (var f in fields)
+            {
+                object a = f.GetValue(sent), b = f.GetValue(received);
+                if (a is IEnumerable ea && !(a is string)) Assert.True(ea.Cast<object>().SequenceEqual(((IEnumerable)b).Cast<object>()), type.Name + "." + f.Name);
+                else Assert.True(Equals(a, b), type.Name + "." + f.Name + ": " + a + " != " + b);
+            }
+        }
+    }
+}
