@@ -77,28 +77,13 @@ public class VirtualAxon : Axon
     public override void ValidateAnchors() { }
 }
 
+/// <summary>
+/// The axon of a powerup grab (PowerupRenderer.OnPowerubGrab): it follows no spawn handle and goes
+/// back to its pool after the grab time.
+/// </summary>
 public class VirtualGrabAxon : Axon
 {
-    public InputSpawnHandle spawnHandle;
-
-    public static VirtualGrabAxon Create(InputSpawnHandle spawnHandle, Session session)
-    {
-        var axon = Pool.Pools.VirtualGrabAxonPool.Get(-1);
-        axon.spawnHandle = spawnHandle;
-        axon.SetMods(session.Mods);
-        axon.BindToFungi(spawnHandle.Origin.Fungi);
-        axon._from = axon._to = spawnHandle.Origin;
-        axon.HasFromTo = true;
-        return axon;
-    }
-
     public override bool IsVirtual => true;
-
-    void Update()
-    {
-        if (spawnHandle.HasFinishedOrAborted || spawnHandle.OriginDestroyed)
-            ReturnToPool();
-    }
 
     public override void FixedUpdate() { }
 

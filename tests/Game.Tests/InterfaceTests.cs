@@ -1,4 +1,4 @@
-// Tests of the menus, the mobile and developer interface: flow, scene slides, theme, leaderboard row, dialogs, chat limit.
+// Tests of the menus, the mobile and developer interface: flow, scene slides, theme, leaderboard row, dialogs, console, notifications, chat limit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -257,6 +257,62 @@ public class InterfaceTests : IDisposable
         Assert.Equal(UI.SimpleNetworkDialog.SimpleNetworkDialogResult.NetworkTypes.DirectClient, result.Action);
         Assert.Same(connect, result.directClientResult);
         Assert.Equal("dee", result.playerResult.PlayerName);
+    }
+
+    class DeveloperGame : NetworkGameWithUI
+    {
+        public UI.SimpleDialog[] OpenConnectingDialogs(string body, string title)
+        {
+            OpenClientCancelDialog(body, title, () => { });
+            OpenServerCancelDialog(body, title, () => { });
+            return new[] { clientDialog, serverDialog };
+        }
+    }
+
+    [Fact]
+    public void DeveloperConnectingDialogs_ShowTheTitleAsTitleAndTheBodyAsBody()
+    {
+        var dialogs = new GameObject("Game").AddComponent<DeveloperGame>().OpenConnectingDialogs("Connecting to 127.0.0.1:7777", "Direct connect");
+
+        Assert.All(dialogs, d => Assert.Equal(("Direct connect", "Connecting to 127.0.0.1:7777"), (d.TitleText, d.BodyText)));
+    }
+
+    [Fact]
+    public void ConsoleCommandList_PutsDebugOnItsOwnLine_AndNamesCommandsItAnswers()
+    {
+        var console = new Console(null);
+
+        var lines = console.Command("?", false).Split('\n');
+
+        Assert.Contains("debug - Toggle debug", lines);
+        Assert.Contains("modpresetdir? - Get preset directory", lines);
+        Assert.Equal(ModPresetManager.CustomPresetDirectory, console.Command("modpresetdir?", false));
+    }
+
+    [Fact]
+    public void LeechNotification_NamesTheLeecherByPlayerName()
+    {
+        TestScene.Client();
+        var preset = new ModPreset();
+        preset.ModOptions.LeechNotifications = true;
+        preset.DistOptions.targetEnergyPerFungi = 0;
+        preset.DistOptions.powerupsPerPlayer = 0;
+        preset.DistOptions.targetTrianglesPerFungi = 0;
+        var session = Session.Create(preset);
+        var me = FungiLocalInputController.Create("ann", Color.red, session, session.NewControllerKey);
+        session.AddController(me);
+        PlayerLoop.RunFrame(1 / 60f);
+        var mine = me.Fungi.Nodes[0];
+        var bob = Network.RemoteClientController.CreateNew("bob", Color.blue, session.NewControllerKey, session);
+        session.AddController(bob);
+        var root = bob.ExecuteSpawnFungi(mine.Position + new Vector2(5, 0), 1000, Color.blue, session.UnitManager.NewKey, session.UnitManager.NewKey).Nodes[0];
+
+        bob.RequestSpawnOptions(new SpawnHandle(root, false, session).Leech(mine));
+
+        var notifications = (System.Collections.IList)typeof(SimpleNotifications).GetField("Notifications", Any).GetValue(SimpleNotifications.Instance);
+        var message = ((SimpleNotifications.Notification)notifications[notifications.Count - 1]).Message;
+        Assert.Contains("<b>bob</b>", message);
+        Assert.Contains("is leeching from", message);
     }
 
     class RecordingConnection : NetworkConnection

@@ -1,7 +1,6 @@
 // Tests of the game model: a Session with its UnitManager, controllers and units from the prefabs (no network).
 using System;
 using System.Linq;
-using System.Reflection;
 using Network;
 using UnityEngine;
 using Xunit;
@@ -17,19 +16,8 @@ public class ModelTests : IDisposable
     public ModelTests()
     {
         // Another test class may have reset the engine, which destroys the prefabs and the pooled units.
-        if (PrefabManager.Instance == null)
-        {
-            PlayerLoop.Reset();
-            foreach (var pool in typeof(Pool.Pools).GetFields(BindingFlags.NonPublic | BindingFlags.Static)) pool.SetValue(null, null);
-            ClientPrefabs.Build(new GameObject("Prefabs").AddComponent<PrefabManager>());
-        }
+        if (PrefabManager.Instance == null || ViewportController.Instance == null) TestScene.Client();
         PlayerLoop.RethrowExceptions = true;
-        if (ViewportController.Instance == null)
-        {
-            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-            camera.AddComponent<Camera>();
-            camera.AddComponent<ViewportControllerDesktop>();
-        }
         var preset = new ModPreset();
         preset.Terrain.Nodes = Enumerable.Repeat(new Vector3(900, 900, 0), 64).ToArray();
         preset.Terrain.CurrentRadius = 50;

@@ -29,16 +29,6 @@ public class NetworkTests
         Assert.True(condition(), "timed out");
     }
 
-    /// <summary>The objects a scene holds for a client session: main camera with its viewport controller, and the prefabs.</summary>
-    static void ClientScene()
-    {
-        PlayerLoop.Reset();
-        var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-        camera.AddComponent<Camera>().orthographic = true;
-        camera.AddComponent<ViewportControllerDesktop>();
-        ClientPrefabs.Build(new GameObject("PrefabManager").AddComponent<PrefabManager>());
-    }
-
     static NetworkClientSession Connect(StandInServer.GameServer server)
     {
         NetworkClientSession.NetworkClientSessionConnectResult result = null;
@@ -97,7 +87,7 @@ public class NetworkTests
     [Fact]
     public void ClientSession_ConnectsToTheStandInServerAndGetsItsOwnControllerAndFungi()
     {
-        ClientScene();
+        TestScene.Client();
         var server = new StandInServer.GameServer(0);
         try
         {
@@ -115,7 +105,7 @@ public class NetworkTests
     [Fact]
     public void RemoteController_AppliesTheActionTheServerRelays()
     {
-        ClientScene();
+        TestScene.Client();
         var server = new StandInServer.GameServer(0);
         try
         {

@@ -1,6 +1,5 @@
 // Tests of the rendering part: fog visibility and discovery, renderer grow-in and pooling, blob buckets, camera, view locks and drag input.
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -42,16 +41,7 @@ public class RenderTests : System.IDisposable
     /// a local controller whose fungi starts at the origin.</summary>
     static (WebSession session, FungiLocalInputController controller) Scene()
     {
-        PlayerLoop.Reset();
-        // The pools are static: drop those of an earlier scene, whose entities are destroyed.
-        foreach (var f in typeof(Pool.Pools).GetFields(BindingFlags.Static | BindingFlags.NonPublic)) f.SetValue(null, null);
-        var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-        camera.AddComponent<Camera>().orthographic = true;
-        camera.AddComponent<ViewportControllerDesktop>();
-
-        var prefabs = new GameObject("PrefabManager").AddComponent<PrefabManager>();
-        ClientPrefabs.Build(prefabs);
-
+        TestScene.Client();
         var session = WebSession.Make();
         var controller = FungiLocalInputController.Create("me", Color.red, session, session.NewControllerKey);
         controller.ExecuteSpawnFungi(Vector2.zero, session.Mods.SpawnEnergy, Color.red, session.UnitManager.NewKey, session.UnitManager.NewKey);
