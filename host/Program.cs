@@ -1,8 +1,8 @@
 // The host's part of the web flavour: runs the engine stand-in's player loop (a frame every 1/60 s),
 // calls the start and plays the page. Each line on standard input is a SendMessage to the WebClient
-// object ("StartGame {json}", "Chat hello", "Kill"), or input: "mouse down|move|up X Y" (screen
-// pixels), "key down|up KeyCode", or "wait SECONDS". Each ExternalCall is printed as
-// "page <- Function(arguments)".
+// object ("StartGame {json}", "Chat hello", "Kill"; an argument that is a whole number goes as a
+// number, "GotoViewLock 2"), or input: "mouse down|move|up X Y" (screen pixels), "key down|up
+// KeyCode", or "wait SECONDS". Each ExternalCall is printed as "page <- Function(arguments)".
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -32,7 +32,8 @@ while (!PlayerLoop.QuitRequested && !(lines.IsCompleted && clock.Elapsed.TotalSe
                 break;
             case "key": Input.SetKey(Enum.Parse<KeyCode>(words[2]), words[1] == "down"); break;
             default:
-                if (parts.Length > 1) webClient.SendMessage(parts[0], parts[1]);
+                if (parts.Length > 1 && int.TryParse(parts[1], out var number)) webClient.SendMessage(parts[0], number);
+                else if (parts.Length > 1) webClient.SendMessage(parts[0], parts[1]);
                 else webClient.SendMessage(parts[0]);
                 break;
         }

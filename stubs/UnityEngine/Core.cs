@@ -363,6 +363,7 @@ public static class PlayerLoop {
 			var ps = m.GetParameters();
 			result = m.Invoke(mb, ps.Length == 1 ? new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) } : null);
 		} catch (TargetInvocationException e) { Report(e.InnerException); }
+		catch (ArgumentException e) { Report(e); }
 		if (result is IEnumerator routine && !mb.destroyed) mb.StartCoroutine(routine);
 	}
 	internal static void Report(Exception e) {
