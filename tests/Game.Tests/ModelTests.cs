@@ -18,16 +18,11 @@ public class ModelTests : IDisposable
         // Another test class may have reset the engine, which destroys the prefabs and the pooled units.
         if (PrefabManager.Instance == null || ViewportController.Instance == null) TestScene.Client();
         PlayerLoop.RethrowExceptions = true;
-        var preset = new ModPreset();
-        preset.Terrain.Nodes = Enumerable.Repeat(new Vector3(900, 900, 0), 64).ToArray();
-        preset.Terrain.CurrentRadius = 50;
-        preset.Terrain.MaxRadius = 64;
+        var preset = TestScene.OpenPreset();
         preset.ModOptions.Fog = false;
         preset.ModOptions.HasPowerups = false;
         preset.ModOptions.AllowDetach = true;
         preset.ModOptions.NewNodeEnergy = 300;
-        preset.DistOptions.targetEnergyPerFungi = 0;
-        preset.DistOptions.approxSpawnBoost = 0;
         session = Session.Create(preset);
         units = session.UnitManager;
         controller = NewController();

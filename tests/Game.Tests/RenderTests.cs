@@ -17,8 +17,7 @@ public class RenderTests : System.IDisposable
         {
             var session = new GameObject("Session").AddComponent<WebSession>();
             // No food or powerups are handed out, so only the test's units are near the fungi.
-            var preset = new ModPreset();
-            preset.DistOptions.targetEnergyPerFungi = 0;
+            var preset = TestScene.OpenPreset();
             preset.DistOptions.powerupsPerPlayer = 0;
             preset.DistOptions.targetTrianglesPerFungi = 0;
             session.Initialize(preset);

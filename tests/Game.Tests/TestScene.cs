@@ -1,4 +1,5 @@
 // The scene setup the tests share: a reset engine with empty unit pools, and for a client the main camera and the prefabs.
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -19,5 +20,18 @@ static class TestScene
         camera.AddComponent<Camera>().orthographic = true;
         camera.AddComponent<ViewportControllerDesktop>();
         ClientPrefabs.Build(new GameObject("PrefabManager").AddComponent<PrefabManager>());
+    }
+
+    /// <summary>A preset whose terrain is open round the origin (its blobs lie far off) and that hands out no food, not even round a new fungi, so
+    /// spawns near the origin don't depend on the random terrain.</summary>
+    public static ModPreset OpenPreset()
+    {
+        var preset = new ModPreset();
+        preset.Terrain.Nodes = Enumerable.Repeat(new Vector3(900, 900, 0), 64).ToArray();
+        preset.Terrain.CurrentRadius = 50;
+        preset.Terrain.MaxRadius = 64;
+        preset.DistOptions.targetEnergyPerFungi = 0;
+        preset.DistOptions.approxSpawnBoost = 0;
+        return preset;
     }
 }
