@@ -57,6 +57,8 @@ public abstract class Fog : MonoBehaviour {
         fog.fungiController = controller;
         fog.session = session;
         fog.Init();
+        // A unit that is gone is forgotten, so the discovered units don't pile up.
+        if (session != null) session.UnitManager.OnUnitWillDestroy += unit => { if (fog != null) fog.discovered.Remove(unit.Key); };
         if (controller != null) {
             _instance = fog;
             // The player's own fog takes over from the cover shown while the session loaded.
@@ -71,7 +73,6 @@ public abstract class Fog : MonoBehaviour {
     protected FungiTerrain terrain;
     protected Material blitMaterial;
     protected MeshRenderer meshRenderer;
-    protected MeshFilter meshFilter;
     protected RenderTexture fogTexture;
     protected Color LastChangedFogColor;
 
@@ -161,7 +162,7 @@ public abstract class Fog : MonoBehaviour {
     }
 
     protected virtual void createMesh() {
-        meshFilter = Util.MeshCreator.QuadScaled(gameObject, 1, 1, 0);
+        Util.MeshCreator.QuadScaled(gameObject, 1, 1, 0);
         meshRenderer = gameObject.AddComponent<MeshRenderer>();
     }
 

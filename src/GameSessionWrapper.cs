@@ -366,6 +366,10 @@ public partial class GameSessionWrapper : MonoBehaviour
                     return false;
                 }
             }
+            else
+            {
+                consoleMessageWasSent = true;
+            }
 
             return true;
         } else

@@ -50,10 +50,8 @@ public class PowerupRenderer : UnitRenderer<Powerup, PowerupSprite> {
     }
 
     public override void OnPowerubGrab(Node grabber) {
-        var grab = Pool.Pools.VirtualGrabAxonPool.Get(-1);
         // The grab follows no spawn handle: it shows the contraction, then goes back to its pool.
-        grab.SetFrom(grabber);
-        grab.SetTo(grabber);
+        var grab = VirtualGrabAxon.Create(grabber);
         grab.GetComponent<VirtualAxonGrabRenderer>().Grab(grabber, Unit);
         grab.ReturnToPool(GrabTime);
     }

@@ -83,6 +83,14 @@ public class VirtualAxon : Axon
 /// </summary>
 public class VirtualGrabAxon : Axon
 {
+    public static VirtualGrabAxon Create(Node grabber)
+    {
+        var axon = Pool.Pools.VirtualGrabAxonPool.Get(-1);
+        axon._from = axon._to = grabber;
+        axon.HasFromTo = true;
+        return axon;
+    }
+
     public override bool IsVirtual => true;
 
     public override void FixedUpdate() { }

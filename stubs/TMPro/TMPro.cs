@@ -16,7 +16,6 @@ namespace TMPro
 		[Serializable]
 		public class SelectionEvent : UnityEvent<string> { }
 
-		public string text { get; set; } = "";
 		public SelectionEvent onSelect { get; set; } = new SelectionEvent();
 		public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
 		public Color caretColor { get; set; }

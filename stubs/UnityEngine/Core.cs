@@ -24,7 +24,8 @@ public class Object {
 	public override bool Equals(object o) => o is Object x ? this == x : o == null && destroyed;
 	public override string ToString() => name + " (" + GetType().FullName + ")";
 	internal static bool Dead(Object o) => o is null || o.destroyed;
-	public static bool operator ==(Object a, Object b) => Dead(a) || Dead(b) ? Dead(a) && Dead(b) : ReferenceEquals(a, b);
+	// As in Unity: against a real null, a destroyed object counts as null; two real references compare by identity.
+	public static bool operator ==(Object a, Object b) => a is null || b is null ? Dead(a) && Dead(b) : ReferenceEquals(a, b);
 	public static bool operator !=(Object a, Object b) => !(a == b);
 	public static implicit operator bool(Object o) => !Dead(o);
 
@@ -39,26 +40,17 @@ public class Object {
 	public static T[] FindObjectsOfType<T>() where T : Object => PlayerLoop.objects.Where(g => !g.destroyed && g.activeInHierarchy)
 		.SelectMany(g => g is T t ? new[] { t } : g.components.OfType<T>()).ToArray();
 
-	public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
-	public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
-	public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object {
-		if (original is Component comp) {
-			var g = Instantiate(comp.go, parent, worldPositionStays);
-			return (T)(Object)g.components[comp.go.components.IndexOf(comp)];
-		}
-		if (original is not GameObject src) {
-			var o = (Object)original.MemberwiseClone();
-			o.id = ++nextId; o._name = original._name + "(Clone)";
-			return (T)o;
-		}
+	// Only GameObjects (prefabs) are copied here.
+	public static GameObject Instantiate(GameObject original, Transform parent) => Instantiate(original, parent, false);
+	public static GameObject Instantiate(GameObject original, Transform parent, bool worldPositionStays) {
 		var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-		var copy = CloneTree(src, map);
+		var copy = CloneTree(original, map);
 		foreach (var pair in map.ToArray())
 			if (pair.Key is Component from && from is not Transform) CopyFields(from, pair.Value, map);
-		copy._name = src._name + "(Clone)";
+		copy._name = original._name + "(Clone)";
 		copy.transform.SetParentRaw(parent, worldPositionStays);
 		if (copy.activeInHierarchy) PlayerLoop.Walk(copy, true);
-		return (T)(Object)copy;
+		return copy;
 	}
 	static GameObject CloneTree(GameObject src, Dictionary<object, object> map) {
 		var g = new GameObject(src._name, src.transform is RectTransform) { activeSelf_ = src.activeSelf_, tag = src.tag, layer = src.layer };
@@ -121,7 +113,6 @@ public sealed class GameObject : Object {
 		PlayerLoop.objects.Add(this);
 	}
 	public Transform transform => (Transform)components[0];
-	public GameObject gameObject => this;
 	public bool activeSelf => activeSelf_;
 	public bool activeInHierarchy => activeSelf_ && !destroyed && (transform._parent is null || transform._parent.go.activeInHierarchy);
 	public void SetActive(bool value) {
@@ -130,7 +121,6 @@ public sealed class GameObject : Object {
 		activeSelf_ = value;
 		PlayerLoop.ApplyActivation(this, was);
 	}
-	public bool CompareTag(string t) => tag == t;
 
 	public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 	public Component AddComponent(Type type) {
@@ -160,10 +150,6 @@ public sealed class GameObject : Object {
 		Add(this);
 		return list.ToArray();
 	}
-	public T GetComponentInParent<T>() {
-		for (var t = transform; t is not null; t = t._parent) { var c = t.go.GetComponent<T>(); if (c != null) return c; }
-		return default;
-	}
 	// Calls the method of that name (private too) on every MonoBehaviour of this object, if it is active.
 	public void SendMessage(string methodName) => SendMessage(methodName, null);
 	public void SendMessage(string methodName, object value) {
@@ -184,22 +170,15 @@ public sealed class GameObject : Object {
 		}
 		return PlayerLoop.objects.FirstOrDefault(g => g._name == name && g.activeInHierarchy);
 	}
-	public static GameObject FindWithTag(string tag) => PlayerLoop.objects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
 }
 
 public class Component : Object {
 	internal GameObject go;
 	public GameObject gameObject => go;
 	public Transform transform => go.transform;
-	public string tag { get => go.tag; set => go.tag = value; }
-	public bool CompareTag(string t) => go.CompareTag(t);
 	public T GetComponent<T>() => go.GetComponent<T>();
-	public Component GetComponent(Type type) => go.GetComponent(type);
-	public T[] GetComponents<T>() => go.GetComponents<T>();
 	public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
 	public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-	public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-	public void SendMessage(string methodName, object value = null) => go.SendMessage(methodName, value);
 }
 
 public class Behaviour : Component {
@@ -219,20 +198,18 @@ public class MonoBehaviour : Behaviour {
 	internal void Sleep() { if (live) { live = false; PlayerLoop.Send(this, "OnDisable"); } }
 	public Coroutine StartCoroutine(IEnumerator routine) {
 		if (!go.activeInHierarchy) { Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!"); return null; }
-		var co = new Coroutine { owner = this, root = routine };
+		var co = new Coroutine { owner = this };
 		co.stack.Push(routine);
 		PlayerLoop.coroutines.Add(co);
 		PlayerLoop.Step(co);
 		return co;
 	}
 	public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.done = true; }
-	public void StopCoroutine(IEnumerator routine) { foreach (var c in PlayerLoop.coroutines) if (c.owner == this && c.root == routine) c.done = true; }
-	public void StopAllCoroutines() { foreach (var c in PlayerLoop.coroutines) if (c.owner == this) c.done = true; }
 }
 
 public class YieldInstruction { }
 public sealed class Coroutine : YieldInstruction {
-	internal MonoBehaviour owner; internal IEnumerator root; internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+	internal MonoBehaviour owner; internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 	internal object wait; internal double until; internal int frame; internal bool done;
 }
 public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
@@ -328,8 +305,8 @@ public static class PlayerLoop {
 		QuitRequested = quitSent = false;
 	}
 
-	/// <summary>Sends a message (e.g. "OnApplicationPause", true) to every live MonoBehaviour that has it.</summary>
-	public static void Broadcast(string message, object arg = null) {
+	// Sends a message (e.g. "OnApplicationQuit") to every live MonoBehaviour that has it.
+	static void Broadcast(string message, object arg = null) {
 		foreach (var mb in behaviours.ToArray()) if (!mb.destroyed && mb.awoken && Method(mb.GetType(), message) != null) Send(mb, message, arg);
 	}
 

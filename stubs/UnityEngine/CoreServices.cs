@@ -20,11 +20,8 @@ public static class Debug {
 	public static ILogger unityLogger { get; } = new Logger();
 	static void Write(string kind, object message) { if (unityLogger.logEnabled) Console.Error.WriteLine(kind + message); }
 	public static void Log(object message) => Write("", message);
-	public static void Log(object message, Object context) => Write("", message);
 	public static void LogWarning(object message) => Write("Warning: ", message);
-	public static void LogWarning(object message, Object context) => Write("Warning: ", message);
 	public static void LogError(object message) => Write("Error: ", message);
-	public static void LogError(object message, Object context) => Write("Error: ", message);
 	public static void LogException(Exception exception) => Write("Exception: ", exception);
 }
 
@@ -52,7 +49,6 @@ public static class PlayerPrefs {
 	public static void SetFloat(string key, float value) => D[key] = value;
 	public static void SetString(string key, string value) => D[key] = value;
 	public static void DeleteKey(string key) => D.Remove(key);
-	public static void DeleteAll() => D.Clear();
 	public static void Save() {
 		var data = D.ToDictionary(kv => kv.Key, kv => kv.Value switch {
 			int i => new[] { "i", i.ToString(CultureInfo.InvariantCulture) },
@@ -151,7 +147,6 @@ public static class JsonUtility {
 }
 
 public class TextAsset : Object {
-	public TextAsset(string text) { bytes = Encoding.UTF8.GetBytes(text); }
 	internal TextAsset(byte[] data) { bytes = data; }
 	public byte[] bytes { get; }
 	public string text => Encoding.UTF8.GetString(bytes);
@@ -162,7 +157,6 @@ public class TextAsset : Object {
 public static class Resources {
 	internal static readonly Dictionary<(string, Type), Object> cache = new Dictionary<(string, Type), Object>();
 	public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-	public static Object Load(string path) => Load(path, typeof(Object));
 	public static Object Load(string path, Type type) {
 		if (cache.TryGetValue((path, type), out var hit) && hit) return hit;
 		Object o = null;
@@ -175,7 +169,6 @@ public static class Resources {
 		o.name = Path.GetFileName(path);
 		return cache[(path, type)] = o;
 	}
-	public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Finish(); return op; }
 }
 
 public static class Application {
@@ -203,7 +196,7 @@ public static class Application {
 public enum KeyCode { None, Return, Escape, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
 	A, C, D, F, H, I, M, S, W, X, Z, Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
 	UpArrow, DownArrow, RightArrow, LeftArrow, RightShift, LeftShift }
-public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+public enum TouchPhase { Began, Moved, Ended = 3 }
 public struct Touch {
 	public Vector2 position { get; set; }
 	public Vector2 deltaPosition { get; set; }
@@ -255,7 +248,6 @@ public class TouchScreenKeyboard {
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute {
 	internal readonly Type[] types;
 	public RequireComponent(Type requiredComponent) { types = new[] { requiredComponent }; }
-	public RequireComponent(Type requiredComponent, Type requiredComponent2) { types = new[] { requiredComponent, requiredComponent2 }; }
 }
 public sealed class ExecuteInEditMode : Attribute { }
 public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName, int order = 0) { } }
@@ -280,9 +272,7 @@ public static class SceneManager {
 	static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> pending = new List<(string, LoadSceneMode, AsyncOperation)>();
 	/// <summary>Scene builders by scene name, filled by the start or tests.</summary>
 	public static readonly Dictionary<string, Action> Builders = new Dictionary<string, Action>();
-	public static event Action<Scene, LoadSceneMode> sceneLoaded;
 	internal static int CurrentHandle => loading != 0 ? loading : active;
-	public static Scene GetActiveScene() => new Scene(active);
 	public static Scene GetSceneByName(string name) => new Scene(names.Where(kv => kv.Value == name).Select(kv => kv.Key).DefaultIfEmpty(0).Max());
 	public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneName, mode);
 	public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) {
@@ -309,7 +299,6 @@ public static class SceneManager {
 			loading = scene.handle;
 			try { if (Builders.TryGetValue(p.name, out var build)) build(); } finally { loading = 0; }
 			p.op.Finish();
-			sceneLoaded?.Invoke(scene, p.mode);
 		}
 	}
 	internal static void Reset() {

@@ -14,7 +14,6 @@ public class Transform : Component {
 	internal virtual Vector3 LP { get => lp; set => lp = value; }
 	internal virtual void CopyFrom(Transform t) { lp = t.lp; lr = t.lr; ls = t.ls; }
 	public Vector3 localPosition { get => LP; set => LP = value; }
-	public Quaternion localRotation { get => lr; set => lr = value; }
 	public Vector3 localScale { get => ls; set => ls = value; }
 	public Vector3 position {
 		get => _parent is null ? LP : _parent.TransformPoint(LP);
@@ -115,7 +114,7 @@ public sealed class RectTransform : Transform {
 	}
 }
 
-public enum ScreenOrientation { Portrait = 1, LandscapeLeft = 3 }
+public enum ScreenOrientation { LandscapeLeft = 3 }
 public static class Screen {
 	public static int width { get; set; } = 1280;
 	public static int height { get; set; } = 720;
@@ -130,10 +129,14 @@ public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
 // Screen/world mapping: orthographic, from the camera's position, orthographicSize and the Screen size (rotation ignored).
 public class Camera : Behaviour {
 	float? _aspect;
+	// Every Camera made (AddComponent and Instantiate construct them), so main need not scan all objects; destroyed ones are dropped here.
+	static readonly List<Camera> cameras = new List<Camera>();
+	public Camera() { cameras.Add(this); }
 	public static Camera main {
 		get {
-			foreach (var g in PlayerLoop.objects)
-				if (!g.destroyed && g.tag == "MainCamera" && g.activeInHierarchy && g.GetComponent<Camera>() is Camera c && c.enabled) return c;
+			cameras.RemoveAll(c => c.destroyed);
+			foreach (var c in cameras)
+				if (c.go is not null && c.enabled && c.go.tag == "MainCamera" && c.go.activeInHierarchy) return c;
 			return null;
 		}
 	}

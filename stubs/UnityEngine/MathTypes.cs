@@ -13,7 +13,6 @@ public struct Quaternion : IEquatable<Quaternion> {
 	// Rotation about z, then x, then y (degrees).
 	public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 	public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
-	public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 	public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
 		a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
 		a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
@@ -24,8 +23,6 @@ public struct Quaternion : IEquatable<Quaternion> {
 		Vector3 t = 2f * Vector3.Cross(u, v);
 		return v + q.w * t + Vector3.Cross(u, t);
 	}
-	public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-	public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 	public bool Equals(Quaternion o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
 	public override bool Equals(object o) => o is Quaternion q && Equals(q);
 	public override int GetHashCode() => HashCode.Combine(x, y, z, w);
@@ -45,16 +42,6 @@ public struct Color : IEquatable<Color> {
 	public static Color blue => new Color(0, 0, 1, 1);
 	public static Color yellow => new Color(1, 0.92156863f, 0.015686275f, 1);
 	public static Color Lerp(Color a, Color b, float t) { t = Mathf.Clamp01(t); return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t); }
-	public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-	public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
-	public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-	public static Color operator *(Color a, float d) => new Color(a.r * d, a.g * d, a.b * d, a.a * d);
-	public static Color operator *(float d, Color a) => a * d;
-	public static Color operator /(Color a, float d) => new Color(a.r / d, a.g / d, a.b / d, a.a / d);
-	public static bool operator ==(Color a, Color b) => (Vector4)a == (Vector4)b;
-	public static bool operator !=(Color a, Color b) => !(a == b);
-	public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
-	public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
 	public bool Equals(Color o) => r.Equals(o.r) && g.Equals(o.g) && b.Equals(o.b) && a.Equals(o.a);
 	public override bool Equals(object o) => o is Color c && Equals(c);
 	public override int GetHashCode() => HashCode.Combine(r, g, b, a);
@@ -77,7 +64,6 @@ public struct Rect : IEquatable<Rect> {
 	public float x, y, width, height;
 	public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 	public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-	public Vector2 position => new Vector2(x, y);
 	public Vector2 size => new Vector2(width, height);
 	public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
 	public float xMin => Math.Min(x, x + width);
@@ -85,8 +71,6 @@ public struct Rect : IEquatable<Rect> {
 	public float xMax => Math.Max(x, x + width);
 	public float yMax => Math.Max(y, y + height);
 	public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-	public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-	public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
 	public bool Equals(Rect o) => x.Equals(o.x) && y.Equals(o.y) && width.Equals(o.width) && height.Equals(o.height);
 	public override bool Equals(object o) => o is Rect r && Equals(r);
 	public override int GetHashCode() => HashCode.Combine(x, y, width, height);

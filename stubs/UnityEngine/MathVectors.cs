@@ -6,14 +6,8 @@ public struct Vector2 : IEquatable<Vector2> {
 	public const float kEpsilon = 1e-5f;
 	public float x, y;
 	public Vector2(float x, float y) { this.x = x; this.y = y; }
-	public float this[int i] {
-		get => i == 0 ? x : i == 1 ? y : throw new IndexOutOfRangeException("Invalid Vector2 index!");
-		set { if (i == 0) x = value; else if (i == 1) y = value; else throw new IndexOutOfRangeException("Invalid Vector2 index!"); }
-	}
-	public void Set(float newX, float newY) { x = newX; y = newY; }
 	public float sqrMagnitude => x * x + y * y;
 	public float SqrMagnitude() => x * x + y * y;
-	public static float SqrMagnitude(Vector2 a) => a.x * a.x + a.y * a.y;
 	public float magnitude => (float)Math.Sqrt(x * x + y * y);
 	public Vector2 normalized { get { var v = this; v.Normalize(); return v; } }
 	public void Normalize() { float m = magnitude; this = m > kEpsilon ? this / m : zero; }
@@ -71,11 +65,6 @@ public struct Vector3 : IEquatable<Vector3> {
 	public const float kEpsilon = 1e-5f;
 	public float x, y, z;
 	public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-	public float this[int i] {
-		get => i == 0 ? x : i == 1 ? y : i == 2 ? z : throw new IndexOutOfRangeException("Invalid Vector3 index!");
-		set { if (i == 0) x = value; else if (i == 1) y = value; else if (i == 2) z = value; else throw new IndexOutOfRangeException("Invalid Vector3 index!"); }
-	}
-	public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
 	public float sqrMagnitude => x * x + y * y + z * z;
 	public float magnitude => (float)Math.Sqrt(sqrMagnitude);
 	public Vector3 normalized { get { var v = this; v.Normalize(); return v; } }
@@ -85,20 +74,15 @@ public struct Vector3 : IEquatable<Vector3> {
 	public static Vector3 up => new Vector3(0, 1, 0);
 	public static Vector3 right => new Vector3(1, 0, 0);
 	public static Vector3 forward => new Vector3(0, 0, 1);
-	public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-	public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 	public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 	public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 	public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
 	public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 	public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 	public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-	public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
 	public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
 	public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
 	public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-	public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < kEpsilon * kEpsilon;
-	public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 	public bool Equals(Vector3 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z);
 	public override bool Equals(object o) => o is Vector3 v && Equals(v);
 	public override int GetHashCode() => HashCode.Combine(x, y, z);
@@ -106,24 +90,11 @@ public struct Vector3 : IEquatable<Vector3> {
 }
 
 public struct Vector4 : IEquatable<Vector4> {
-	public const float kEpsilon = 1e-5f;
 	public float x, y, z, w;
 	public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 	public Vector4(float x, float y, float z) : this(x, y, z, 0f) { }
-	public Vector4(float x, float y) : this(x, y, 0f, 0f) { }
-	public float sqrMagnitude => x * x + y * y + z * z + w * w;
-	public float magnitude => (float)Math.Sqrt(sqrMagnitude);
-	public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
-	public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-	public static Vector4 operator *(Vector4 a, float d) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-	public static Vector4 operator *(float d, Vector4 a) => a * d;
-	public static Vector4 operator /(Vector4 a, float d) => new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
-	public static bool operator ==(Vector4 a, Vector4 b) => (a - b).sqrMagnitude < kEpsilon * kEpsilon;
-	public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
 	public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
-	public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
 	public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0f, 0f);
-	public static implicit operator Vector2(Vector4 v) => new Vector2(v.x, v.y);
 	public bool Equals(Vector4 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
 	public override bool Equals(object o) => o is Vector4 v && Equals(v);
 	public override int GetHashCode() => HashCode.Combine(x, y, z, w);
@@ -133,13 +104,8 @@ public struct Vector4 : IEquatable<Vector4> {
 public struct Vector2Int : IEquatable<Vector2Int> {
 	public int x, y;
 	public Vector2Int(int x, int y) { this.x = x; this.y = y; }
-	public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
-	public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new Vector2Int(a.x - b.x, a.y - b.y);
-	public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
-	public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
-	public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
-	public bool Equals(Vector2Int o) => this == o;
-	public override bool Equals(object o) => o is Vector2Int v && this == v;
+	public bool Equals(Vector2Int o) => x == o.x && y == o.y;
+	public override bool Equals(object o) => o is Vector2Int v && Equals(v);
 	public override int GetHashCode() => HashCode.Combine(x, y);
 	public override string ToString() => "(" + x + ", " + y + ")";
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace UnityEngine {
 public enum TextureFormat { Alpha8 = 1, RGBA32 = 4 }
 public enum RenderTextureFormat { ARGBHalf = 2, Default = 7 }
-public enum FilterMode { Point, Bilinear, Trilinear }
+public enum FilterMode { Point, Bilinear }
 public enum TextureWrapMode { Repeat, Clamp }
 public enum SpriteMeshType { FullRect, Tight }
 
@@ -36,7 +36,6 @@ public class Material : Object {
 	public void SetColor(string name, Color v) => Set(name, v);
 	public Color GetColor(string name) => Get<Color>(name);
 	public void SetVector(string name, Vector4 v) => Set(name, v);
-	public Vector4 GetVector(string name) => Get<Vector4>(name);
 	public void SetVectorArray(string name, Vector4[] v) => Set(name, v.Clone());
 	public void SetTexture(string name, Texture v) => Set(name, v);
 	public void SetTexture(int id, Texture v) => props[id] = v;
@@ -50,24 +49,15 @@ public class Texture : Object {
 	public TextureWrapMode wrapMode { get; set; }
 }
 
-// Pixels are kept as given: raw bytes from LoadRawTextureData, or colours from SetPixels.
+// Pixels are not kept: nothing reads them back.
 public class Texture2D : Texture {
-	Color[] pixels; byte[] raw;
 	public TextureFormat format { get; }
 	public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 	public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear = false) {
 		this.width = width; this.height = height; format = textureFormat;
 	}
-	public void LoadRawTextureData(byte[] data) { raw = (byte[])data.Clone(); pixels = null; }
-	public void SetPixels(Color[] colors) { pixels = (Color[])colors.Clone(); raw = null; }
-	public Color GetPixel(int x, int y) {
-		if (wrapMode == TextureWrapMode.Clamp) { x = Mathf.Clamp(x, 0, width - 1); y = Mathf.Clamp(y, 0, height - 1); }
-		else { x = (x % width + width) % width; y = (y % height + height) % height; }
-		int i = y * width + x, n = format == TextureFormat.Alpha8 ? 1 : 4, b = i * n;
-		if (pixels != null) return pixels[i];
-		if (raw == null || b + n > raw.Length) return default;
-		return n == 1 ? new Color32(255, 255, 255, raw[b]) : new Color32(raw[b], raw[b + 1], raw[b + 2], raw[b + 3]);
-	}
+	public void LoadRawTextureData(byte[] data) { }
+	public void SetPixels(Color[] colors) { }
 	public void Apply() { }
 }
 

@@ -3,7 +3,6 @@ namespace UnityEngine {
 public class Renderer : Component {
 	Material _material;
 	public bool enabled { get; set; } = true;
-	public Material sharedMaterial { get => _material; set => _material = value; }
 	// As in Unity, reading material gives this renderer its own copy the first time.
 	public Material material {
 		get {

@@ -12,17 +12,9 @@ namespace UnityEngine.Networking
 
         public NetworkWriter() { w = new BinaryWriter(stream, Encoding.UTF8); }
 
-        public int Position => (int)stream.Position;
         public byte[] ToArray() { w.Flush(); return stream.ToArray(); }
 
-        public void Write(byte value) => w.Write(value);
-        public void Write(short value) => w.Write(value);
-        public void Write(ushort value) => w.Write(value);
-        public void Write(int value) => w.Write(value);
-        public void Write(uint value) => w.Write(value);
-        public void Write(long value) => w.Write(value);
         public void Write(float value) => w.Write(value);
-        public void Write(double value) => w.Write(value);
         public void Write(bool value) => w.Write(value);
         public void Write(Vector2 value) { w.Write(value.x); w.Write(value.y); }
         public void Write(Vector3 value) { w.Write(value.x); w.Write(value.y); w.Write(value.z); }
@@ -60,14 +52,8 @@ namespace UnityEngine.Networking
         public int Position => (int)r.BaseStream.Position;
         public int Length => (int)r.BaseStream.Length;
 
-        public byte ReadByte() => r.ReadByte();
         public short ReadInt16() => r.ReadInt16();
-        public ushort ReadUInt16() => r.ReadUInt16();
-        public int ReadInt32() => r.ReadInt32();
-        public uint ReadUInt32() => r.ReadUInt32();
-        public long ReadInt64() => r.ReadInt64();
         public float ReadSingle() => r.ReadSingle();
-        public double ReadDouble() => r.ReadDouble();
         public bool ReadBoolean() => r.ReadBoolean();
         public Vector2 ReadVector2() => new Vector2(r.ReadSingle(), r.ReadSingle());
         public Vector3 ReadVector3() => new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());

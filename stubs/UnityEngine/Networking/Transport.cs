@@ -101,14 +101,6 @@ namespace UnityEngine.Networking
             }
             return true;
         }
-
-        /// <summary>Runs the handler for the message; false if none is registered.</summary>
-        public bool InvokeHandler(NetworkMessage netMsg)
-        {
-            if (!m_Handlers.TryGetValue(netMsg.msgType, out var handler)) return false;
-            handler(netMsg);
-            return true;
-        }
     }
 
     /// <summary>What NetworkClient and NetworkServerSimple share: the handler table, the event queue and the pump.</summary>
@@ -149,7 +141,7 @@ namespace UnityEngine.Networking
             while (active && events.TryDequeue(out var e))
             {
                 e.conn.lastMessageTime = Time.realtimeSinceStartup;
-                if (e.msgType == MsgType.Connect && e.payload == null) { e.conn.isConnected = true; OnConnectedEvent(e.conn); }
+                if (e.msgType == MsgType.Connect && e.payload == null) { if (!e.conn.closedLocally) { e.conn.isConnected = true; OnConnectedEvent(e.conn); } }
                 else if (e.msgType == MsgType.Disconnect && e.payload == null) { OnDisconnectedEvent(e.conn, e.error); }
                 else OnDataEvent(e.conn, e.msgType, new NetworkReader(e.payload));
             }
@@ -194,22 +186,16 @@ namespace UnityEngine.Networking
         NetworkConnection m_Connection;
         public NetworkConnection connection => m_Connection;
         public string serverIp { get; private set; } = string.Empty;
-        public int serverPort { get; private set; }
         public int hostPort { get; private set; }
-        public bool isConnected => m_Connection != null && m_Connection.isConnected;
-        public ConnectionConfig config { get; private set; }
 
-        public bool Configure(ConnectionConfig config, int maxConnections)
-        {
-            this.config = config;
-            return true;
-        }
+        /// <summary>TCP needs none of the config.</summary>
+        public bool Configure(ConnectionConfig config, int maxConnections) => true;
 
         public void Connect(string serverIp, int serverPort)
         {
             this.serverIp = serverIp;
-            this.serverPort = serverPort;
             var conn = new NetworkConnection { connectionId = 1, address = serverIp, owner = this, m_Handlers = m_Handlers };
+            m_Connection?.Disconnect();
             m_Connection = conn;
             var tcp = new TcpClient { NoDelay = true };
             conn.tcp = tcp;
@@ -219,6 +205,7 @@ namespace UnityEngine.Networking
                 {
                     var se = t.Exception?.GetBaseException() as SocketException;
                     var error = se != null && se.SocketErrorCode == SocketError.HostNotFound ? NetworkError.DNSFailure : NetworkError.Timeout;
+                    tcp.Close();
                     events.Enqueue(new Event { conn = conn, msgType = MsgType.Disconnect, error = error });
                     return;
                 }
@@ -283,13 +270,6 @@ namespace UnityEngine.Networking
 
         public int listenPort { get; private set; }
         public ReadOnlyCollection<NetworkConnection> connections => m_Connections.AsReadOnly();
-        public ConnectionConfig hostConfig { get; private set; }
-
-        public bool Configure(ConnectionConfig config, int maxConnections)
-        {
-            hostConfig = config;
-            return true;
-        }
 
         /// <summary>Listens on 127.0.0.1; port 0 takes a free port (see listenPort).</summary>
         public bool Listen(int serverListenPort)

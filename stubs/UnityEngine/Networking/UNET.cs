@@ -16,7 +16,6 @@ namespace UnityEngine.Networking
         public short msgType;
         public NetworkConnection conn;
         public NetworkReader reader;
-        public int channelId;
 
         public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
         {
@@ -24,8 +23,6 @@ namespace UnityEngine.Networking
             msg.Deserialize(reader);
             return msg;
         }
-
-        public void ReadMessage<TMsg>(TMsg msg) where TMsg : MessageBase => msg.Deserialize(reader);
     }
 
     public class MsgType
@@ -36,9 +33,10 @@ namespace UnityEngine.Networking
         public const short Highest = 47;
     }
 
-    public enum NetworkError { Ok, WrongHost, WrongConnection, WrongChannel, NoResources, BadMessage, Timeout, MessageToLong, WrongOperation, VersionMismatch, CRCMismatch, DNSFailure, UsageError }
+    // Unity's numbers, for the values used here.
+    public enum NetworkError { Ok = 0, WrongConnection = 2, BadMessage = 5, Timeout = 6, DNSFailure = 11 }
 
-    public enum QosType { Unreliable, Reliable, ReliableFragmented }
+    public enum QosType { Reliable = 1, ReliableFragmented = 2 }
 
     public enum ConnectionAcksType { Acks32 = 1, Acks64 = 2, Acks96 = 3, Acks128 = 4 }
 

@@ -27,10 +27,7 @@ namespace UnityEngine.Networking
     public class DownloadHandlerBuffer : DownloadHandler { }
 
     /// <summary>Yielded by a coroutine, which resumes once the request has finished.</summary>
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
@@ -42,14 +39,10 @@ namespace UnityEngine.Networking
         public string method { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
-        public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
-        public bool isDone { get; private set; }
 
-        public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; method = "GET"; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
@@ -66,7 +59,7 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             Task.Run(async () =>
             {
                 try
@@ -82,7 +75,7 @@ namespace UnityEngine.Networking
                     if (request.Content != null && contentType != null) request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
                     using (var response = await http.SendAsync(request))
                     {
-                        responseCode = (long)response.StatusCode;
+                        long responseCode = (long)response.StatusCode;
                         var body = await response.Content.ReadAsByteArrayAsync();
                         if (downloadHandler != null) downloadHandler.data = body;
                         if (responseCode >= 400)
@@ -97,7 +90,6 @@ namespace UnityEngine.Networking
                     isNetworkError = true;
                     error = "Cannot connect to destination host (" + e.GetBaseException().Message + ")";
                 }
-                isDone = true;
                 op.progress = 1f;
                 op.isDone = true;
             });

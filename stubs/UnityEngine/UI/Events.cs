@@ -18,19 +18,13 @@ namespace UnityEngine.Events
 
 		protected void Add(Delegate call) { Listeners.Add(call); }
 
-		protected void Remove(Delegate call) { Listeners.RemoveAll(c => c.Equals(call)); }
-
 		// A snapshot, so a listener that adds or removes listeners does not disturb this call.
 		protected Delegate[] Calls() { return Listeners.ToArray(); }
-
-		public void RemoveAllListeners() { Listeners.Clear(); }
 	}
 
 	[Serializable]
 	public class UnityEvent : UnityEventBase
 	{
-		public void AddListener(UnityAction call) { Add(call); }
-		public void RemoveListener(UnityAction call) { Remove(call); }
 		public void Invoke() { foreach (var c in Calls()) ((UnityAction)c)(); }
 	}
 
@@ -38,15 +32,9 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 		public void Invoke(T0 arg0) { foreach (var c in Calls()) ((UnityAction<T0>)c)(arg0); }
 	}
 
 	[Serializable]
-	public class UnityEvent<T0, T1> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
-		public void Invoke(T0 arg0, T1 arg1) { foreach (var c in Calls()) ((UnityAction<T0, T1>)c)(arg0, arg1); }
-	}
+	public class UnityEvent<T0, T1> : UnityEventBase { }
 }

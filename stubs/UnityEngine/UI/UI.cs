@@ -1,6 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI: inert holders of the values set on them; button clicks and events call their listeners.
-using System;
-using UnityEngine.Events;
+// Stand-in for Unity's UnityEngine.UI: inert holders of the values set on them.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -35,7 +33,7 @@ namespace UnityEngine.UI
 	}
 
 	/// Pointer callbacks keep no state here; subclasses extend them.
-	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
 	{
 		public bool interactable { get; set; } = true;
 		public ColorBlock colors { get; set; }
@@ -48,16 +46,7 @@ namespace UnityEngine.UI
 
 	public class Button : Selectable, IPointerClickHandler
 	{
-		[Serializable]
-		public class ButtonClickedEvent : UnityEvent { }
-
-		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-		/// A click on an interactable button raises onClick.
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (interactable) onClick.Invoke();
-		}
+		public virtual void OnPointerClick(PointerEventData eventData) { }
 	}
 
 	public class InputField : Selectable
