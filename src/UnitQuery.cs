@@ -5,7 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// Spatial queries over the session's units, through a grid that follows the units as they
-/// register, change powerup state and return to their pool.
+/// register, move and return to their pool.
 /// </summary>
 public class UnitQuery
 {
@@ -35,8 +35,19 @@ public class UnitQuery
         return unitGrid.Contact(new Circle(pos, range));
     }
 
+    /// <summary>
+    /// A travelling powerup moves every tick without an event, so its place in the grid is brought
+    /// up to date before the queries that look for powerups.
+    /// </summary>
+    void refreshTravellingPowerups()
+    {
+        foreach (var powerup in unitManager.AllPowerups.Values)
+            if (powerup.State == Powerup.PowerupState.Travelling) unitGrid.Update(powerup.Key, powerup.GetSmallShape());
+    }
+
     public IEnumerable<BaseUnit> BaseUnitsInDoubleViewport(Func<BaseUnit, bool> predicate)
     {
+        refreshTravellingPowerups();
         return unitGrid.ContactWhich(ViewportController.Instance.DoubleRect, unit => predicate(unit));
     }
 
@@ -101,6 +112,7 @@ public class UnitQuery
 
     BaseUnit Closest(Vector2 pos, float range, Predicate<BaseUnit> predicate, out float distance)
     {
+        refreshTravellingPowerups();
         BaseUnit closest = null;
         float closestSq = range * range;
         foreach (var unit in unitGrid.ContactWhich(new Circle(pos, range), predicate))

@@ -182,7 +182,11 @@ public class ModelTests : IDisposable
         controller.RequestSpawnOptions(new SpawnHandle(root, false, session).GrabPU(powerup));
         Assert.Equal(Powerup.PowerupState.Travelling, powerup.State);
 
-        for (int i = 0; i < 25; i++) powerup.FixedUpdate();
+        for (int i = 0; i < 12; i++) powerup.FixedUpdate();
+        // The query finds the travelling powerup where it is now, not where its travel began.
+        Assert.InRange(powerup.Position.x, 2f, 4f);
+        Assert.Same(powerup, units.Query.ClosestSelectableUnit(powerup.Position, 1f));
+        for (int i = 0; i < 13; i++) powerup.FixedUpdate();
         Assert.Equal(Powerup.PowerupState.Arrived, powerup.State);
         Assert.Same(powerup, a.HoldingPowerup);
 
