@@ -1,11 +1,16 @@
 // The host's part of the web flavour: runs the engine stand-in's player loop (a frame every 1/60 s),
-// calls the start and plays the page. Each line on standard input is a SendMessage to the WebClient
-// object ("StartGame {json}", "Chat hello", "Kill"; an argument that is a whole number goes as a
-// number, "GotoViewLock 2"), or input: "mouse down|move|up X Y" (screen pixels), "key down|up
-// KeyCode", or "wait SECONDS". Each ExternalCall is printed as "page <- Function(arguments)".
+// calls the start and plays the page. Each line on standard input is a SendMessage, as the page sends
+// it, to the WebClient object ("StartGame {json}", "Chat hello", "Kill") or to a named one
+// ("GameOptionsInitializer.SetOptions {json}"); the argument goes as a number where the receiving
+// method takes one ("GotoViewLock 2"). Or input: "mouse down|move|up X Y [right|middle]" (screen
+// pixels), "mouse wheel DY" (one frame), "key down|up KeyCode", "focus off|on" (the page's focus), or
+// "wait SECONDS". Each ExternalCall is printed as "page <- Function(arguments)".
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 
@@ -26,15 +31,19 @@ while (!PlayerLoop.QuitRequested && !(lines.IsCompleted && clock.Elapsed.TotalSe
         {
             case "": break;
             case "wait": waitUntil = clock.Elapsed.TotalSeconds + double.Parse(parts[1]); break;
+            case "mouse" when words[1] == "wheel": Input.mouseScrollDelta = new Vector2(0, float.Parse(words[2], CultureInfo.InvariantCulture)); break;
             case "mouse":
                 Input.mousePosition = new Vector3(float.Parse(words[2]), float.Parse(words[3]), 0);
-                if (words[1] != "move") Input.SetMouseButton(0, words[1] == "down");
+                if (words[1] != "move") Input.SetMouseButton(words.Length < 5 ? 0 : words[4] == "right" ? 1 : 2, words[1] == "down");
                 break;
             case "key": Input.SetKey(Enum.Parse<KeyCode>(words[2]), words[1] == "down"); break;
+            case "focus": PlayerLoop.Focus(words[1] == "on"); break;
             default:
-                if (parts.Length > 1 && int.TryParse(parts[1], out var number)) webClient.SendMessage(parts[0], number);
-                else if (parts.Length > 1) webClient.SendMessage(parts[0], parts[1]);
-                else webClient.SendMessage(parts[0]);
+                var name = parts[0].Split('.');
+                var target = name.Length > 1 ? GameObject.Find(name[0]) : webClient;
+                if (target == null) UnityEngine.Debug.LogError("SendMessage: no object " + name[0]);
+                else if (parts.Length > 1) target.SendMessage(name[^1], Argument(target, name[^1], parts[1]));
+                else target.SendMessage(name[^1]);
                 break;
         }
     }
@@ -42,4 +51,13 @@ while (!PlayerLoop.QuitRequested && !(lines.IsCompleted && clock.Elapsed.TotalSe
     var sleep = frameEnd - clock.Elapsed.TotalSeconds;
     if (sleep > 0) Thread.Sleep(TimeSpan.FromSeconds(sleep));
     PlayerLoop.RunFrame(1 / 60f);
+}
+
+// The page sends a number where the receiving method takes one, and text otherwise.
+static object Argument(GameObject target, string method, string text)
+{
+    var parameter = target.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        .FirstOrDefault(m => m.Name == method && m.GetParameters().Length == 1)?.GetParameters()[0].ParameterType;
+    return parameter != null && parameter.IsPrimitive && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number)
+        ? Convert.ChangeType(number, parameter, CultureInfo.InvariantCulture) : text;
 }

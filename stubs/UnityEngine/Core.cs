@@ -305,6 +305,9 @@ public static class PlayerLoop {
 		QuitRequested = quitSent = false;
 	}
 
+	/// <summary>The page's focus: sends OnApplicationFocus(focus) to every behaviour that has it, as Unity does.</summary>
+	public static void Focus(bool focus) => Broadcast("OnApplicationFocus", focus);
+
 	// Sends a message (e.g. "OnApplicationQuit") to every live MonoBehaviour that has it.
 	static void Broadcast(string message, object arg = null) {
 		foreach (var mb in behaviours.ToArray()) if (!mb.destroyed && mb.awoken && Method(mb.GetType(), message) != null) Send(mb, message, arg);
