@@ -42,6 +42,10 @@ public class ClientConsole : Console {
 				return ChangeColor("?");
 			case "key?":
 				return Key();
+			case "serveraddress":
+				return "Server address: " + clientSession.Client.ServerAddress;
+			case "serverid":
+				return "Server ID: " + clientSession.ConnectedServerGameSessionId;
 
 			default:
 				return string.Empty;

@@ -278,6 +278,13 @@ public partial class WebClient : MonoBehaviour
 
     private void onBeginMigrate(Network.ClientMigrateInfo migrateInfo)
     {
+        // The hovered units belong to the session that the migration ends.
+        if (hoveredNode != null)
+        {
+            JSBridge.OnHoverEnd();
+        }
+        hoveredNode = null;
+        hoveredFood = null;
         JSBridge.OnMigrateStart();
     }
 

@@ -69,6 +69,11 @@ namespace Network {
             return null;
         }
 
+        public override Fungi RequestSpawnFungiZeroZero() {
+            connection.Send(SpawnFungiType, new SpawnFungiMsg { ControllerKey = Key, WorldPos = Vector2.zero, Color = ControllerColor, Energy = GameConstants.ZeroZeroHackEnergy });
+            return null;
+        }
+
         public override bool RequestKill() {
             if (Fungi == null) return false;
             return connection.Send(KillFungiType, new KillFungiMsg { ControllerKey = Key, FungiKey = Fungi.Key });

@@ -45,8 +45,7 @@ namespace UI
 		}
 
 		/// <summary>
-		/// The session argument is not stored and Init is not called, so this instance has no
-		/// player, client session or console session.
+		/// Without a player or client session: only the console answers.
 		/// </summary>
 		public static void CreateConsoleOnly(Session session) {
 			if (_instance != null) {
@@ -55,10 +54,14 @@ namespace UI
 			}
 			GameObject go = new GameObject ("SimpleChat");
 			_instance = go.AddComponent<SimpleChat> ();
+			_instance.consoleSession = session;
+			_instance.console = true;
 		}
 
 		private void Init (NetworkClientSession session, ICanSendChatMessages player) {
 			this.clientSession = session;
+			this.consoleSession = session;
+			this.console = true;
 			this.player = player;
 			// The chat is destroyed together with its session; OnDestroy unsubscribes so the
 			// session keeps no reference to a dead object.
@@ -145,9 +148,9 @@ namespace UI
 			this.lastIssuedCommandIndex = this.lastIssuedCommands.Count - 1;
 
 			if (!server) {
-				// Only client commands run here; server commands are only recorded. This uses
-				// consoleSession, which Init never sets.
 				consoleSession.Console.Command (msg, true);
+			} else if (clientSession != null) {
+				clientSession.SendAccessCommand (msg);
 			}
 		}
 	}

@@ -58,6 +58,7 @@ namespace StandInServer
                 msg.FungiKey = nextUnitKey++;
                 msg.NodeKey = nextUnitKey++;
                 p.FungiKey = msg.FungiKey;
+                if (msg.Energy == GameConstants.ZeroZeroHackEnergy) msg.Energy = mods.SpawnEnergy;
                 fungis[msg.FungiKey] = new FungiUnits { Controller = p.Key, Nodes = { msg.NodeKey } };
                 return true;
             }));

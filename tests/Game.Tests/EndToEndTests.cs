@@ -62,6 +62,8 @@ public class EndToEndTests
             RunUntilPage("OnHoverStart", c => c.Contains("\"CanBurst\":true"));
             webClient.SendMessage("OnBurstButtonClick");
             RunUntilPage("OnHoverUpdate", c => c.Contains("\"IsBursting\":true"));
+            Pointer(640, 360);
+            Assert.True(Audio.AudioManager.Instance.BurstSource.isPlaying);
             Pointer(760, 400);
             RunUntilPage("OnHoverStart");
             webClient.SendMessage("OnAnchorButtonClick");
@@ -84,7 +86,18 @@ public class EndToEndTests
             // new connection and keeps its controller.
             webClient.SendMessage("StartGame", "{\"PlayerName\":\"ann\",\"AccessKey\":\"key\"}");
             RunUntilPage("OnSpawn");
+            webClient.SendMessage("Chat", "/serverid");
+            Assert.Contains("standin-1", RunUntilPage("OnNotification", c => c.Contains("serverid")));
+            webClient.SendMessage("Chat", "/kill");
+            RunUntilPage("OnKill");
+            webClient.SendMessage("Chat", "/zerozero");
+            RunUntilPage("OnSpawn");
+            // The server gives the spawn at (0,0) the mods' spawn energy; the node hovered when the
+            // migration starts is let go with its session.
+            Pointer(640, 360);
+            Assert.Contains("\"Energy\":1000,", RunUntilPage("OnHoverStart"));
             webClient.SendMessage("Chat", "s/migrate");
+            RunUntilPage("OnHoverEnd");
             RunUntilPage("OnMigrateStart");
             RunUntilPage("OnMigrateEndSuccess");
             Assert.Single(UnityEngine.Object.FindObjectsOfType<Network.FungiNetworkClient>());

@@ -29,7 +29,7 @@ public class NetworkTests
         Assert.True(condition(), "timed out");
     }
 
-    static NetworkClientSession Connect(StandInServer.GameServer server)
+    static NetworkClientSession Connect(StandInServer.GameServer server, bool polishedUI = true, string accessKey = null)
     {
         NetworkClientSession.NetworkClientSessionConnectResult result = null;
         NetworkClientSession.CreateAndConnect(new GameSessionWrapperArguments
@@ -38,7 +38,8 @@ public class NetworkTests
             port = server.Port,
             NetworkOptions = new SerializableNetworkOptions { StateSyncMaxBytesPerMessage = 4500, DisconnectTimeout = 5000, AcksType = 128 },
             initialPreferredPlayerName = "ann",
-            UsePolishedUI = true,
+            UsePolishedUI = polishedUI,
+            AccessKey = accessKey,
             MigrateControllerKey = -1,
             RecoverControllerKey = -1
         }, r => result = r);
@@ -100,6 +101,48 @@ public class NetworkTests
             RunUntil(() => mine.Fungi != null);
         }
         finally { server.Stop(); PlayerLoop.Reset(); }
+    }
+
+    /// <summary>Types a line into the developer build's chat: Return opens the input line, Return again sends what was typed.</summary>
+    static void TypeInChat(string line)
+    {
+        var chat = UnityEngine.Object.FindObjectOfType<UI.SimpleChat>();
+        Input.SetKey(KeyCode.Return, true);
+        PlayerLoop.RunFrame(1f / 60f);
+        Input.SetKey(KeyCode.Return, false);
+        typeof(UI.SimpleChat).GetField("message", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(chat, line);
+        Input.SetKey(KeyCode.Return, true);
+        PlayerLoop.RunFrame(1f / 60f);
+        Input.SetKey(KeyCode.Return, false);
+    }
+
+    [Fact]
+    public void DeveloperChat_AnswersConsoleCommands_AndSendsServerCommandsAsAccessCommands()
+    {
+        TestScene.Client();
+        var server = new StandInServer.GameServer(0);
+        var said = new System.Collections.Generic.List<string>();
+        Action<string> listen = said.Add;
+        Console.OnConsoleMessage += listen;
+        try
+        {
+            // Offline, the local controller's chat is the console alone.
+            var local = Session.Create(TestScene.OpenPreset());
+            local.AddController(FungiLocalInputController.Create("ann", Color.red, local, local.NewControllerKey));
+            PlayerLoop.RunFrame(1f / 60f);
+            TypeInChat("/units?");
+            Assert.Contains(said, m => m.Contains("units?: ") && m.Contains("1 nodes"));
+            UnityEngine.Object.Destroy(local.gameObject);
+            PlayerLoop.RunFrame(1f / 60f);
+
+            // Online, in the developer build, "s/" goes to the server as an access command, which answers.
+            var session = Connect(server, false, "key");
+            var logged = new System.Collections.Generic.List<string>();
+            session.Client.OnLog += (m, t) => logged.Add(m);
+            TypeInChat("s/status");
+            RunUntil(() => logged.Any(m => m.Contains("Stand-in server:")));
+        }
+        finally { Console.OnConsoleMessage -= listen; server.Stop(); PlayerLoop.Reset(); }
     }
 
     [Fact]
