@@ -84,7 +84,7 @@ namespace StandInServer
             regions = new List<GetRegionsResponse.Region> { new GetRegionsResponse.Region { name = "local", offset = 0 }, new GetRegionsResponse.Region { name = "local-east", offset = 120 } }
         };
 
-        static object HallOfFame() => new HallOfFameResponse
+        internal static HallOfFameResponse HallOfFame() => new HallOfFameResponse
         {
             weekly = new List<HallOfFameEntry> { new HallOfFameEntry { name = "ann", score = 12000 }, new HallOfFameEntry { name = "bo", score = 8000 } },
             allTime = new List<HallOfFameEntry> { new HallOfFameEntry { name = "cy", score = 99000 } },

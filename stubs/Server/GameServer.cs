@@ -1,5 +1,8 @@
 // Stand-in for the game server: answers the client's handshake and relays each action back as the queued
 // message the clients apply (with fresh unit keys and the tick moving on); it does not simulate the game.
+// It only adds what the clients wait for the server to send: a food drained by leeching is destroyed, a
+// detached link is destroyed, a grabbed powerup is held and a used one travels and engages; access
+// commands migrate, drop (the connection, keeping the player for recovery) and hof.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -19,7 +22,8 @@ namespace StandInServer
         class Handshake { public CompatibilityMessage Comp; public bool Synced; }
 
         readonly NetworkServerSimple2 server = new NetworkServerSimple2();
-        readonly ModOptionsMsg mods = new ModOptionsMsg();
+        readonly ModOptionsMsg mods;
+        readonly float radius;
         readonly Stopwatch clock = Stopwatch.StartNew();
         readonly System.Random random = new System.Random();
         /// <summary>The queued messages a joining client replays; those of a dead fungi or a gone player are dropped.</summary>
@@ -27,13 +31,26 @@ namespace StandInServer
         readonly Dictionary<int, Handshake> handshakes = new Dictionary<int, Handshake>();
         readonly Dictionary<int, Player> players = new Dictionary<int, Player>();
         readonly Dictionary<int, FungiUnits> fungis = new Dictionary<int, FungiUnits>();
-        int order, nextUnitKey = 1, nextControllerKey = 1, migrations;
+        readonly Dictionary<int, int> foods = new Dictionary<int, int>();
+        readonly Dictionary<int, Vector2> positions = new Dictionary<int, Vector2>();
+        /// <summary>The relayed leeches of a food (food key, fungi key), the powerup state changes due at a later tick.</summary>
+        readonly List<(int food, int fungi)> leeches = new List<(int, int)>();
+        readonly List<(int tick, PowerupStateChangeMsg msg, int fungi)> later = new List<(int, PowerupStateChangeMsg, int)>();
+        int order, nextUnitKey = 1, nextControllerKey = 1, migrations, stepped;
 
         public int Port => server.listenPort;
         public int Tick => (int)(clock.Elapsed.TotalSeconds / mods.UpdateTime);
 
-        public GameServer(int port)
+        class Ticker : MonoBehaviour { public Action Step; void Update() => Step(); }
+
+        /// <summary>A preset (ModPreset) gives the clients its mods and, when its terrain's CurrentRadius is set, the disc's radius.</summary>
+        public GameServer(int port, ModPreset preset = null)
         {
+            mods = preset?.ModOptions ?? new ModOptionsMsg();
+            radius = preset?.Terrain.CurrentRadius > 0 ? preset.Terrain.CurrentRadius : 60f;
+            var ticker = new GameObject("Stand-in server").AddComponent<Ticker>();
+            ticker.Step = Step;
+            UnityEngine.Object.DontDestroyOnLoad(ticker.gameObject);
             if (!server.Listen(port)) throw new IOException("Cannot listen on 127.0.0.1:" + port);
             server.RegisterHandler(MsgType.Disconnect, OnDisconnect);
             server.RegisterHandler(CompatibilityType, m => {
@@ -58,6 +75,7 @@ namespace StandInServer
                 msg.FungiKey = nextUnitKey++;
                 msg.NodeKey = nextUnitKey++;
                 p.FungiKey = msg.FungiKey;
+                positions[msg.NodeKey] = msg.WorldPos;
                 fungis[msg.FungiKey] = new FungiUnits { Controller = p.Key, Nodes = { msg.NodeKey } };
                 return true;
             }));
@@ -68,15 +86,20 @@ namespace StandInServer
                 var type = (SpawnOptions.SpawnTypes)msg.SpawnType;
                 if (type == SpawnOptions.SpawnTypes.New || type == SpawnOptions.SpawnTypes.Leech) units.Nodes.Add(msg.NewNodeKey);
                 if (type != SpawnOptions.SpawnTypes.GrabPU) units.Axons.Add(msg.NewAxonKey);
+                positions[msg.NewNodeKey] = msg.WorldPos;
+                if (type == SpawnOptions.SpawnTypes.Leech && foods.ContainsKey(msg.TargetKey)) leeches.Add((msg.TargetKey, msg.FungiKey));
                 return true;
-            }));
+            }, OnSpawned));
             server.RegisterHandler(KillFungiType, m => Relay<KillFungiMsg>(m, (p, msg) => {
                 if (p.FungiKey < 0) return false;
                 msg.FungiKey = p.FungiKey;
                 return true;
             }, (p, msg) => DestroyFungiUnits(p)));
             server.RegisterHandler(InvertAxonType, m => Relay<InvertAxonMsg>(m));
-            server.RegisterHandler(DetachAxonType, m => Relay<DetachAxonMsg>(m));
+            server.RegisterHandler(DetachAxonType, m => Relay<DetachAxonMsg>(m, null, (p, msg) => {
+                if (fungis.TryGetValue(p.FungiKey, out var units) && units.Axons.Remove(msg.AxonKey))
+                    Queue(BaseUnitDestroyType, new BaseUnitDestroyMsg { Key = msg.AxonKey }, p.FungiKey, p.Key);
+            }));
             server.RegisterHandler(UpgradeNodeRangeType, m => Relay<UpgradeNodeRangeMsg>(m));
             server.RegisterHandler(BurstType, m => Relay<BurstMsg>(m));
             server.RegisterHandler(AnchorType, m => Relay<AnchorMsg>(m));
@@ -87,28 +110,68 @@ namespace StandInServer
 
             // Some food and powerups at start.
             for (int i = 0; i < 40; i++)
-                Queue(SpawnFoodType, new SpawnFoodMsg { WorldPos = RandomPosition(), Energy = random.Next(30, 400), Key = nextUnitKey++ });
+            {
+                foods[nextUnitKey] = random.Next(30, 400);
+                Queue(SpawnFoodType, new SpawnFoodMsg { WorldPos = RandomPosition(), Energy = foods[nextUnitKey], Key = nextUnitKey++ });
+            }
             foreach (var type in new[] { Powerups.PowerupTypes.Haste, Powerups.PowerupTypes.Long, Powerups.PowerupTypes.Cut, Powerups.PowerupTypes.AutoLeech })
                 Queue(SpawnPowerupType, new SpawnPowerupMsg { WorldPos = RandomPosition(), PowerupType = (int)type, Key = nextUnitKey++ });
         }
 
-        /// <summary>Runs the queued connects and messages (the player loop also does it when it runs).</summary>
-        public void Update() => server.Update();
+        /// <summary>Runs the queued connects and messages and the ticks gone by (the player loop also does it when it runs).</summary>
+        public void Update()
+        {
+            server.Update();
+            Step();
+        }
 
         public void Stop() => server.Stop();
 
-        static TerrainOptionsMsg Terrain()
+        /// <summary>Each tick takes LeechRate from a food for each node leeching it and destroys an emptied food; then sends the powerup state changes due.</summary>
+        void Step()
+        {
+            for (; stepped < Tick; stepped++)
+                foreach (var (food, fungi) in leeches.ToArray())
+                    if (!fungis.ContainsKey(fungi) || !foods.ContainsKey(food)) leeches.Remove((food, fungi));
+                    else if ((foods[food] -= mods.LeechRate) <= 0)
+                    {
+                        foods.Remove(food);
+                        Queue(BaseUnitDestroyType, new BaseUnitDestroyMsg { Key = food });
+                    }
+            foreach (var due in later.FindAll(e => e.tick <= Tick))
+            {
+                later.Remove(due);
+                Queue(PowerupStateChangeType, due.msg, due.fungi);
+            }
+        }
+
+        /// <summary>A grabbed powerup is held by the grabbing node; a used one travels along the new axon and engages where the client engages it.</summary>
+        void OnSpawned(Player p, SpawnOptionsMsg msg)
+        {
+            var type = (SpawnOptions.SpawnTypes)msg.SpawnType;
+            if (type == SpawnOptions.SpawnTypes.GrabPU)
+                Queue(PowerupStateChangeType, new PowerupStateChangeMsg { Key = msg.TargetKey, NodeKey = msg.OriginKey, AxonKey = -1, State = (int)Powerup.PowerupState.Arrived }, p.FungiKey);
+            if (type == SpawnOptions.SpawnTypes.GrabPU || msg.EngagedPowerupKey <= 0) return;
+            Queue(PowerupStateChangeType, new PowerupStateChangeMsg { Key = msg.EngagedPowerupKey, NodeKey = -1, AxonKey = msg.NewAxonKey, State = (int)Powerup.PowerupState.Travelling }, p.FungiKey);
+            int travel = Mathf.FloorToInt(Mathf.Max(1, Vector2.Distance(positions[msg.OriginKey], msg.WorldPos))) * mods.TravelUnitsPerUnit;
+            later.Add((Tick + (travel + mods.PowerupTravelSpeed - 1) / mods.PowerupTravelSpeed, new PowerupStateChangeMsg
+            {
+                Key = msg.EngagedPowerupKey, NodeKey = type == SpawnOptions.SpawnTypes.Merge ? msg.TargetKey : msg.NewNodeKey, AxonKey = -1, State = (int)Powerup.PowerupState.Engaged, Position = msg.WorldPos
+            }, p.FungiKey));
+        }
+
+        TerrainOptionsMsg Terrain()
         {
             // A plain disc: every terrain node far outside with a tiny weight.
             var nodes = new Vector3[TerrainData.TerrainSteps];
             for (int i = 0; i < nodes.Length; i++) nodes[i] = new Vector3(5000f + i, 5000f, 0.001f);
-            return new TerrainOptionsMsg { Nodes = nodes, LowerTreshold = TerrainData.DefaultSymTreshold, CurrentRadius = 60f, MaxRadius = 200f, AreaPerPlayer = 3000f };
+            return new TerrainOptionsMsg { Nodes = nodes, LowerTreshold = TerrainData.DefaultSymTreshold, CurrentRadius = radius, MaxRadius = 200f, AreaPerPlayer = 3000f };
         }
 
         Vector2 RandomPosition()
         {
-            double angle = random.NextDouble() * Math.PI * 2, radius = Math.Sqrt(random.NextDouble()) * 50;
-            return new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
+            double angle = random.NextDouble() * Math.PI * 2, distance = Math.Sqrt(random.NextDouble()) * radius * 5 / 6;
+            return new Vector2((float)(Math.Cos(angle) * distance), (float)(Math.Sin(angle) * distance));
         }
 
         NetworkConnection Conn(int connectionId)
@@ -214,7 +277,21 @@ namespace StandInServer
                 m.conn.Send(WillMigrateMessageType, new WillMigrateMessage { MigrateId = "migrate-" + (++migrations), QueueName = "default" });
                 answer = "Migrating to this server again";
             }
-            else answer = "Stand-in server: " + players.Count + " players, tick " + Tick + ". Commands: migrate";
+            else if (command == "drop" && PlayerOf(m.conn, out p))
+            {
+                // As a lost connection: the player stays, as for a migration, until its recovery claims it.
+                p.Migrating = true;
+                m.conn.Disconnect();
+                return;
+            }
+            else if (command == "hof" && PlayerOf(m.conn, out p))
+            {
+                var hof = BackEnd.HallOfFame();
+                m.conn.Send(EligableForHallOfFameType, new EligableForHallOfFameMessage { Name = p.Name, ControllerColor = p.Color });
+                m.conn.Send(EnteredHallOfFameType, new EnteredHallOfFameMessage { Rank = hof.weekly.Count + 1, HofDataJSON = JsonUtility.ToJson(hof) });
+                answer = "Entered the weekly hall of fame";
+            }
+            else answer = "Stand-in server: " + players.Count + " players, tick " + Tick + ". Commands: migrate, drop, hof";
             m.conn.Send(JSONDataType, new JSONData { Data = answer });
         }
 

@@ -6,12 +6,13 @@ namespace StandInServer
 {
     public static class Program
     {
-        /// <summary>Arguments: [httpPort] [gamePort] (0 or missing: a free port). Point the client at it with GAME_API_URL=http://127.0.0.1:httpPort.</summary>
+        /// <summary>Arguments: [httpPort] [gamePort] [preset.json] (port 0 or missing: a free port; the preset as ModPresetManager saves it).
+        /// Point the client at it with GAME_API_URL=http://127.0.0.1:httpPort.</summary>
         public static void Main(string[] args)
         {
             int httpPort = args.Length > 0 ? int.Parse(args[0]) : 0;
             int gamePort = args.Length > 1 ? int.Parse(args[1]) : 0;
-            var game = new GameServer(gamePort);
+            var game = new GameServer(gamePort, args.Length > 2 ? ModPreset.OpenCustomFile(args[2]) : null);
             var backEnd = new BackEnd(httpPort, game.Port);
             System.Console.WriteLine("back end http://127.0.0.1:" + backEnd.Port);
             System.Console.WriteLine("game server 127.0.0.1:" + game.Port);

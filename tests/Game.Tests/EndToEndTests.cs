@@ -88,6 +88,24 @@ public class EndToEndTests
             RunUntilPage("OnMigrateStart");
             RunUntilPage("OnMigrateEndSuccess");
             Assert.Single(UnityEngine.Object.FindObjectsOfType<Network.FungiNetworkClient>());
+
+            // "s/drop" has the server close the connection: the client recovers as the same controller with the same units.
+            webClient.SendMessage("Chat", "/key?");
+            var key = RunUntilPage("OnNotification", c => c.Contains("key?"));
+            webClient.SendMessage("Chat", "/units?");
+            var units = RunUntilPage("OnNotification", c => c.Contains("units?"));
+            webClient.SendMessage("Chat", "s/drop");
+            RunUntilPage("OnMigrateStart");
+            RunUntilPage("OnMigrateEndSuccess");
+            webClient.SendMessage("Chat", "/key?");
+            Assert.Equal(key, RunUntilPage("OnNotification", c => c.Contains("key?")));
+            webClient.SendMessage("Chat", "/units?");
+            Assert.Equal(units, RunUntilPage("OnNotification", c => c.Contains("units?")));
+
+            // "s/hof" has the server send the hall of fame's two messages.
+            webClient.SendMessage("Chat", "s/hof");
+            RunUntilPage("OnNotification", c => c.Contains("Welcome to the weekly hall of fame"));
+            Assert.Contains("\"Rank\":3", RunUntilPage("OnEnterHof"));
         }
         finally
         {

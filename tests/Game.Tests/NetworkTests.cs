@@ -135,6 +135,47 @@ public class NetworkTests
         }
         finally { server.Stop(); PlayerLoop.Reset(); }
     }
+    [Fact]
+    public void StandInServer_InTheSmallArena_EmptiesLeechedFood_MovesPowerups_Detaches()
+    {
+        TestScene.Client();
+        var server = new StandInServer.GameServer(0, ModPreset.OpenCustomFile(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Server/SmallArena.json")));
+        try
+        {
+            var session = Connect(server);
+            var mine = (RemoteClientPlayerController)session.Controllers[session.MyControllerKey];
+            RunUntil(() => mine.Fungi != null);
+            Assert.True(session.Mods.AllowDetach);
+            var units = session.UnitManager;
+            var root = mine.Fungi.Nodes[0];
+            SpawnOptions Options(SpawnOptions.SpawnTypes type, EnergyUnit target, Vector2 at, int powerup = -1) => new SpawnOptions
+            {
+                FungiKey = mine.Fungi.Key, SpawnType = type, OriginKey = root.Key, OriginPureEnergy = root._pureEnergy, TotalPureEnergy = 50,
+                NewPureNodeEnergy = 25, TargetKey = target?.Key ?? 0, TargetUnitPureEnergy = target?.Energy ?? 0, WorldPos = at, EngagedPowerupKey = powerup
+            };
+
+            // The server empties a leeched food and destroys it; the node leeching it stops leeching.
+            var food = units.AllFood.Values.OrderBy(f => f.Energy).First();
+            mine.RequestSpawnOptions(Options(SpawnOptions.SpawnTypes.Leech, food, food.Position));
+            RunUntil(() => mine.Fungi.Nodes.Count == 2 && !units.AllFood.ContainsKey(food.Key));
+            Assert.False(mine.Fungi.Nodes[1].IsLeeching);
+
+            // A grabbed powerup is held; used in a spawn, it travels along the new axon and engages on the new node.
+            var powerup = units.AllPowerups.Values.First();
+            mine.RequestSpawnOptions(Options(SpawnOptions.SpawnTypes.GrabPU, powerup, powerup.Position));
+            RunUntil(() => root.HoldingPowerup == powerup);
+            mine.RequestSpawnOptions(Options(SpawnOptions.SpawnTypes.New, null, root.Position + new Vector2(0, 3), powerup.Key));
+            RunUntil(() => powerup.State == Powerup.PowerupState.Travelling && powerup.CurrentAxon.To == mine.Fungi.Nodes[2]);
+            RunUntil(() => powerup.State == Powerup.PowerupState.Engaged && powerup.CurrentNode == mine.Fungi.Nodes[2]);
+
+            // A detached axon is destroyed.
+            var axon = powerup.CurrentNode.Axons[0];
+            Assert.True(mine.RequestDetachAxon(axon));
+            RunUntil(() => !units.AllAxons.ContainsKey(axon.Key));
+        }
+        finally { server.Stop(); PlayerLoop.Reset(); }
+    }
+
     static object SampleValue(Type t, System.Random rnd)
     {
         if (t == typeof(int)) return rnd.Next(int.MinValue, int.MaxValue);
