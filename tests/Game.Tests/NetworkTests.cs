@@ -163,7 +163,7 @@ public class NetworkTests
             // A grabbed powerup is held; used in a spawn, it travels along the new axon and engages on the new node.
             var powerup = units.AllPowerups.Values.First();
             mine.RequestSpawnOptions(Options(SpawnOptions.SpawnTypes.GrabPU, powerup, powerup.Position));
-            RunUntil(() => root.HoldingPowerup == powerup);
+            RunUntil(() => root.HoldingPowerup == powerup && root.HoldingPowerupType == powerup.PowerupType);
             mine.RequestSpawnOptions(Options(SpawnOptions.SpawnTypes.New, null, root.Position + new Vector2(0, 3), powerup.Key));
             RunUntil(() => powerup.State == Powerup.PowerupState.Travelling && powerup.CurrentAxon.To == mine.Fungi.Nodes[2]);
             RunUntil(() => powerup.State == Powerup.PowerupState.Engaged && powerup.CurrentNode == mine.Fungi.Nodes[2]);
