@@ -10,7 +10,6 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using UnityEngine;
 
@@ -56,8 +55,7 @@ while (!PlayerLoop.QuitRequested && !(lines.IsCompleted && clock.Elapsed.TotalSe
 // The page sends a number where the receiving method takes one, and text otherwise.
 static object Argument(GameObject target, string method, string text)
 {
-    var parameter = target.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-        .FirstOrDefault(m => m.Name == method && m.GetParameters().Length == 1)?.GetParameters()[0].ParameterType;
+    var parameter = target.GetComponents<MonoBehaviour>().Select(c => PlayerLoop.Method(c.GetType(), method)).FirstOrDefault(m => m != null)?.GetParameters().FirstOrDefault()?.ParameterType;
     return parameter != null && parameter.IsPrimitive && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number)
         ? Convert.ChangeType(number, parameter, CultureInfo.InvariantCulture) : text;
 }

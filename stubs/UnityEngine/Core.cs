@@ -328,7 +328,8 @@ public static class PlayerLoop {
 		}
 	}
 
-	internal static MethodInfo Method(Type type, string name) {
+	/// <summary>The message method that SendMessage and the player loop call on a behaviour of this type (private and inherited ones too), or null.</summary>
+	public static MethodInfo Method(Type type, string name) {
 		if (methods.TryGetValue((type, name), out var m)) return m;
 		for (var t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 			m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
