@@ -107,7 +107,7 @@ public partial class Magnifier : MonoBehaviour {
     if (currentSpawnHandle != null) {
       yield break;
     }
-    yield return new WaitUntil(() => !handle.TooCloseToOrigin);
+    yield return new WaitUntil(() => !handle.TooCloseToOrigin || handle.HasFinishedOrAborted);
     if (!handle.HasFinishedOrAborted) {
       currentSpawnHandle = handle;
       magCam.Activate(); magMesh.Activate(); IsVisible = true;

@@ -37,6 +37,9 @@ public partial class MobileLeaderboard : MonoBehaviour {
   }
 
   private void Init(Session session, FungiLocalInputController localPlayer, int bestRank = -1) {
+    // Leaves the session of an earlier Init, so a session holds one handler at most.
+    if (this.session != null)
+      this.session.WillDestroy -= onSessionWillDestroy;
     this.session = session;
     this.localPlayer = localPlayer;
     sessionIsDestroyed = false;
@@ -63,9 +66,11 @@ public partial class MobileLeaderboard : MonoBehaviour {
   bool sessionIsDestroyed = false;
 
   private void OnDestroy() {
-    // Clear and deactivation are skipped after destruction, since the session event can still
-    // arrive.
+    // Clear and deactivation are skipped after destruction; the session's event is left here,
+    // so it no longer reaches this object.
     isDestroyed = true;
+    if (session != null)
+      session.WillDestroy -= onSessionWillDestroy;
   }
 
   void onSessionWillDestroy(Session session) {

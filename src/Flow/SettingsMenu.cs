@@ -78,7 +78,8 @@ namespace Flow
     }
 
     /// <summary>
-    /// Regions start hidden and appear only after the fetch calls back.
+    /// Regions start hidden and appear only after the fetch calls back, unless the menu is in a
+    /// session by then.
     /// </summary>
     private void Awake()
     {
@@ -87,7 +88,8 @@ namespace Flow
       DisplayNoRegions();
       RegionRetreiver.GetAndCacheRegionsSorted((regions) =>
       {
-        DisplayRegions(regions, RegionRetreiver.GetCurrentRegionIndex());
+        if (!_inSession)
+          DisplayRegions(regions, RegionRetreiver.GetCurrentRegionIndex());
       });
 
       SoundToggle.IsOn = GameOptions.Sound;

@@ -70,10 +70,13 @@ namespace Mobile
         public override void OnPointerClick(PointerEventData eventData)
         {
             // A second click restarts the flash instead of letting two coroutines fight over the
-            // color.
-            if (colorRoutine != null)
-                StopCoroutine(colorRoutine);
-            colorRoutine = StartCoroutine(DoColor());
+            // color; a non-interactable button does not flash, as on pointer down.
+            if (interactable)
+            {
+                if (colorRoutine != null)
+                    StopCoroutine(colorRoutine);
+                colorRoutine = StartCoroutine(DoColor());
+            }
             base.OnPointerClick(eventData);
         }
         protected override void OnEnable()

@@ -140,7 +140,7 @@ namespace Mobile
 
             Texture2D tex = new Texture2D(w, h, TextureFormat.RGBA32, false, true);
             tex.filterMode = FilterMode.Bilinear;
-            byte[] bytes = new byte[w * h * 4]; // ARGB.
+            byte[] bytes = new byte[w * h * 4]; // RGBA.
 
             Vector2 topLeftV = new Vector2(cornerSize, cornerSize);
             Vector2 topRightV = new Vector2(w - 1 - cornerSize, cornerSize);
@@ -172,7 +172,7 @@ namespace Mobile
                         if (y < cornerSize)
                         {
                             // TopLeft.
-                            int dist = Mathf.FloorToInt(Vector2.Distance(new Vector2(x, y), topLeftV));
+                            int dist = Mathf.RoundToInt(Vector2.Distance(new Vector2(x, y), topLeftV));
                             // Inside the circle by more than the border thickness is fill, the
                             // last borderThickness texels are the outline, and beyond the radius
                             // is transparent.
@@ -246,11 +246,11 @@ namespace Mobile
                             }
                         }
                     }
-                    // Four bytes are written per pixel in the order alpha, red, green, blue.
-                    bytes[(h - y - 1) * w * 4 + x * 4] = col.a;
-                    bytes[(h - y - 1) * w * 4 + x * 4 + 1] = col.r;
-                    bytes[(h - y - 1) * w * 4 + x * 4 + 2] = col.g;
-                    bytes[(h - y - 1) * w * 4 + x * 4 + 3] = col.b;
+                    // Four bytes are written per pixel in RGBA32's order: red, green, blue, alpha.
+                    bytes[(h - y - 1) * w * 4 + x * 4] = col.r;
+                    bytes[(h - y - 1) * w * 4 + x * 4 + 1] = col.g;
+                    bytes[(h - y - 1) * w * 4 + x * 4 + 2] = col.b;
+                    bytes[(h - y - 1) * w * 4 + x * 4 + 3] = col.a;
                 }
             }
 

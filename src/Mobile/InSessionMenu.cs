@@ -204,6 +204,11 @@ namespace Mobile
 		}
 
 		public void Close(InSessionMenuResult result) {
+			// A menu already closing (or never opened) ignores a second close, so the callback runs
+			// once.
+			if (!IsOpen) {
+				return;
+			}
 			ViewportController.Instance.DisableInput = false;
 
 			if (fadeRoutine != null) {
@@ -215,7 +220,6 @@ namespace Mobile
 				Util.GO.Deactivate(gameObject);
 			}, 0.33f));
 			IsOpen = false;
-			// Throws if Close runs before Open has set a callback.
 			callback.Invoke(result);
 			Ads.BottomAdManager.Instance.OnIngameMenuClose();
 		}

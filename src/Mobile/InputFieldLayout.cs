@@ -27,14 +27,14 @@ namespace Mobile
 			if (ManualColor) {
 				return;
 			}
-			// Overwrites the whole ColorBlock, so fade duration and selected colour fall back to
-			// ColorBlock defaults.
+			// Overwrites the whole ColorBlock, so fade duration falls back to ColorBlock defaults.
 			InputField.colors = new ColorBlock() {
 				colorMultiplier = 1,
 				disabledColor = Theme.ButtonGrayColor,
 				normalColor = Theme.CoreColor,
 				pressedColor = Theme.CoreColor,
-				highlightedColor = Theme.CoreColor
+				highlightedColor = Theme.CoreColor,
+				selectedColor = Theme.CoreColor
 			};
 			InputField.caretColor = Theme.ButtonGrayColor;
 			InputField.selectionColor = Theme.ButtonGrayColor;
@@ -43,8 +43,11 @@ namespace Mobile
 			// children throws.
 			InputField.GetComponentsInChildren<TMP_Text>()[1].color = Theme.CoreColor;
 
-			// Runs on every SetColor call, so each enable or theme update adds another listener.
+			// Runs on every SetColor call, so each enable or theme update first removes the
+			// listeners it added before.
+			InputField.onSelect.RemoveListener(OnSelect);
 			InputField.onSelect.AddListener(OnSelect);
+			InputField.onDeselect.RemoveListener(OnDeselect);
 			InputField.onDeselect.AddListener(OnDeselect);
 		}
 

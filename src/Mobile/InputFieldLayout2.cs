@@ -43,7 +43,8 @@ namespace Mobile
 				disabledColor = Theme.ButtonGrayColor,
 				normalColor = Theme.CoreColor,
 				pressedColor = Theme.CoreColor,
-				highlightedColor = Theme.CoreColor
+				highlightedColor = Theme.CoreColor,
+				selectedColor = Theme.CoreColor
 			};
 			InputField.caretColor = Theme.ButtonGrayColor;
 			InputField.selectionColor = Theme.ButtonGrayColor;

@@ -119,10 +119,11 @@ namespace Mobile
 			}
 
 			var normPageDiff = ScrollRect.horizontalNormalizedPosition - scrollOnBeginDrag;
-			// A quarter page of scroll. With 4 pages the threshold is 0.25 * 0.25 = 0.0625.
-			if (normPageDiff > 0.25f * (1f/PageCount)) { // if dragged more than 1/4 of a single page right
+			// A quarter page of scroll; pages lie 1/(PageCount-1) apart. With 5 pages the threshold
+			// is 0.25 * 0.25 = 0.0625.
+			if (normPageDiff > 0.25f * (1f/(PageCount-1))) { // if dragged more than 1/4 of a single page right
 				CurrentPageIndex = Mathf.Clamp(CurrentPageIndex + 1, 0, PageCount - 1);
-			} else if (normPageDiff < -0.25f * (1f/PageCount)) { // if dragged more than 1/4 of a single page left
+			} else if (normPageDiff < -0.25f * (1f/(PageCount-1))) { // if dragged more than 1/4 of a single page left
 				CurrentPageIndex = Mathf.Clamp(CurrentPageIndex - 1, 0, PageCount - 1);
 			}
 		}

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -57,7 +58,7 @@ namespace Mobile
         {
 
             var cons = Instantiate(ItemPrefab, ContainerTransform).GetComponent<MobileConsoleItem>();
-            cons.Init(color, text, lifespan, AdjustBalloonWidth, OnItemKill);
+            cons.Init(color, text, lifespan, AdjustBalloonWidth, () => OnItemKill(cons));
             items.Enqueue(cons);
             if (items.Count > MaxItems)
             {
@@ -93,11 +94,11 @@ namespace Mobile
             AdjustBalloonWidth(0f);
         }
 
-        void OnItemKill()
+        void OnItemKill(MobileConsoleItem item)
         {
-            // Items leave in the order they arrive, so the callback assumes the dequeued one is
-            // the item that died.
-            items.Dequeue();
+            // A shorter-lived item can die before older ones, so the item that died leaves the
+            // queue wherever it stands.
+            items = new Queue<MobileConsoleItem>(items.Where(i => i != item));
             if (items.Count == 0)
             {
                 AdjustBalloonWidth(0f);

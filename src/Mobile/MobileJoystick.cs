@@ -45,7 +45,11 @@ public partial class MobileJoystick : MonoBehaviour,IPointerDownHandler,IPointer
 
     void OnDestroy()
     {
-        Instance = null;
+        // A duplicate destroyed in Awake leaves the first one as Instance.
+        if(Instance == this)
+        {
+            Instance = null;
+        }
     }
     public void Activate()
     {

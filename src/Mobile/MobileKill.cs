@@ -21,6 +21,7 @@ public class MobileKill : MonoBehaviour,IThemeElement
     void Start()
     {
         SetColor();
+        Theme.RegisterThemeElement(this);
         // Starts transparent so Open can fade it in from zero.
         MyCG.alpha = 0f;
     }
@@ -54,6 +55,7 @@ public class MobileKill : MonoBehaviour,IThemeElement
     void OnDestroy()
     {
         isDestroyed = true;    
+        Theme.UnRegisterThemeElement(this);
     }
     public void Hide()
     {

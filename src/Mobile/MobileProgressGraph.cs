@@ -32,6 +32,8 @@ public class MobileProgressGraph : MonoBehaviour,IThemeElement
     void OnDestroy()
     {
         Theme.UnRegisterThemeElement(this);
+        if (mesh != null)
+            Destroy(mesh);
     }
 
 
@@ -95,6 +97,9 @@ public class MobileProgressGraph : MonoBehaviour,IThemeElement
             uvs[i*4+2] = (Vector2)verts[i*4+2] / graphPixelDimensions;
             uvs[i*4+3] = (Vector2)verts[i*4+3] / graphPixelDimensions;
         }
+        // The mesh of an earlier call is released before it is replaced.
+        if (mesh != null)
+            Destroy(mesh);
         mesh = new Mesh();
         mesh.vertices = verts;
         mesh.triangles = triangles;

@@ -36,7 +36,11 @@ public partial class MobileZoomerButton : MonoBehaviour,IPointerDownHandler,IPoi
     }
     void OnDestroy()
     {
-        Instance = null;
+        // A duplicate destroyed in Awake leaves the first one as Instance.
+        if(Instance == this)
+        {
+            Instance = null;
+        }
     }
     public void Activate()
     {
@@ -165,14 +169,16 @@ public partial class MobileZoomerButton : MonoBehaviour,IPointerDownHandler,IPoi
 
     void OnApplicationPause(bool pause)
     {
-        // On resume the state is reset and OnEnd fires unconditionally, even with no hold in
-        // progress.
+        // On resume the state is reset; OnEnd fires only if a hold was still in progress.
         if(!pause)
         {
+            if(_isActing)
+            {
+                OnEnd?.Invoke();
+            }
             _isActing = false;
             _didDrag = false;
             transform.localScale = Vector3.one;
-            OnEnd?.Invoke();
         }
     }
 }

@@ -29,7 +29,11 @@ public class MobileZoomerDragger : MonoBehaviour
     }
     void OnDestroy()
     {
-        Instance = null;
+        // A duplicate destroyed in Awake leaves the first one as Instance.
+        if(Instance == this)
+        {
+            Instance = null;
+        }
     }
     public void Activate()
     {

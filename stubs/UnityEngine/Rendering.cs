@@ -56,7 +56,9 @@ public class Texture2D : Texture {
 	public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear = false) {
 		this.width = width; this.height = height; format = textureFormat;
 	}
-	public void LoadRawTextureData(byte[] data) { }
+	byte[] raw = new byte[0];
+	public void LoadRawTextureData(byte[] data) { raw = (byte[])data.Clone(); }
+	public byte[] GetRawTextureData() => (byte[])raw.Clone();
 	public void SetPixels(Color[] colors) { }
 	public void Apply() { }
 }

@@ -202,6 +202,60 @@ public class InterfaceTests : IDisposable
     }
 
     [Fact]
+    public void InSessionMenu_BackgroundIsOutlinedInTheLineColour()
+    {
+        var menu = Make<InSessionMenu>("Menu", m =>
+        {
+            m.BackgroundImage = new GameObject("Background").AddComponent<Image>();
+            m.SoundToggle = m.MagnifierToggle = m.QualityToggle = m.BatterySaveToggle = m.ChatToggle = Make<OnOffToggle>("Toggle", t => { t.OnText = Text(); t.OffText = Text(); });
+        });
+
+        // A texel of the outline, halfway up the left edge.
+        var texture = menu.BackgroundImage.sprite.texture;
+        int at = (texture.height / 2 * texture.width + 1) * 4;
+        Color32 line = Theme.LineColor;
+        Assert.Equal(new[] { line.r, line.g, line.b, line.a }, texture.GetRawTextureData()[at..(at + 4)]);
+    }
+
+    [Fact]
+    public void MobileButtons_ADuplicateDestroyedInAwakeLeavesTheFirstInPlace()
+    {
+        var joystick = Make<MobileJoystick>("Joystick", j => { j.gameObject.AddComponent<RectTransform>(); j.image = new GameObject("Image").AddComponent<Image>(); });
+        var zoomer = Make<MobileZoomerButton>("Zoomer", z => z.Dragger = Make<MobileZoomerDragger>("Dragger"));
+        var dragger = zoomer.Dragger;
+
+        Make<MobileJoystick>("Joystick 2");
+        Make<MobileZoomerButton>("Zoomer 2");
+        Make<MobileZoomerDragger>("Dragger 2");
+        PlayerLoop.RunFrame(1 / 60f);
+        joystick.OnBeginDrag(new UnityEngine.EventSystems.PointerEventData(null));
+
+        Assert.True(MobileJoystick.IsActing);
+        Assert.Same(zoomer, MobileZoomerButton.Instance);
+        Assert.Same(dragger, MobileZoomerDragger.Instance);
+    }
+
+    [Fact]
+    public void InputFieldLayouts_GiveTheSelectedFieldTheCoreColour()
+    {
+        Theme.CoreColor = Color.green;
+
+        var field = Make<InputFieldLayout>("Field", l =>
+        {
+            l.InputField = l.gameObject.AddComponent<TMP_InputField>();
+            for (int i = 0; i < 2; i++) Text().transform.SetParent(l.transform);
+        });
+        var legacy = Make<InputFieldLayout2>("Legacy", l =>
+        {
+            l.InputField = l.gameObject.AddComponent<InputField>();
+            for (int i = 0; i < 2; i++) new GameObject("Text").AddComponent<Text>().transform.SetParent(l.transform);
+        });
+
+        Assert.Equal(Color.green, field.InputField.colors.selectedColor);
+        Assert.Equal(Color.green, legacy.InputField.colors.selectedColor);
+    }
+
+    [Fact]
     public void LeaderboardRow_ShowsRankNameAndEnergyInThePlayersColour()
     {
         var row = Make<MobileLeaderboardEntry>("Row", r => { r.RankText = Text(); r.NameText = Text(); r.EnergyText = Text(); });

@@ -17,6 +17,7 @@ namespace UnityEngine.Events
 		private List<Delegate> Listeners => calls ??= new List<Delegate>();
 
 		protected void Add(Delegate call) { Listeners.Add(call); }
+		protected void Remove(Delegate call) { Listeners.RemoveAll(c => c.Equals(call)); }
 
 		// A snapshot, so a listener that adds or removes listeners does not disturb this call.
 		protected Delegate[] Calls() { return Listeners.ToArray(); }
@@ -32,6 +33,7 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
+		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 		public void Invoke(T0 arg0) { foreach (var c in Calls()) ((UnityAction<T0>)c)(arg0); }
 	}
 
