@@ -142,9 +142,8 @@ public static class AnchorUtil {
    /// anchor linked to that connected anchor gets 1 or -1.
    /// </summary>
    public static void SetAffectedAnchorBalances(Node node) {
-      bool balanceBeenSet = false;
       foreach (var connectedAnchor in DirectlyConnectedAnchorsToRoot(node)) {
-
+         bool balanceBeenSet = false;
          foreach (var root in Roots(connectedAnchor)) {
             root.CalcBalance();
             if (root.StraightBalance >= 0) {balanceBeenSet = true; break;}

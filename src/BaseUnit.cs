@@ -126,7 +126,7 @@ public abstract class BaseUnit : Pool.PoolEntity, ISerializableUnit
         if (unit == null)
             return false;
 
-        // Units count as equal when their keys match, but GetHashCode is not based on Key.
+        // Units count as equal when their keys match, and GetHashCode is based on Key too.
         return Key == unit.Key;
     }
 
@@ -142,7 +142,7 @@ public abstract class BaseUnit : Pool.PoolEntity, ISerializableUnit
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return Key.GetHashCode();
     }
 
     public virtual void FinalizeDeserialization(UnitManager unitManager)

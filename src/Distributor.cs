@@ -144,10 +144,10 @@ public class Distributor : MonoBehaviour
 
     public int RemoveRandomCluster()
     {
-        // Uses UpdateTicks as the attempt count; every attempt without leeched food removes its
-        // cluster, so one call can clear up to ten clusters.
+        // Uses UpdateTicks as the attempt count; the first attempt that finds food and no leeched
+        // food removes its cluster and ends the call, so one call clears at most one cluster.
         int tries = 0, e = 0;
-        while (tries < UpdateTicks)
+        while (tries < UpdateTicks && e == 0)
         {
             tries++;
             Vector2 pos = session.Terrain.RandomLotsOfFoodLittleNodesPosition();
@@ -188,7 +188,7 @@ public class Distributor : MonoBehaviour
             int key = all.Keys.ElementAt(index);
             f = all[key];
         }
-        while (tries < UpdateTicks && f != null && !f.IsLeeched);
+        while (tries < UpdateTicks && f != null && f.IsLeeched);
 
         int energy = f.Energy;
         f.SmoothDestroy();

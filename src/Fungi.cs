@@ -398,7 +398,9 @@ public partial class Fungi : MonoBehaviour, ISerializableUnit
 		// register is false so the new node and axon are subscribed and announced only after
 		// leeching has started below.
 		var result = _spawnNew(options, newNodeKey, newAxonKey, false);
-		// If _spawnNew failed it returns default, so NewNode is null here and this call throws.
+		// If _spawnNew failed it returns default with LastSpawnYieldedError still set, so that is
+		// handed on.
+		if (result.NewNode == null) return default;
 		result.NewNode.StartLeechingFrom(leechTarget);
 		leechTarget.SetEnergy(options.TargetUnitPureEnergy);
 

@@ -168,13 +168,14 @@ public abstract partial class FungiController : MonoBehaviour, ISerializableUnit
 
 	public virtual void OnAfterSpawn(RemoteSpawnOptions options)
 	{
-		if (options.EngagedPowerupKey > 0)
+		if (options.EngagedPowerupKey >= 0)
 		{
 			// With a Merge spawn the powerup is bound to the target node, and otherwise to the
-			// newly created node.
+			// newly created node. A powerup or node that is gone engages nothing.
 			var engagedPowerInstance = session.UnitManager.EngagePowerup(options.EngagedPowerupKey, 
 						options.SpawnType == SpawnOptions.SpawnTypes.Merge ? options.TargetKey : options.NewNodeKey);
-			OnPowerupEngaged?.Invoke(engagedPowerInstance);
+			if (engagedPowerInstance != null)
+				OnPowerupEngaged?.Invoke(engagedPowerInstance);
 		}
 	}
 
@@ -214,7 +215,7 @@ public abstract partial class FungiController : MonoBehaviour, ISerializableUnit
 
 	public virtual RemoteSpawnOptions RequestSpawnOptions(SpawnOptions options)
 	{
-		if (options == null) return null;
+		if (options == null || fungi == null) return null;
 
 		return fungi.DoSpawnOptions(options);
 	}
@@ -256,7 +257,8 @@ public abstract partial class FungiController : MonoBehaviour, ISerializableUnit
 	{
 		LastActionTicks = session.Ticks;
 		ControllerColor = new Color32(red, green, blue, 255);
-		fungi.Color = ControllerColor;
+		if (fungi != null)
+			fungi.Color = ControllerColor;
 
 		OnColorChange?.Invoke(ControllerColor);
 
@@ -265,8 +267,12 @@ public abstract partial class FungiController : MonoBehaviour, ISerializableUnit
 
 	public virtual bool RequestInvertAxon(Axon axon)
 	{
-		ExecuteInvertAxon(axon);
-		return true;
+		if (axon.CanInvert)
+		{
+			ExecuteInvertAxon(axon);
+			return true;
+		}
+		return false;
 	}
 
 	public virtual bool RequestDetachAxon(Axon axon)

@@ -54,10 +54,15 @@ public class FungiStatsSampler : MonoBehaviour {
     }
     /// <summary>
     /// Moves sampling to a new fungi while keeping the old samples, the start time and the
-    /// counters.
+    /// counters. The old fungi's events are no longer counted.
     /// </summary>
     public void Migrate(Fungi newFungi)
     {
+        if (fungi != null)
+        {
+            fungi.WillDestroy -= onFungiWillDestroy;
+            fungi.NodeDidSpawn -= onFungiDidSpawnNode;
+        }
         fungi = newFungi;
         fungi.WillDestroy += onFungiWillDestroy;
         fungi.NodeDidSpawn += onFungiDidSpawnNode;
@@ -126,8 +131,9 @@ public class FungiStatsSampler : MonoBehaviour {
 
     /// <summary>
     /// Spreads at most 100 points evenly over the samples. For example, with 250 samples point i
-    /// reads index floor(i*2.5). Each value is divided by MaxScore, so the peak is 1. Samples are
-    /// cleared afterwards, so a second call returns an empty array.
+    /// reads index floor(i*2.5). Each value is divided by MaxScore, so the peak is 1; with a
+    /// MaxScore of 0 every point is 0. Samples are cleared afterwards, so a second call returns an
+    /// empty array.
     /// </summary>
     public float[] GetGraphOnce()
     {
@@ -139,7 +145,7 @@ public class FungiStatsSampler : MonoBehaviour {
         {
             int sampleIndex = Mathf.FloorToInt((float)i / maxPoints * len);
 
-            arr[i] = ((float)rawScoreGraph[sampleIndex] / this.MaxScore);
+            arr[i] = this.MaxScore > 0 ? ((float)rawScoreGraph[sampleIndex] / this.MaxScore) : 0;
         }
         rawScoreGraph.Clear();
         return arr;

@@ -133,6 +133,7 @@ public class Node : EnergyUnit, IEngagedPowerup
         mods = null;
         
         HoldingPowerup = null;
+        EngagedPowerup = null;
     }
 
     private void Awake()

@@ -81,9 +81,10 @@ public class Powerup : EnergyUnit
     protected override void Reset()
     {
         base.Reset();
-        // Clearing the pending key stops a later FinalizeDeserialization from reattaching a
-        // recycled instance to a stale axon.
+        // Clearing the pending keys stops a later FinalizeDeserialization from reattaching a
+        // recycled instance to a stale axon or node.
         pendingCurrentAxonKey = -1;
+        pendingCurrentNodeKey = -1;
         if (CurrentAxon != null)
         {
             CurrentAxon.OnInvert -= OnAxonInvert;

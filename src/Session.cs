@@ -19,8 +19,7 @@ public class Session : MonoBehaviour
         if (session == null)
             return null;
 
-        session.Initialize(modPreset);
-        return session;
+        return session.Initialize(modPreset) ? session : null;
     }
 
     public UnitManager UnitManager { get; protected set; }

@@ -541,7 +541,7 @@ public class TerrainData
     {
       var dir = UnityEngine.Random.insideUnitCircle.normalized;
       Vector2 s;
-      if (InverseSampleLine(origin + dir * checkDistance, origin, TerrainData.DefaultLineSamplePrecision, out s))
+      if (!InverseSampleLine(origin + dir * checkDistance, origin, TerrainData.DefaultLineSamplePrecision, out s))
       {
         var dist = MathUtil.DistanceSquared(origin, s);
         if (dist > best)
@@ -648,9 +648,13 @@ public class TerrainData
 
   public Texture2D Map { get; private set; }
 
+  /// <summary>
+  /// Builds the map at once, running the steps of the coroutine below without waiting.
+  /// </summary>
   public void BuildMap()
   {
-    BuildMap(MaxRadius, null, null, null, false);
+    var build = BuildMap(MaxRadius, null, null, null, false);
+    while (build.MoveNext()) { }
   }
 
   /// <summary>

@@ -57,7 +57,7 @@ public partial class TerrainGenAlgoritm : MonoBehaviour
 
     var percArea = TerrainData.ZeroPlayerArea + areaPerPlayer;
     var percRadius = Mathf.Sqrt(percArea / Mathf.PI);
-    var areaPerNode = (areaPerPlayer * maxPlayers) / TerrainData.TerrainSteps;
+    var areaPerNode = (areaPerPlayer * (maxPlayers - 1)) / TerrainData.TerrainSteps;
 
     terrainData = new TerrainData(lowerTreshold, percRadius, areaPerPlayer, symmetric);
     terrainData.calcBounds();

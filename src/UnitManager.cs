@@ -380,8 +380,8 @@ public class UnitManager : MonoBehaviour, IUnitEvents
 
 	public void KillAllCrossings(int powerupKey, Axon axon)
 	{
-		// A key of zero or below means no powerup was used, so no axons are cut.
-		if (powerupKey <= 0) return;
+		// A negative key means no powerup was used, so no axons are cut.
+		if (powerupKey < 0) return;
 		if (!AllPowerups.TryGetValue(powerupKey, out Powerup powerup)) return;
 		if (powerup.PowerupType != Powerups.PowerupTypes.Cut) return;
 
@@ -492,8 +492,9 @@ public class UnitManager : MonoBehaviour, IUnitEvents
 			Debug.LogError("Engage powerupkey not present: " + key);
 			return null;
 		}
-		// The node key is not checked, so an unknown nodeKey throws a KeyNotFoundException here.
-		powerup.Engage(AllNodes[nodeKey]);
+		// A node that has died or gone back to its pool engages nothing.
+		if (!AllNodes.TryGetValue(nodeKey, out Node node)) return null;
+		powerup.Engage(node);
 		return powerup;
 	}
 

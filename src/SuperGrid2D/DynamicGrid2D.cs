@@ -66,17 +66,14 @@ namespace SuperGrid2D
             // The wrapper pairs the unit with the exact shape it was inserted under, so Remove and
             // Update can recompute the same supercover and reach every cell holding the key.
             UnitWrapper wrapper = new UnitWrapper(unit, shape);
+            // Added before the cells, so a duplicate key throws before any cell is written.
+            wrappers.Add(key, wrapper);
             // Cells on the shape's supercover are created on demand; a shape lying fully outside
             // the grid covers no cell and is tracked only in the dictionary.
             foreach (DynamicCell2D cell in _getOrCreateSupercover(shape))
             {
-                // A key already present in a cell makes Dictionary.Add throw here, leaving earlier
-                // cells holding the key while the key is never registered in wrappers.
                 cell.Add(key, wrapper);
             }
-            // Added after the cells, so a duplicate key throws only once every covered cell has
-            // already been written.
-            wrappers.Add(key, wrapper);
             Count++;
         }
 

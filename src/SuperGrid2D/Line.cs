@@ -71,8 +71,8 @@ namespace SuperGrid2D
             Vector2 relW = (w - grid.TopLeft) / grid.CellSize;
             float deltaX = System.Math.Abs(relW.x - relV.x);
             float deltaY = System.Math.Abs(relW.y - relV.y);
-            int x = (int)relV.x;
-            int y = (int)relV.y;
+            int x = Mathf.FloorToInt(relV.x);
+            int y = Mathf.FloorToInt(relV.y);
             // n counts cells to visit: the start cell plus one per column and per row crossed.
             int n = 1;
             int xInc;
@@ -87,7 +87,7 @@ namespace SuperGrid2D
             else if (w.x > v.x)
             {
                 xInc = 1;
-                n += (int)relW.x - x;
+                n += Mathf.FloorToInt(relW.x) - x;
                 // Scaled distance to the next vertical cell edge; compared with the y term to
                 // decide which edge the line crosses first.
                 error = (Mathf.Floor(relV.x) + 1 - relV.x) * deltaY;
@@ -95,7 +95,7 @@ namespace SuperGrid2D
             else
             {
                 xInc = -1;
-                n += x - (int)relW.x;
+                n += x - Mathf.FloorToInt(relW.x);
                 error = (relV.x - Mathf.Floor(relV.x)) * deltaY;
             }
             int yInc;
@@ -110,13 +110,13 @@ namespace SuperGrid2D
             else if (w.y > v.y)
             {
                 yInc = 1;
-                n += (int)relW.y - y;
+                n += Mathf.FloorToInt(relW.y) - y;
                 error -= (Mathf.Floor(relV.y) + 1 - relV.y) * deltaX;
             }
             else
             {
                 yInc = -1;
-                n += y - (int)relW.y;
+                n += y - Mathf.FloorToInt(relW.y);
                 error -= (relV.y - Mathf.Floor(relV.y)) * deltaX;
             }
             for (;

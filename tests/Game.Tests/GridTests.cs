@@ -40,6 +40,15 @@ public class GridTests
     }
 
     [Fact]
+    public void Contact_LineStartingOutsideTheGrid_WalksItsOwnCells()
+    {
+        var grid = NewGrid();
+        grid.Add(1, "end", new Circle(new Vector2(-76, -66), 1));
+        // The line starts left of the grid's top-left corner (-100, -100) and passes through the circle.
+        Assert.Single(grid.Contact(new Line(new Vector2(-105, -95), new Vector2(-75, -65))));
+    }
+
+    [Fact]
     public void AddUpdateRemove_KeepQueriesCurrent()
     {
         var grid = NewGrid();

@@ -174,6 +174,23 @@ public class ModelTests : IDisposable
     }
 
     [Fact]
+    public void Anchor_EachGroupOfARootTakesItsOwnRootsBalance()
+    {
+        var root = Spawn(controller, 0.5f, 0);
+        var a1 = New(root, 5.5f, 0);
+        var a2 = New(root, 0.5f, 5);
+        var fed = New(root, 0.5f, -5);
+        Assert.True(controller.RequestAnchor(a1) && controller.RequestAnchor(a2));
+        // The server's merge links a1 with the fed node too; a2 is held by the root alone, which gives more than it gets.
+        var link = new RemoteSpawnOptions { FungiKey = root.Fungi.Key, SpawnType = SpawnOptions.SpawnTypes.Merge, OriginKey = a1.Key, TargetKey = fed.Key, TargetUnitPureEnergy = fed.Energy, NewAxonKey = units.NewKey };
+        Assert.True(controller.ExecuteSpawnOptions(link));
+
+        New(root, -4.5f, 0);
+        Assert.Equal(1, a1.StraightBalance);
+        Assert.Equal(-1, a2.StraightBalance);
+    }
+
+    [Fact]
     public void Powerup_TravelsAlongTheAxonAndEngages()
     {
         var root = Spawn(controller, 0.5f, 0);
@@ -201,6 +218,11 @@ public class ModelTests : IDisposable
         var food = units.SpawnFood(new Vector2(9.5f, 5), 500);
         powerup.FixedUpdate();
         Assert.True(food.IsLeeched);
+
+        // All units go back to their pools at once, as on a full resync: the pooled node forgets the powerup.
+        units.ReturnAllToPool();
+        Assert.True(engaged.IsInPool);
+        Assert.False(engaged.IsEngagingPowerup);
     }
 
     [Fact]
@@ -218,6 +240,22 @@ public class ModelTests : IDisposable
         Assert.Empty(units.AllFungi);
         Assert.Null(controller.Fungi);
         Assert.True(root.IsInPool && a.IsInPool);
+    }
+
+    [Fact]
+    public void StatsSampler_AfterMigrate_FollowsOnlyTheNewFungi()
+    {
+        var old = Spawn(controller, 0.5f, 0);
+        var sampler = FungiStatsSampler.Create(old.Fungi);
+        sampler.Migrate(Spawn(NewController(), -20, 0).Fungi);
+        New(old, 5.5f, 0);
+        Assert.True(controller.RequestKill());
+        Frames(40);
+
+        Assert.Equal(0, sampler.CellsSpawned);
+        // Samples of the old and the new fungi at once, and one of the new fungi 5 s later.
+        Assert.Equal(3, sampler.GetGraphOnce().Length);
+        Object.Destroy(sampler.gameObject);
     }
 
     [Fact]
@@ -254,6 +292,34 @@ public class ModelTests : IDisposable
         Assert.Null(handle.New(new Vector2(5.5f, 0)));
         Assert.Null(new SpawnHandle(root, false, session).New(new Vector2(9.5f, 0)));
         Assert.Null(new SpawnHandle(root, false, session).New(new Vector2(1.5f, 0)));
+    }
+
+    [Fact]
+    public void RemoteSpawns_FromANodeThatDied_FailWithoutThrowing()
+    {
+        var root = Spawn(controller, 0.5f, 0);
+        var a = New(root, 5.5f, 0);
+        var food = units.SpawnFood(new Vector2(10.5f, 0), 500);
+        var powerup = units.SpawnPowerup(new Vector2(-10, -10), Powerups.PowerupTypes.AutoLeech);
+        var leech = RemoteSpawnOptions.FromRegular(new SpawnHandle(a, false, session).Leech(food), units.NewKey, units.NewKey);
+        var grow = RemoteSpawnOptions.FromRegular(new SpawnHandle(a, false, session).New(new Vector2(5.5f, 5)), units.NewKey, units.NewKey);
+        grow.EngagedPowerupKey = powerup.Key;
+        a.SmoothDestroy();
+
+        Assert.False(controller.ExecuteSpawnOptions(leech));
+        Assert.False(food.IsLeeched);
+        Assert.False(controller.ExecuteSpawnOptions(grow));
+        Assert.Equal(Powerup.PowerupState.Free, powerup.State);
+    }
+
+    [Fact]
+    public void ChangeColor_BeforeTheFirstSpawn_IsTakenByTheSpawn()
+    {
+        Color told = Color.clear;
+        controller.OnColorChange += c => told = c;
+        Assert.True(controller.RequestChangeColor(10, 20, 30));
+        Assert.Equal((Color)new Color32(10, 20, 30, 255), told);
+        Assert.Equal(told, controller.RequestSpawnFungi().Color);
     }
 
     [Fact]
@@ -300,6 +366,27 @@ public class ModelTests : IDisposable
     }
 
     [Fact]
+    public void TerrainData_BuildsItsMapAndFindsWhereTerrainReachesFarthest()
+    {
+        var data = new TerrainData(session.Terrain.TerrainData.GetOptionsMsg());
+        Assert.NotNull(data.Map);
+        // 10 inside the edge of the open disc, probes walking in from 30 away meet terrain farthest off when they point inward.
+        int inward = Enumerable.Range(0, 40).Count(_ => data.RandomLikelyBlockedDirection(new Vector2(40, 0), 30).x < 0.1f);
+        Assert.InRange(inward, 30, 40);
+    }
+
+    [Fact]
+    public void TerrainGeneration_GrowsToTheAreaOfAllPlayers()
+    {
+        float progress = 0;
+        TerrainData generated = null;
+        TerrainGeneratorWrapper.WithoutUI(10, 3000, true, p => progress = Mathf.Max(progress, p), d => generated = d);
+        Frames(70);
+        Assert.InRange(progress, 0.9f, 1f);
+        Assert.Equal(Mathf.Sqrt((TerrainData.ZeroPlayerArea + 10 * 3000) / Mathf.PI), generated.MaxRadius, 1);
+    }
+
+    [Fact]
     public void Pools_CountWhatIsInUse()
     {
         var pool = Pool.Pools.FoodPool;
@@ -316,5 +403,23 @@ public class ModelTests : IDisposable
         Assert.False(units.AllFood.ContainsKey(food.Key));
         Assert.Null(units.Query.ClosestUnit(new Vector2(3, 3), 2, out float distance));
         Assert.Equal(2, distance);
+    }
+
+    [Fact]
+    public void Distributor_RemovesFreeFoodAndOneClusterAtATime()
+    {
+        var root = Spawn(controller, 0.5f, 0);
+        var leeched = units.SpawnFood(new Vector2(-4.5f, 0), 500);
+        controller.RequestSpawnOptions(new SpawnHandle(root, false, session).Leech(leeched));
+        units.SpawnFood(new Vector2(20, 20), 100);
+        units.SpawnFood(new Vector2(-20, 20), 100);
+        Assert.Equal(100, session.Distributor.RemoveRandomFood());
+        Assert.False(leeched.IsReturningToPoolOrInPool);
+
+        // Food every 5 units: any cluster range of 4 holds food, and a cluster holds at most a few.
+        for (int x = -50; x <= 50; x += 5)
+            for (int y = -50; y <= 50; y += 5)
+                units.SpawnFood(new Vector2(x, y), 100);
+        Assert.InRange(session.Distributor.RemoveRandomCluster(), 100, 600);
     }
 }
