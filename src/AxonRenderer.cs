@@ -42,7 +42,9 @@ public class AxonRenderer : SmoothRenderer<Axon, AxonSprite>
     public override void Reset()
     {
         base.Reset();
-        Unit.Fungi.OnChangeColor -= onFungiColorChange;
+        if (Unit.Fungi != null)
+            Unit.Fungi.OnChangeColor -= onFungiColorChange;
+        Unit.OnInvert -= InvertAnimation;
         transportOffset = 0;
         transportVelocity = 0;
         currentAnchor = 0;
@@ -66,8 +68,8 @@ public class AxonRenderer : SmoothRenderer<Axon, AxonSprite>
         if (Unit.Fungi != null)
         {
             Tint = Unit.Fungi.Color;
+            Unit.Fungi.OnChangeColor += onFungiColorChange;
         }
-        Unit.Fungi.OnChangeColor += onFungiColorChange;
         Unit.OnInvert += InvertAnimation;
         // The spawn grows out of the node that is not leeching, so a From node that is leeching
         // shows the axon growing from its To end.

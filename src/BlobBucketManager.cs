@@ -45,7 +45,7 @@ public partial class BlobBucketManager : MonoBehaviour {
 	}
 
 	public void SetBestGraphicsForCapture() {
-		// With split 1 every bucket shares the only split value and is recomputed on every tick.
+		// With split 1 every bucket, older ones too, matches every tick and is recomputed on it.
 		split = 1; //Less split = more fidelity
 		AlterTreshold = 0; //Update every frame
 	}
@@ -208,7 +208,8 @@ public partial class BlobBucketManager : MonoBehaviour {
 		currentSplit++;
 		ticks++;
 		// currentSplit cycles 1..split in step with the values from GetSplitValue, so each bucket
-		// is recomputed at least once per split ticks and more often when it is onscreen.
+		// is recomputed at least once per split ticks and more often when it is onscreen. Split
+		// values are compared modulo split, so buckets made before split was lowered still match.
 		if (currentSplit > split) {
 			currentSplit = 1;
 		}
@@ -229,7 +230,7 @@ public partial class BlobBucketManager : MonoBehaviour {
 				continue;
 			}
 
-			if (bucket.OnscreenCheck() || bucket.SplitValue == currentSplit) {
+			if (bucket.OnscreenCheck() || bucket.SplitValue % split == currentSplit % split) {
 				bool overflow;
 				// CalculateBounds also clears the bucket's altered flag, so it runs only for
 				// buckets scheduled on this tick.

@@ -66,6 +66,9 @@ public class BlobRenderer : Pool.PoolEntity
 
     protected Material updateMaterial(BlobBucket bucket)
     {
+        // Reading material below gives this renderer its own copy, so the copy made for the
+        // earlier material is destroyed first.
+        Destroy(meshRenderer.material);
         switch (bucket.Count)
         {
             case 1:

@@ -67,6 +67,7 @@ public class BlobSurface : MonoBehaviour
         if (cam != null && cam.targetTexture != null)
         {
             cam.targetTexture.Release();
+            Destroy(cam.targetTexture);
             cam.targetTexture = null;
         }
         if (cam != null)

@@ -31,9 +31,9 @@ public class GamePerformanceMeasurerer : MonoBehaviour
         int frames = 0;
         while (t < d)
         {
-            // Counts frames until the summed deltaTime reaches d, so t slightly overshoots d.
-            // Example: 600 frames over 10.01 s gives about 59.9.
-            t += Time.deltaTime;
+            // Counts frames until the summed unscaled deltaTime reaches d, so t slightly overshoots
+            // d. Example: 600 frames over 10.01 s gives about 59.9.
+            t += Time.unscaledDeltaTime;
             frames++;
             yield return null;
         }

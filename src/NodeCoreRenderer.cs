@@ -45,7 +45,7 @@ public class NodeCoreRenderer : SmoothRenderer<Node, CoreSprite>
         else
         {
             Vector2 otherEnd = axon.From.Position + axon.From.SharedRenderer.ShakeOffset;
-            return me + (otherEnd - me).normalized * (Unit.IsAnchor?.20f:.5f) * transform.localScale.x;
+            return me + (otherEnd - me).normalized * (axon.IsAnchor?.20f:.5f) * transform.localScale.x;
         }
 
     }
@@ -100,7 +100,8 @@ public class NodeCoreRenderer : SmoothRenderer<Node, CoreSprite>
     public override void Reset()
     {
         base.Reset();
-        Unit.Fungi.OnChangeColor -= onFungiChangeColor;
+        if (Unit.Fungi != null)
+            Unit.Fungi.OnChangeColor -= onFungiChangeColor;
 
         _inUpgradeAnimation = false;
     }
@@ -119,8 +120,8 @@ public class NodeCoreRenderer : SmoothRenderer<Node, CoreSprite>
         {
             Tint = Unit.Fungi.Color;
             coreRenderer.Color = Unit.Fungi.Color;
+            Unit.Fungi.OnChangeColor += onFungiChangeColor;
         }
-        Unit.Fungi.OnChangeColor += onFungiChangeColor;
 
 
         if (!Unit.HasStartedPlaying)
@@ -240,7 +241,7 @@ public class NodeCoreRenderer : SmoothRenderer<Node, CoreSprite>
             shakeRoutine = null;
         }
 
-        if (!isNegBalance)
+        if (isNegBalance)
         {
             StopNegBalance();
         }

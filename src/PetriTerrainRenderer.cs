@@ -51,6 +51,9 @@ public class PetriTerrainRenderer : TerrainRenderer
         int h = Mathf.FloorToInt((float)Screen.height / GameOptions.TerrainDownSampling);
 
         Debug.Log("Terrain surface: " + w + "x" + h);
+        // A texture and material copy from an earlier apply are destroyed before new ones are made.
+        Destroy(terrainRenderTexture);
+        Destroy(meshRenderer.material);
         // Half-float output is used when the platform supports it, otherwise the default format.
         terrainRenderTexture = new RenderTexture(w, h, 0, SystemInfo.SupportsRenderTextureFormat(RenderTextureFormat.ARGBHalf) ? RenderTextureFormat.ARGBHalf : RenderTextureFormat.Default);
 
@@ -109,8 +112,10 @@ public class PetriTerrainRenderer : TerrainRenderer
         // The terrain's WillDestroy handler is not removed here, so the IsDestroyed flag guards
         // repeat calls.
         terrain.TerrainData.OnUpperTresholdChange -= onTresholdChange;
+        Destroy(terrainRenderTexture);
 
-        Instance = null;
+        if (Instance == this)
+            Instance = null;
     }
 
     Coroutine sizeRoutine;

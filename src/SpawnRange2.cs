@@ -129,6 +129,7 @@ public class SpawnRange2 : MonoBehaviour
     void OnDestroy() {
         isDestroyed = true;
         Instance = null;
+        onDestroy();
     }
 
     /// <summary>

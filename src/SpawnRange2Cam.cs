@@ -29,6 +29,7 @@ public class SpawnRange2Cam : MonoBehaviour {
         ViewportController.Instance.OnOrientationChange -= OnOrientationChange;
         if (cam.targetTexture != null) {
             cam.targetTexture.Release();
+            Destroy(cam.targetTexture);
             cam.targetTexture = null;
         }
     }
@@ -46,6 +47,7 @@ public class SpawnRange2Cam : MonoBehaviour {
             24);
         if (oldTexture != null) {
             oldTexture.Release();
+            Destroy(oldTexture);
         }
         meshRenderer.material.mainTexture = cam.targetTexture;
     }

@@ -205,10 +205,10 @@ public abstract class UnitRenderer<UnitType, CoreRendererType> : MonoBehaviour, 
     protected bool isLeeched = false;
 
     public virtual void StartNegBalance() {
-        isNegBalance = true;
         // This stops any spawn blink and any earlier pulse first, so only one colour routine ever
         // writes to the renderer.
         stopBlinkRoutines();
+        isNegBalance = true;
         negBalanceBlinkRoutine = StartCoroutine(NegativeBalanceBlink());
     }
     public virtual void StopNegBalance() {

@@ -226,9 +226,9 @@ public abstract partial class ViewportController : MonoBehaviour
 		// out.
 		prevOrtho -= Camera.orthographicSize;
 
-		// Example: size 10 to 8 gives rl = 2/8 = 0.25, so the camera moves a quarter of the way
+		// Example: size 10 to 8 gives rl = 2/10 = 0.2, so the camera moves a fifth of the way
 		// toward the zoom point.
-		float rl = 1f / Camera.orthographicSize * prevOrtho;
+		float rl = 1f / (Camera.orthographicSize + prevOrtho) * prevOrtho;
 
 		ZoomBlur(prevOrtho);
 

@@ -122,6 +122,7 @@ namespace Audio
             controller.OnSpawnEnd -= onSpawnEnd;
             controller.OnSpawnStart -= onSpawnStart;
             controller.DidSpawnFungi -= controllerSpawnedFungi;
+            controller.WillDestroy -= onControllerWillDestroy;
             this.session = null;
             this.controller = null;
             StopAll();

@@ -53,6 +53,7 @@ namespace Ripple
             if (unitManager != null)
             {
                 unitManager.OnBurst -= OnBurst;
+                unitManager.WillDestroy -= OnUnitManagerWillDestroy;
             }
             Debug.Log("Ripplepool dstroy");
 

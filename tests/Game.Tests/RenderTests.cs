@@ -1,4 +1,5 @@
-// Tests of the rendering part: fog visibility and discovery, renderer grow-in and pooling, blob buckets, camera, view locks and drag input.
+// Tests of the rendering part: fog visibility and discovery, renderer grow-in and pooling, blob buckets, replaced render resources,
+// camera, view locks, drag input and spawn range teardown; the frame-rate measure.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -124,6 +125,44 @@ public class RenderTests : System.IDisposable
     }
 
     [Fact]
+    public void OffscreenBucketIsStillRecomputedAfterBestGraphicsLowersTheSplit()
+    {
+        var (session, controller) = Scene();
+        var food = session.UnitManager.SpawnFood(new Vector2(40, 40), 5);
+        Frames(2);
+        session.UnitManager.Buckets.SetBestGraphicsForCapture();
+        food.SetEnergy(50);
+        Frames(3);
+
+        var masses = new List<int>();
+        foreach (BlobBucket bucket in session.UnitManager.Buckets.conservativeGrid)
+            if (bucket.CategoryKey == food.CategoryKey) masses.Add(bucket.totalMass);
+        Assert.Equal(new[] { 50 }, masses);
+    }
+
+    [Fact]
+    public void ReplacedBlobMaterialAndTerrainTexturesAreDestroyed()
+    {
+        var (session, controller) = Scene();
+        var node = controller.Fungi.Nodes[0];
+        var blob = Object.FindObjectOfType<BlobRenderer>();
+        var material = blob.meshRenderer.material;
+        controller.RequestSpawnOptions(new SpawnHandle(node, false, session).New(node.Position + new Vector2(2, 0)));
+        Frames(60);
+        Assert.True(material == null);
+
+        var terrain = PetriTerrainRenderer.Instance;
+        var texture = terrain.meshRenderer.material.mainTexture;
+        terrain.applyMaterial();
+        Frames(1);
+        Assert.True(texture == null);
+        texture = terrain.meshRenderer.material.mainTexture;
+        Object.Destroy(session.gameObject);
+        Frames(2);
+        Assert.True(texture == null);
+    }
+
+    [Fact]
     public void CameraMapsScreenToWorldAndBackAndZoomsWithinBounds()
     {
         Scene();
@@ -184,5 +223,28 @@ public class RenderTests : System.IDisposable
         Assert.NotNull(started);
         Assert.Same(node, started.Origin);
         Assert.Same(started, controller.CurrentSpawnHandle);
+    }
+
+    [Fact]
+    public void DestroyedSpawnRangeLeavesNoHandlerOnTheControllerOrTerrain()
+    {
+        var (session, controller) = Scene();
+        var range = SpawnRange2.Instance;
+        Object.Destroy(range.gameObject);
+        Frames(1);
+
+        Assert.DoesNotContain(controller.OnOwnedNodeHoverStart_e?.GetInvocationList() ?? new System.Delegate[0], d => d.Target == (object)range);
+        Assert.DoesNotContain(session.Terrain.OnMapReady?.GetInvocationList() ?? new System.Delegate[0], d => d.Target == (object)range);
+    }
+
+    [Fact]
+    public void FrameRateIsMeasuredInRealTimeWhileTheGameIsPaused()
+    {
+        TestScene.Reset();
+        Time.timeScale = 0;
+        float fps = -1;
+        GamePerformanceMeasurerer.Measure(1, f => fps = f);
+        Frames(32);
+        Assert.InRange(fps, 29f, 31f);
     }
 }
