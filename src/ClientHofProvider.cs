@@ -70,9 +70,12 @@ public class ClientHofProvider
             response =>
             {
                 // The cache is updated before the callback so that reentrant GetHOF calls see
-                // fresh data.
-                CurrentHallOfFame = response;
-                needsRefresh = false;
+                // fresh data; a late answer for a protocol switched away from leaves it alone.
+                if (protocol == prevProtocol)
+                {
+                    CurrentHallOfFame = response;
+                    needsRefresh = false;
+                }
                 callback?.Invoke(response);
             }
 

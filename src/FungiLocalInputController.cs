@@ -524,6 +524,8 @@ public class FungiLocalInputController : FungiController, IEventTarget, IFindTar
 
     public void OnNodeRightMouseDown(Node node)
     {
+        if (Blocked)
+            return;
         if (fungi == null)
             return;
         if (node.IsAnchor && IsOwned(node))

@@ -40,9 +40,8 @@ public partial class GameSessionWrapper : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        // The handlers subscribe here and are never unsubscribed in this class. A destroyed
-        // wrapper can therefore still receive these calls, and both handlers only forward while
-        // clientSession is non-null.
+        // The handlers subscribe here and are unsubscribed in OnDestroy; both handlers only
+        // forward while clientSession is non-null.
         FungiLogger.OnGlobalLog += _onGlobalLog;
         Console.OnConsoleMessage += _onConsoleMessage;
     }
@@ -94,6 +93,8 @@ public partial class GameSessionWrapper : MonoBehaviour
 
     void OnDestroy() { 
         isDestroyed = true;
+        FungiLogger.OnGlobalLog -= _onGlobalLog;
+        Console.OnConsoleMessage -= _onConsoleMessage;
     }
 
     public bool IsMigrating { get; private set; }

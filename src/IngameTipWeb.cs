@@ -11,7 +11,7 @@ public class IngameTipWeb : IngameTip
 	private float prevX01;
 	private float prevY01;
 	private bool prevVisible;
-	private int prevTextLength;
+	private string prevText;
 	public float currentX01;
 	public float currentY01;
 	public string CurrentText;
@@ -58,7 +58,7 @@ public class IngameTipWeb : IngameTip
 		// Invoked before the callbacks are cleared, so the manager still hears about this tip's
 		// removal.
 		this.OnDestroyed?.Invoke(this);
-		prevTextLength = -1;
+		prevText = null;
 		prevVisible = false;
 
 		OnDestroyed = null;
@@ -69,13 +69,12 @@ public class IngameTipWeb : IngameTip
 	{
 		base.Update();
 
-		// Text is compared by length only, so a new text of the same length raises no change.
-		if (currentX01 != prevX01 || currentY01 != prevY01 || CurrentText.Length != prevTextLength || CurrentVisible != prevVisible)
+		if (currentX01 != prevX01 || currentY01 != prevY01 || CurrentText != prevText || CurrentVisible != prevVisible)
 		{
 			OnChange?.Invoke();
 			prevX01 = currentX01;
 			prevY01 = currentY01;
-			prevTextLength = CurrentText.Length;
+			prevText = CurrentText;
 			prevVisible = CurrentVisible;
 		}
 	}

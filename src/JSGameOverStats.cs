@@ -44,9 +44,9 @@ public class JSGameOverStats
         float num = Mathf.Floor(graphOnce[index] * 1000f) / 1000f;
         stringBuilder.Append(num.ToString() + " ");
       }
-      // Removes the trailing space. With an empty graph the length is 0 and this Remove call
-      // throws.
-      stringBuilder.Remove(stringBuilder.Length - 1, 1);
+      // Removes the trailing space; an empty graph has none and gives an empty path.
+      if (stringBuilder.Length > 0)
+        stringBuilder.Remove(stringBuilder.Length - 1, 1);
       this.GraphPath = stringBuilder.ToString();
     }
   }

@@ -85,15 +85,24 @@ public partial class SimpleNotifications : MonoBehaviour
 
     /// <summary>
     /// Unsubscribes from every source to avoid callbacks into a destroyed object.
-    /// ControllerDidSpawnFungiListeners and the controller events are not removed here.
     /// </summary>
     private void OnDestroy()
     {
+        if (controller != null)
+        {
+            controller.DidSpawnFungi -= myControllerSpawnedFungi;
+            controller.WillDestroy -= myControllerWillDestroy;
+            if (controller.Fungi != null) controller.Fungi.NodeIsLeeched -= myNodeIsLeechedBy;
+            // Lets go of a local controller's viewport hotkeys as the controller's own destroy does.
+            myControllerWillDestroy(controller);
+        }
+
         if (session != null)
         {
             session.UnitManager.OnFungiWillDestroy -= OnFungiWillDie;
             session.OnNewControllerListeners -= OnNewController;
             session.ControllerWillBeRemovedListeners -= OnControllerWillDestroy;
+            session.ControllerDidSpawnFungiListeners -= OnFungiDidSpawn;
             session.Terrain.OnMapReady -= OnMapReady;
             session.Terrain.OnMapFailed -= OnMapFailed;
             session.Terrain.OnMapProgress -= OnMapProgress;
@@ -106,8 +115,10 @@ public partial class SimpleNotifications : MonoBehaviour
 
         FungiLogger.OnGlobalLog -= OnNetworkLog;
         Console.OnConsoleMessage -= OnConsoleMessage;
-        // Clears the static reference so the next call to Instance builds a fresh object.
-        SimpleNotifications.Instance = null;
+        // Clears the static reference so the next call to Instance builds a fresh object; a
+        // duplicate that Awake destroyed leaves the living instance in place.
+        if (_instance == this)
+            SimpleNotifications.Instance = null;
     }
 
     void addNotification(Notification notification)
@@ -218,6 +229,7 @@ public partial class SimpleNotifications : MonoBehaviour
 
     void OnMapReady()
     {
+        prevMapProgress = -1;
         var notification = new Notification()
         {
             PushedTime = Time.time,
@@ -228,6 +240,7 @@ public partial class SimpleNotifications : MonoBehaviour
 
     void OnMapFailed()
     {
+        prevMapProgress = -1;
         var notification = new Notification()
         {
             PushedTime = Time.time,
@@ -241,8 +254,8 @@ public partial class SimpleNotifications : MonoBehaviour
     void OnMapProgress(float progress)
     {
         // Posts only when progress has risen by more than 0.1 since the last post, so 0.05, 0.16
-        // and 0.27 post 5% and 16% but skip 27%. prevMapProgress is never reset, so a second map
-        // generation may post nothing until it passes the old value.
+        // and 0.27 post 5% and 16% but skip 27%. A finished or failed map resets prevMapProgress,
+        // so the next map generation posts from its start.
         if (progress - prevMapProgress > 0.1f)
             prevMapProgress = progress;
         else

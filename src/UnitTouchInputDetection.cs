@@ -129,13 +129,14 @@ public partial class UnitTouchInputDetection : UnitInputDetection {
                 }
                 HandledHoverChange();
                 break;
+            case TouchPhase.Canceled:
             case TouchPhase.Ended:
                 if (!wasOnButton) {
                     if (IsDragging) {
                         IsDragging = false;
-                        // A drag shorter than 0.08 s is reported as not deliberate through the
-                        // last argument.
-                        target.OnNodeDragEnd(draggedNode, touchPos, Time.realtimeSinceStartup - dragStartTime > 0.08f);
+                        // A drag the system canceled, or one shorter than 0.08 s, is reported as
+                        // not deliberate through the last argument.
+                        target.OnNodeDragEnd(draggedNode, touchPos, touch.phase == TouchPhase.Ended && Time.realtimeSinceStartup - dragStartTime > 0.08f);
                         shouldCheckNewUnitSelect = true;
                         shouldCheckNewUnitSelectTime = Time.time;
                         this.lastDragEndPos = touchPos;

@@ -516,9 +516,10 @@ public partial class WebClient : MonoBehaviour
 
     private void onSessionEnds()
     {
-        // Both hover fields are cleared so FixedUpdate stops streaming hover updates for objects
+        // The hover fields are cleared so FixedUpdate stops streaming hover updates for objects
         // from the ended session.
         hoveredNode = null;
+        hoveredOther = null;
         hoveredFood = null;
 
         // The leaderboard loop is stopped explicitly and its handle cleared, so the next spawn

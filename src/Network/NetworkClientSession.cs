@@ -177,6 +177,9 @@ namespace Network {
             if (ClientState == SessionState.WaitingForSync && syncHandle != null) {
                 syncHandle.Abort();
             }
+            if (heldFixedDeltaTime.HasValue) {
+                Time.fixedDeltaTime = heldFixedDeltaTime.Value;
+            }
             ClientState = SessionState.DestroyedOrDisconnected;
             //done
             CurrentSession = null;
@@ -369,7 +372,9 @@ namespace Network {
 
             Client.Log("Mods recieved: " + mods.ServerPresetName);
 
-            //yield until terrain is generated
+            //yield until terrain is generated; the step is given back at activation, or in OnDestroy
+            //when the handshake stops before it
+            heldFixedDeltaTime = Time.fixedDeltaTime;
             Time.fixedDeltaTime = 99999;
 
             ClientState = SessionState.WaitingForBoundary;
@@ -418,6 +423,11 @@ namespace Network {
         }
 
         ServerToClientStateSyncHandler syncHandle;
+
+        /// <summary>
+        /// The fixed step from before the mods arrived, while the handshake holds it at 99999.
+        /// </summary>
+        float? heldFixedDeltaTime;
 
         int serverTicksOnBeginSync;
 
@@ -469,6 +479,7 @@ namespace Network {
                 Client.Log("Received game state and activation was a success, sending controller request");
                 Debug.Log("RECOVERKEY: " + Arguments.RecoverControllerKey);
                 Time.fixedDeltaTime = Mods.UpdateTime;
+                heldFixedDeltaTime = null;
 
                 // The random range is shifted by the frame count, so the value always falls
                 // between 1 and just below int.MaxValue; the value is used to recognise this
@@ -663,8 +674,8 @@ namespace Network {
         }
 
         /// <summary>
-        /// Any disconnect before Ready also fails the pending connect callback; after Ready it only
-        /// tears the session down.
+        /// Any disconnect before Ready also fails the pending connect callback, unless an Error state
+        /// already has; after Ready it only tears the session down.
         /// </summary>
         public void OnClientDisconnect(NetworkConnection conn) {
             if(ClientState == SessionState.WaitingForSync) {
@@ -677,7 +688,7 @@ namespace Network {
             }
 
             // Captured before the state is overwritten with Disconnected below.
-            bool abortConnect = ClientState != SessionState.Ready;
+            bool abortConnect = ClientState != SessionState.Ready && ClientState != SessionState.Error;
 
 
             ClientState = SessionState.Disconnected;
@@ -704,8 +715,14 @@ namespace Network {
         public void OnClientError(NetworkConnection conn, int errorCode) {
             LastDisconnectReason = "Some error happened: " + errorCode;
             Client.LogError("Client error: " + errorCode);
+            // As for a disconnect, an error before Ready also fails the pending connect callback.
+            bool abortConnect = ClientState != SessionState.Ready && ClientState != SessionState.Error;
             if(!isDestroyed) {
                 Destroy(gameObject);
+            }
+            if(abortConnect) {
+                ClientState = SessionState.Error;
+                readyResumeCallback.Invoke(false);
             }
         }
 
@@ -760,7 +777,7 @@ namespace Network {
             //nothing
         }
 
-        private float pauseTime;
+        private static float pauseTime;
 
         /// <summary>
         /// On quit, a live fungi is killed through a request to the server.

@@ -142,7 +142,7 @@ namespace UI
 			string str = (server ? ServerConsole : ClientConsole) + msg;
 			if (this.lastIssuedCommands.Count > 0 && this.lastIssuedCommands [this.lastIssuedCommands.Count - 1] != str) {
 				this.lastIssuedCommands.Add (str);
-			} else {
+			} else if (this.lastIssuedCommands.Count == 0) {
 				this.lastIssuedCommands.Add (str);
 			}
 			this.lastIssuedCommandIndex = this.lastIssuedCommands.Count - 1;

@@ -58,7 +58,7 @@ namespace UI
 
 		private void MeasureFPS() {
 			// Sums instant rates: frames of 0.016 and 0.033 seconds add about 62.5 and 30.3.
-			fpsAcc += 1f / Time.deltaTime;
+			fpsAcc += 1f / Time.unscaledDeltaTime;
 			fpsTicks++;
 			if (fpsTicks >= fpsMeasureTicks) {
 				fpsString = "FPS: " + Mathf.FloorToInt (fpsAcc / (float)fpsMeasureTicks);

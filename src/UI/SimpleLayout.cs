@@ -36,7 +36,10 @@ namespace UI
 		}
 
 		private void OnDestroy () {
-			isDestroyed = true;
+			// A duplicate that Awake destroyed leaves the first layout in place.
+			if (_instance == this) {
+				isDestroyed = true;
+			}
 		}
 
 		public void RegisterSimpleMenu(SimpleMenu menu) {

@@ -246,15 +246,16 @@ public class AsyncOperation : YieldInstruction {
 
 // Time advances only through PlayerLoop.RunFrame; realtimeSinceStartup is the sum of the unscaled frame times.
 public static class Time {
-	internal static double t, ft, rt; internal static float dt; internal static bool inFixed;
+	internal static double t, ft, rt; internal static float dt, udt; internal static bool inFixed;
 	public static float time => (float)(inFixed ? ft : t);
 	public static float deltaTime => inFixed ? fixedDeltaTime : dt;
+	public static float unscaledDeltaTime => udt;
 	public static float realtimeSinceStartup => (float)rt;
 	public static float fixedDeltaTime { get; set; } = 0.02f;
 	public static float timeScale { get; set; } = 1f;
 	public static int frameCount { get; internal set; }
 	public static int renderedFrameCount => frameCount;
-	internal static void Reset() { t = ft = rt = 0; dt = 0; inFixed = false; fixedDeltaTime = 0.02f; timeScale = 1f; frameCount = 0; }
+	internal static void Reset() { t = ft = rt = 0; dt = udt = 0; inFixed = false; fixedDeltaTime = 0.02f; timeScale = 1f; frameCount = 0; }
 }
 
 public static class PlayerLoop {
@@ -273,7 +274,7 @@ public static class PlayerLoop {
 	/// end-of-frame coroutines, deferred destroys; then clears the one-frame input flags.</summary>
 	public static void RunFrame(float deltaTime) {
 		Time.frameCount++;
-		Time.dt = deltaTime * Time.timeScale;
+		Time.dt = deltaTime * Time.timeScale; Time.udt = deltaTime;
 		Time.t += Time.dt; Time.rt += deltaTime;
 		SceneManagement.SceneManager.ProcessPending();
 		while (Time.fixedDeltaTime > 0 && Time.ft + Time.fixedDeltaTime <= Time.t + 1e-6) {

@@ -196,7 +196,7 @@ public static class Application {
 public enum KeyCode { None, Return, Escape, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
 	A, C, D, F, H, I, M, S, W, X, Z, Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
 	UpArrow, DownArrow, RightArrow, LeftArrow, RightShift, LeftShift }
-public enum TouchPhase { Began, Moved, Ended = 3 }
+public enum TouchPhase { Began, Moved, Ended = 3, Canceled = 4 }
 public struct Touch {
 	public Vector2 position { get; set; }
 	public Vector2 deltaPosition { get; set; }

@@ -315,6 +315,108 @@ public class InterfaceTests : IDisposable
         Assert.Contains("is leeching from", message);
     }
 
+    [Fact]
+    public void DeveloperOverlays_ADuplicateRemovesItselfAndLeavesTheFirstInPlace()
+    {
+        typeof(UI.SimpleLayout).GetField("isDestroyed", Any).SetValue(null, false);
+        var notifications = SimpleNotifications.Instance;
+        var layout = UI.SimpleLayout.Instance;
+
+        new GameObject("Copy").AddComponent<SimpleNotifications>();
+        new GameObject("Copy").AddComponent<UI.SimpleLayout>();
+        PlayerLoop.RunFrame(1 / 60f);
+
+        Assert.Same(notifications, SimpleNotifications.Instance);
+        Assert.Same(layout, UI.SimpleLayout.Instance);
+    }
+
+    [Fact]
+    public void WebTip_ReportsANewTextOfTheSameLength()
+    {
+        TestScene.Reset();
+        WebStart.Create();
+        var session = Session.Create(TestScene.OpenPreset());
+        var bob = Network.RemoteClientController.CreateNew("bob", Color.blue, session.NewControllerKey, session);
+        session.AddController(bob);
+        var node = bob.ExecuteSpawnFungi(Vector2.zero, 1000, Color.blue, session.UnitManager.NewKey, session.UnitManager.NewKey).Nodes[0];
+        int changes = 0;
+        var tip = IngameTipWeb.Create(IngameTip.IngameTipType.FirstNode, node, () => changes++);
+        Run(0.5f);
+        changes = 0;
+
+        tip.UpdateText("Drop me");
+        PlayerLoop.RunFrame(1 / 60f);
+
+        Assert.Equal(1, changes);
+    }
+
+    /// <summary>A local session and its player's controller, with the fungi it asked for.</summary>
+    static FungiLocalInputController LocalPlayer(Session session)
+    {
+        var me = FungiLocalInputController.Create("ann", Color.red, session, session.NewControllerKey);
+        session.AddController(me);
+        PlayerLoop.RunFrame(1 / 60f);
+        return me;
+    }
+
+    [Fact]
+    public void BlockedInput_RightClickOnAnOwnedAnchorDetachesNothing()
+    {
+        TestScene.Client();
+        var preset = TestScene.OpenPreset();
+        preset.ModOptions.AllowDetach = true;
+        preset.ModOptions.NewNodeEnergy = 300;
+        var session = Session.Create(preset);
+        var me = LocalPlayer(session);
+        var root = me.Fungi.Nodes[0];
+        Node New(Node origin, float x) => session.UnitManager.AllNodes[me.RequestSpawnOptions(new SpawnHandle(origin, false, session).New(root.Position + new Vector2(x, 0))).NewNodeKey];
+        var anchor = New(New(root, 5), 10);
+        Assert.True(me.RequestAnchor(anchor));
+
+        session.SetBlock(true);
+        me.OnNodeRightMouseDown(anchor);
+        Assert.Single(anchor.Axons);
+        session.SetBlock(false);
+        me.OnNodeRightMouseDown(anchor);
+        Assert.Empty(anchor.Axons);
+    }
+
+    class TouchSession : Session
+    {
+        public override bool UseTouchInput => true;
+        public static TouchSession Open(ModPreset preset)
+        {
+            var session = new GameObject("Session").AddComponent<TouchSession>();
+            session.Initialize(preset);
+            return session;
+        }
+    }
+
+    [Fact]
+    public void TouchDrag_CanceledByTheSystem_EndsWithoutSpawning()
+    {
+        TestScene.Client();
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        var me = LocalPlayer(TouchSession.Open(TestScene.OpenPreset()));
+        var root = me.Fungi.Nodes[0];
+        void Touch(TouchPhase phase, float x)
+        {
+            Input.touches = new[] { new Touch { phase = phase, position = Camera.main.WorldToScreenPoint(root.Position + new Vector2(x, 0)) } };
+            PlayerLoop.RunFrame(1 / 60f);
+        }
+        Run(0.5f);
+
+        Touch(TouchPhase.Began, 0);
+        Touch(TouchPhase.Moved, 2);
+        Assert.NotNull(me.CurrentSpawnHandle);
+        Touch(TouchPhase.Canceled, 2);
+        Input.touches = new Touch[0];
+        Run(0.2f);
+
+        Assert.Null(me.CurrentSpawnHandle);
+        Assert.Single(me.Fungi.Nodes);
+    }
+
     class RecordingConnection : NetworkConnection
     {
         public int Sent;

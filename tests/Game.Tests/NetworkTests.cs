@@ -103,6 +103,32 @@ public class NetworkTests
         finally { server.Stop(); PlayerLoop.Reset(); }
     }
 
+    [Fact]
+    public void ClientSession_WhoseServerClosesAfterTheMods_FailsAndGivesBackTheFixedStep()
+    {
+        TestScene.Client();
+        // A server that answers the handshake up to the mods, then closes the connection.
+        var server = new NetworkServerSimple();
+        server.RegisterHandler(Bidirectional.CompatibilityType, m => m.conn.Send(Bidirectional.CompatibilityType, new Bidirectional.CompatibilityMessage { CompVersion = 22 }));
+        server.RegisterHandler(Requests.ClientModsRequestType, m => { m.conn.Send(Commands.ModOptionsType, new Commands.ModOptionsMsg()); m.conn.Disconnect(); });
+        Assert.True(server.Listen(0));
+        try
+        {
+            NetworkClientSession.NetworkClientSessionConnectResult result = null;
+            NetworkClientSession.CreateAndConnect(new GameSessionWrapperArguments
+            {
+                ip = "127.0.0.1", port = server.listenPort, initialPreferredPlayerName = "ann", MigrateControllerKey = -1, RecoverControllerKey = -1,
+                NetworkOptions = new SerializableNetworkOptions { StateSyncMaxBytesPerMessage = 4500, DisconnectTimeout = 5000, AcksType = 128 }
+            }, r => result = r);
+            RunUntil(() => result != null);
+            PlayerLoop.RunFrame(1f / 60f);
+
+            Assert.True(result.HasError);
+            Assert.Equal(0.02f, Time.fixedDeltaTime);
+        }
+        finally { server.Stop(); PlayerLoop.Reset(); }
+    }
+
     /// <summary>Types a line into the developer build's chat: Return opens the input line, Return again sends what was typed.</summary>
     static void TypeInChat(string line)
     {
