@@ -85,7 +85,7 @@ namespace Network {
         }
 
         public static bool ApplyChangeColor(FungiController c, ChangeColorMsg msg) {
-            return c.Fungi != null && c.ExecuteChangeColor(msg.Red, msg.Green, msg.Blue);
+            return c.ExecuteChangeColor(msg.Red, msg.Green, msg.Blue);
         }
     }
 }

@@ -190,6 +190,8 @@ public class NetworkTests
                 var msg = m.ReadMessage<Commands.NewRemoteControllerMsg>();
                 if (msg.VerificationNumber != 77) return;
                 otherKey = msg.Key;
+                // A colour change before the first spawn is taken too.
+                other.Send(Bidirectional.ChangeColorType, new Bidirectional.ChangeColorMsg { Red = 10, Green = 20, Blue = 30 });
                 other.Send(Bidirectional.SpawnFungiType, new Bidirectional.SpawnFungiMsg { WorldPos = new Vector2(5, 5), Energy = 1000, Color = Color.blue });
             });
             other.Connect("127.0.0.1", server.Port);
@@ -198,6 +200,7 @@ public class NetworkTests
             var remote = Assert.IsType<RemoteClientController>(session.Controllers[otherKey]);
             Assert.Equal("bo", remote.PlayerName);
             Assert.Equal(new Vector2(5, 5), remote.Fungi.Nodes[0].Position);
+            Assert.Equal(new Color32(10, 20, 30, 255), (Color32)remote.ControllerColor);
 
             other.Shutdown();
             RunUntil(() => !session.Controllers.ContainsKey(otherKey));
