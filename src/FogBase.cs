@@ -124,6 +124,7 @@ public abstract class Fog : MonoBehaviour {
 
     protected virtual void OnDestroy() {
         if (fungiController != null) fungiController.WillDestroy -= ControllerWillDestroy;
+        Destroy(fogTexture);
     }
 
     public virtual bool IsVisible(IConvex2D shape) {
@@ -170,6 +171,9 @@ public abstract class Fog : MonoBehaviour {
         if (meshRenderer == null) return;
         int w = Mathf.FloorToInt((float)Screen.width / GameOptions.FogDownSampling);
         int h = Mathf.FloorToInt((float)Screen.height / GameOptions.FogDownSampling);
+        // The texture and material copy of an earlier apply are destroyed before new ones are made.
+        Destroy(fogTexture);
+        Destroy(meshRenderer.material);
         fogTexture = new RenderTexture(Mathf.Max(1, w), Mathf.Max(1, h), 0);
         meshRenderer.material = Materials.FogTextureMaterial;
         meshRenderer.material.mainTexture = fogTexture;

@@ -73,7 +73,9 @@ public class LogToFile : MonoBehaviour
 	void OnDestroy()
 	{
 		FungiLogger.OnGlobalLog -= OnGlobalLog;
-		Instance = null;
+		// A duplicate destroyed in Awake leaves the first one as Instance.
+		if (Instance == this)
+			Instance = null;
 	}
 
 	void Init(string dirSuffix, bool isGameliftServer)

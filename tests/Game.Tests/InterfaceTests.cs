@@ -375,13 +375,16 @@ public class InterfaceTests : IDisposable
         typeof(UI.SimpleLayout).GetField("isDestroyed", Any).SetValue(null, false);
         var notifications = SimpleNotifications.Instance;
         var layout = UI.SimpleLayout.Instance;
+        var log = new GameObject("LogToFile").AddComponent<LogToFile>();
 
         new GameObject("Copy").AddComponent<SimpleNotifications>();
         new GameObject("Copy").AddComponent<UI.SimpleLayout>();
+        new GameObject("Copy").AddComponent<LogToFile>();
         PlayerLoop.RunFrame(1 / 60f);
 
         Assert.Same(notifications, SimpleNotifications.Instance);
         Assert.Same(layout, UI.SimpleLayout.Instance);
+        Assert.Same(log, LogToFile.Instance);
     }
 
     [Fact]

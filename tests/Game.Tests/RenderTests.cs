@@ -141,7 +141,7 @@ public class RenderTests : System.IDisposable
     }
 
     [Fact]
-    public void ReplacedBlobMaterialAndTerrainTexturesAreDestroyed()
+    public void ReplacedBlobMaterialAndTerrainAndFogTexturesAreDestroyed()
     {
         var (session, controller) = Scene();
         var node = controller.Fungi.Nodes[0];
@@ -157,9 +157,12 @@ public class RenderTests : System.IDisposable
         Frames(1);
         Assert.True(texture == null);
         texture = terrain.meshRenderer.material.mainTexture;
+        var fogTexture = controller.Fog.GetComponent<MeshRenderer>().material.mainTexture;
+        controller.Fog.applyMaterial();
         Object.Destroy(session.gameObject);
         Frames(2);
         Assert.True(texture == null);
+        Assert.True(fogTexture == null);
     }
 
     [Fact]
