@@ -409,12 +409,12 @@ public class SpawnHandle {
     }
 
     /// <summary>
-    /// The origin is nulled before Used is set, so unbindEvents skips the removal; after this every
-    /// validation fails through OriginDestroyed.
+    /// Used is set while the origin is still known, so unbindEvents removes this handler from it;
+    /// after this every validation fails through OriginDestroyed.
     /// </summary>
     protected virtual void onOriginWillDestroy(BaseUnit unit) {
+        Used = true;
         originNode = null;
         OriginDestroyed = true;
-        Used = true;
     }
 }
