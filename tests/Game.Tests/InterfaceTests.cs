@@ -426,7 +426,8 @@ public class InterfaceTests : IDisposable
         var session = Session.Create(preset);
         var me = LocalPlayer(session);
         var root = me.Fungi.Nodes[0];
-        Node New(Node origin, float x) => session.UnitManager.AllNodes[me.RequestSpawnOptions(new SpawnHandle(origin, false, session).New(root.Position + new Vector2(x, 0))).NewNodeKey];
+        // Towards the arena's centre, which the root may lie anywhere round.
+        Node New(Node origin, float x) => session.UnitManager.AllNodes[me.RequestSpawnOptions(new SpawnHandle(origin, false, session).New(root.Position - root.Position.normalized * x)).NewNodeKey];
         var anchor = New(New(root, 5), 10);
         Assert.True(me.RequestAnchor(anchor));
 
