@@ -284,6 +284,7 @@ public partial class WebClient : MonoBehaviour
             JSBridge.OnHoverEnd();
         }
         hoveredNode = null;
+        hoveredOther = null;
         hoveredFood = null;
         JSBridge.OnMigrateStart();
     }
