@@ -131,7 +131,7 @@ public abstract partial class FungiController : MonoBehaviour, ISerializableUnit
 		var worldPos = Vector2.zero;
 
 		// overide
-		var energy = -9999; 
+		var energy = GameConstants.ZeroZeroHackEnergy;
 
 		var fungiKey = session.UnitManager.NewKey;
 		var nodeKey = session.UnitManager.NewKey;

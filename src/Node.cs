@@ -266,8 +266,8 @@ public class Node : EnergyUnit, IEngagedPowerup
     /// Spawning is capped at 256 nodes per fungi. CanSpawnHandle differs only in allowing a leeched
     /// node.
     /// </summary>
-    public bool CanSpawn => _pureEnergy > 0 && fungi.Nodes.Count < 256 && !IsLeeching && !IsLeeched;
-    public bool CanSpawnHandle => _pureEnergy > 0 && fungi.Nodes.Count < 256 && !IsLeeching;
+    public bool CanSpawn => _pureEnergy > 0 && fungi.Nodes.Count < GameConstants.MaxNodesPerFungi && !IsLeeching && !IsLeeched;
+    public bool CanSpawnHandle => _pureEnergy > 0 && fungi.Nodes.Count < GameConstants.MaxNodesPerFungi && !IsLeeching;
 
     public bool UpgradeRange()
     {

@@ -158,7 +158,7 @@ public class Session : MonoBehaviour
         Ticks++;
 
         // The leader is checked every 100 fixed ticks rather than every tick.
-        if (Ticks % 100 == 0)
+        if (Ticks % GameConstants.StarCheckTicks == 0)
             StarCheck();
     }
 

@@ -260,7 +260,7 @@ public class SpawnHandle {
         // long formula.
         float maxRange = UsesLongPowerup ? originNode.LongRange : originNode.Range;
         // A fungi holding 256 or more nodes can spawn no more.
-        return (originNode.Fungi.Nodes.Count < 256 &&
+        return (originNode.Fungi.Nodes.Count < GameConstants.MaxNodesPerFungi &&
                 Vector2.Distance(originNode.Position, worldPos) <= maxRange &&
                 RequiredEnergy(worldPos, session.Mods) <= originPureEnergy &&
                 validateTargetUnit(targetUnit));
@@ -302,7 +302,7 @@ public class SpawnHandle {
         // don't check when spawning onto a target unit
         if (targetUnit != null) return true;
         // A new node must not be placed within 1.7249999 of an existing core.
-        if (session.UnitManager.Query.IsCoreInRange(worldPos, 1.7249999f)) return false;
+        if (session.UnitManager.Query.IsCoreInRange(worldPos, GameConstants.MinSpawnDistanceFromNode)) return false;
         return true;
     }
 
