@@ -78,8 +78,8 @@ public class Axon : BaseUnit
         // Gives a short line crossing the To end at right angles, 2.5 units wide in total.
         var dir = (To.Position - From.Position).normalized;
         var norm = new Vector2(-dir.y, dir.x);
-        var start = To.Position - norm * 1.25f;
-        var end = To.Position + norm * 1.25f;
+        var start = To.Position - norm * GameConstants.AnchorTHalfSize;
+        var end = To.Position + norm * GameConstants.AnchorTHalfSize;
         return new SuperGrid2D.Line(start, end);
     }
     
@@ -202,7 +202,7 @@ public class Axon : BaseUnit
             if (!IsLinked)
                 return 0;
             // Converts radians to degrees; the angle points from To towards From.
-            return 57.29578f * Mathf.Atan2(From.Position.y - To.Position.y, From.Position.x - To.Position.x);
+            return Mathf.Rad2Deg * Mathf.Atan2(From.Position.y - To.Position.y, From.Position.x - To.Position.x);
         }
     }
     

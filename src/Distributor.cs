@@ -263,11 +263,11 @@ public class Distributor : MonoBehaviour
         /// Exponent on a uniform random value; above 1 it skews sizes toward the minimum.
         /// </summary>
         public float smallSizeBias = 2;
-        public float powerupsPerPlayer = 4;
+        public float powerupsPerPlayer = GameConstants.DefaultPowerupsPerPlayer;
         public float[] powerupDistribution = Powerups.DefaultDistribution;
-        public int targetEnergyPerFungi = 100000;
+        public int targetEnergyPerFungi = GameConstants.DefaultTargetEnergyPerFungi;
         public float targetTrianglesPerFungi = 0.2f;
-        public int approxSpawnBoost = 32000;
+        public int approxSpawnBoost = GameConstants.DefaultApproxSpawnBoost;
 
         public override string ToString()
         {

@@ -20,7 +20,7 @@ public class TerrainData
   /// <summary>
   /// With the default AreaPerPlayer of 3000 this is 2500 + 100 * 3000 = 302500.
   /// </summary>
-  public float MaxAreaEver => ZeroPlayerArea + 100f * AreaPerPlayer;
+  public float MaxAreaEver => ZeroPlayerArea + GameConstants.MaxPlayersEver * AreaPerPlayer;
   public const float ZeroPlayerArea = 2500f;
   public const int TerrainSteps = 64;
   public const float ShouldCutPrecision = 2f;
@@ -37,7 +37,7 @@ public class TerrainData
 
   public Action<float> OnUpperTresholdChange;
 	
-  public float AreaPerPlayer = 3000f;
+  public float AreaPerPlayer = GameConstants.DefaultAreaPerPlayer;
   public float[] X = new float[TerrainSteps];
   public float[] Y = new float[TerrainSteps];
   public float[] R = new float[TerrainSteps];
@@ -134,7 +134,7 @@ public class TerrainData
   /// </summary>
   public void SetMaxRadius(float r)
   {
-    MaxRadius = Mathf.Min(1024f, r);
+    MaxRadius = Mathf.Min(GameConstants.MaxTerrainRadius, r);
   }
 
   public Vector2 UpperLeft { get; protected set; }
@@ -168,7 +168,7 @@ public class TerrainData
 
     Treshold = treshold;
 
-    CurrentRadius = Mathf.Min(1024f, radius);
+    CurrentRadius = Mathf.Min(GameConstants.MaxTerrainRadius, radius);
     if (recalcBounds)
       calcBounds();
     ShouldCutCache.Clear();
@@ -663,7 +663,7 @@ public class TerrainData
   /// </summary>
   public IEnumerator BuildMap(float maxRadius, Action doneCallback, Action failCallback, Action<float> progressCallback, bool breathe = true)
   {
-    yield return new WaitForSeconds(15f);
+    yield return new WaitForSeconds(GameConstants.BuildMapDelaySeconds);
 
     mapUpsampling = GameOptions.MapUpsampling;
     // Symmetric maps store only the positive quadrant, so the side is maxRadius rather than the
@@ -696,7 +696,7 @@ public class TerrainData
       for (int y = 0; y < mapSize; y++)
         rawMap[MapPointToMapIndex(x, y)] = MaxRadiusSampleToAlpha(MapPointToWorldPoint(x, y));
 
-      if (timmy.ElapsedMilliseconds > 1)
+      if (timmy.ElapsedMilliseconds > GameConstants.BuildMapBreatheMs)
       {
         timmy.Restart();
         progressCallback?.Invoke((float)x / mapSize);
