@@ -210,14 +210,14 @@ public class GameConstants
 
     /// <summary>
     /// Each read advances a shared counter, so successive callers get staggered offsets. It cycles
-    /// 1..20 and then 0, bounded by MaxPlayernameLength rather than InBoundsFixedTicks.
+    /// 1..20 and then 0, bounded by InBoundsFixedTicks.
     /// </summary>
     public static byte NextInBoundsTickOffset
     {
         get
         {
             _inBoundsTickOffset++;
-            if(_inBoundsTickOffset > MaxPlayernameLength)
+            if(_inBoundsTickOffset > InBoundsFixedTicks)
             {
                 _inBoundsTickOffset = 0;
             }
@@ -227,14 +227,14 @@ public class GameConstants
 
     /// <summary>
     /// Each read advances a shared counter that cycles 1..10 and then 0, bounded by
-    /// DefaultRangeUpgradeMaxLevelZeroBased. Reading it is a side effect.
+    /// InteractiveUnitSizeTicks. Reading it is a side effect.
     /// </summary>
     public static byte NextInteractiveUnitSizeTickOffset
     {
         get
         {
             _interactiveUnitSizeTickOffset++;
-            if (_interactiveUnitSizeTickOffset > DefaultRangeUpgradeMaxLevelZeroBased)
+            if (_interactiveUnitSizeTickOffset > InteractiveUnitSizeTicks)
             {
                 _interactiveUnitSizeTickOffset = 0;
             }
