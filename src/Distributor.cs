@@ -18,10 +18,10 @@ public class Distributor : MonoBehaviour
 
     public static Distributor Create(Session session, DistributorOptions options)
     {
-        GameObject obj = new GameObject("FoodDistributor");
-        Distributor d = obj.AddComponent<Distributor>();
-        d.Init(options, session);
-        return d;
+        GameObject go = new GameObject("FoodDistributor");
+        Distributor distributor = go.AddComponent<Distributor>();
+        distributor.Init(options, session);
+        return distributor;
     }
 
     protected virtual void Init(DistributorOptions options, Session session)

@@ -44,9 +44,9 @@ public class FungiStatsSampler : MonoBehaviour {
     public static FungiStatsSampler Create(Fungi fungi)
     {
         GameObject go = new GameObject("ControllerStatsSampler");
-        FungiStatsSampler cstatsSampler = go.AddComponent<FungiStatsSampler>();
-        cstatsSampler.Init(fungi);
-        return cstatsSampler;
+        FungiStatsSampler sampler = go.AddComponent<FungiStatsSampler>();
+        sampler.Init(fungi);
+        return sampler;
     }
     void OnDestroy()
     {

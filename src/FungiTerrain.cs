@@ -29,34 +29,34 @@ public class FungiTerrain : MonoBehaviour, ITerrainEvents
 
     public static FungiTerrain Create(TerrainOptionsMsg options, Session session, bool renderer, bool dontBuildMapOverride = false)
     {
-        var obj = new GameObject("Terrain");
-        var boundary = obj.AddComponent<FungiTerrain>();
-        boundary.gameObject.transform.SetParent(session.transform);
+        var go = new GameObject("Terrain");
+        var terrain = go.AddComponent<FungiTerrain>();
+        terrain.gameObject.transform.SetParent(session.transform);
         // Skips building the map when the caller passes dontBuildMapOverride, when there is no
         // renderer, or when GameOptions.BuildMap is off. The terrain data is still created in all
         // of these cases.
-        if (!boundary.InitBaseAndGenerator(options, session, !dontBuildMapOverride && renderer && GameOptions.BuildMap))
+        if (!terrain.InitBaseAndGenerator(options, session, !dontBuildMapOverride && renderer && GameOptions.BuildMap))
             //Map generation failed, terrain is in undefined state, no errors are thrown to alert user,
             return null;
 
         // Server init runs only after the base is set, because DetermineArea and the renderer both
         // read TerrainData.
-        boundary.InitServer(options, renderer, session);
+        terrain.InitServer(options, renderer, session);
 
-        return boundary;
+        return terrain;
     }
 
     public static FungiTerrain CreateClient(TerrainOptionsMsg options, NetworkClientSession clientSession)
     {
-        var obj = new GameObject("Boundary");
-        var boundary = obj.AddComponent<FungiTerrain>();
-        boundary.gameObject.transform.SetParent(clientSession.transform);
-        if (!boundary.InitBaseAndGenerator(options, clientSession, GameOptions.BuildMap))
+        var go = new GameObject("Boundary");
+        var terrain = go.AddComponent<FungiTerrain>();
+        terrain.gameObject.transform.SetParent(clientSession.transform);
+        if (!terrain.InitBaseAndGenerator(options, clientSession, GameOptions.BuildMap))
             return null;
 
-        boundary.InitClient(options, clientSession);
+        terrain.InitClient(options, clientSession);
 
-        return boundary;
+        return terrain;
     }
 
     void Awake()

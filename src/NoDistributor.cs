@@ -8,10 +8,10 @@ public class NoDistributor : Distributor
 {
     public static new NoDistributor Create(Session session)
     {
-        GameObject obj = new GameObject("NoFoodDistributor");
-        NoDistributor d = obj.AddComponent<NoDistributor>();
-        d.Init(null, session);
-        return d;
+        GameObject go = new GameObject("NoFoodDistributor");
+        NoDistributor distributor = go.AddComponent<NoDistributor>();
+        distributor.Init(null, session);
+        return distributor;
     }
 
     /// <summary>

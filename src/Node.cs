@@ -246,11 +246,11 @@ public class Node : EnergyUnit, IEngagedPowerup
         Axons[0].From.SetEnergy(Axons[0].From._pureEnergy + energyBefore);
         _pureEnergy = 0;
         
-        foreach (var node in Axons)
+        foreach (var axon in Axons)
         {
-	        if (!node.IsLinked) continue;
-	        node.From.CalcBalance();
-	        AnchorUtil.SetAffectedAnchorBalances(node);
+	        if (!axon.IsLinked) continue;
+	        axon.From.CalcBalance();
+	        AnchorUtil.SetAffectedAnchorBalances(axon);
         }
         
         OnAnchorized?.Invoke(this);

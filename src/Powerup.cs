@@ -564,17 +564,17 @@ public class Powerup : EnergyUnit
     {
         base.FinalizeDeserialization(unitManager);
 
-        Axon a = null;
-        Node n = null;
+        Axon axon = null;
+        Node node = null;
         if (pendingCurrentAxonKey >= 0)
         {
-            a = unitManager.AllAxons[pendingCurrentAxonKey];
+            axon = unitManager.AllAxons[pendingCurrentAxonKey];
         }
         if (pendingCurrentNodeKey >= 0)
         {
-            n = unitManager.AllNodes[pendingCurrentNodeKey];
+            node = unitManager.AllNodes[pendingCurrentNodeKey];
         }
-        SetState(State, n, a, CurrentTravel, freePosition);
+        SetState(State, node, axon, CurrentTravel, freePosition);
         unitManager.RegisterUnit(this);
     }
 

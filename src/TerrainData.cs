@@ -689,16 +689,16 @@ public class TerrainData
 
     rawMap = new byte[mapSize * mapSize];
 
-    var timmy = Stopwatch.StartNew();
-    int yBegin = 0, yEnd = mapSize;
-    for (int x = yBegin; x < yEnd; x++)
+    var stopwatch = Stopwatch.StartNew();
+    int xBegin = 0, xEnd = mapSize;
+    for (int x = xBegin; x < xEnd; x++)
     {
       for (int y = 0; y < mapSize; y++)
         rawMap[MapPointToMapIndex(x, y)] = MaxRadiusSampleToAlpha(MapPointToWorldPoint(x, y));
 
-      if (timmy.ElapsedMilliseconds > GameConstants.BuildMapBreatheMs)
+      if (stopwatch.ElapsedMilliseconds > GameConstants.BuildMapBreatheMs)
       {
-        timmy.Restart();
+        stopwatch.Restart();
         progressCallback?.Invoke((float)x / mapSize);
         yield return null;
       }
