@@ -375,8 +375,7 @@ public class Powerup : EnergyUnit
         switch (State)
         {
             case PowerupState.Travelling:
-                Node theOneTo = (axon as Axon).To;
-                DeriveState(theOneTo, null);
+                DeriveState((axon as Axon).To, null);
                 break;
             default:
                 Debug.LogError($"{nameof(OnAxonWillDestroy)} but state is not travelling");

@@ -380,16 +380,12 @@ public class SpawnHandle {
 
     public static int GetDistanceEnergy(Mods mods, Vector2 originPos, Vector2 targetPos, int originRangeLevel) {
         float distance = Vector2.Distance(originPos, targetPos);
-        int energy = mods.DistanceToEnergy(distance, originRangeLevel);
-        
-        return energy;
+        return mods.DistanceToEnergy(distance, originRangeLevel);
     }
 
     public static int GetLongDistanceEnergy(Mods mods, Vector2 originPos, Vector2 targetPos, int originRangeLevel) {
         float distance = Vector2.Distance(originPos, targetPos);
-        int energy = mods.LongDistanceToEnergy(distance, originRangeLevel);
-        
-        return energy;
+        return mods.LongDistanceToEnergy(distance, originRangeLevel);
     }
 
     public Vector2 OriginPosition {

@@ -605,8 +605,7 @@ public class TerrainData
     Vector2 outer = center + maxRangeEver * new Vector2(Mathf.Cos(pTo360), Mathf.Sin(pTo360));
 
     Vector2 outPos;
-    var b = SampleLine(center, outer, TerrainData.DefaultLineSamplePrecision, out outPos);
-    if (b)
+    if (SampleLine(center, outer, TerrainData.DefaultLineSamplePrecision, out outPos))
     {
       pOrigin = pTo360;
     }

@@ -170,8 +170,7 @@ public class UnitManager : MonoBehaviour, IUnitEvents
 	public virtual bool UpgradeNodeRange(Node node)
 	{
 		if (!AllNodes.ContainsKey(node.Key)) return false;
-		var node2 = AllNodes[node.Key];
-		var didUpgrade = node2.UpgradeRange();
+		var didUpgrade = AllNodes[node.Key].UpgradeRange();
 		// The event carries the node that was passed in, while the upgrade itself works on the
 		// registered instance with the same key.
 		if (didUpgrade) OnNodeDidUpgrade?.Invoke(node);
