@@ -1,4 +1,5 @@
-// The missing halves of the partial model classes.
+// Further members of partial model classes: the colours of Fungi and FungiController, the
+// spawn position of SpawnOptions and the node list of TerrainGenAlgoritm.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
