@@ -41,31 +41,31 @@ public partial class ViewportHotkeys : MonoBehaviour
     this.view = viewport;
     // Both subscriptions are removed again in OnDestroy, so the controller never keeps a destroyed
     // component alive through its events.
-    controller.WillDestroy += new Action<FungiController>(this.OnControllerWillDestroy);
-    controller.DidSpawnFungi += new Action<FungiController, Fungi>(this.OnFungiSpawn);
+    controller.WillDestroy += this.OnControllerWillDestroy;
+    controller.DidSpawnFungi += this.OnFungiSpawn;
   }
 
-  private void OnControllerWillDestroy(FungiController controller) => UnityEngine.Object.Destroy((UnityEngine.Object) this.gameObject);
+  private void OnControllerWillDestroy(FungiController controller) => Destroy(this.gameObject);
 
   private void OnDestroy()
   {
     // Guards against unsubscribing a second time if OnDestroy runs again.
     if (this.isDestroyed)
       return;
-    this.controller.WillDestroy -= new Action<FungiController>(this.OnControllerWillDestroy);
-    this.controller.DidSpawnFungi -= new Action<FungiController, Fungi>(this.OnFungiSpawn);
+    this.controller.WillDestroy -= this.OnControllerWillDestroy;
+    this.controller.DidSpawnFungi -= this.OnFungiSpawn;
     this.isDestroyed = true;
   }
 
   private void OnFungiSpawn(FungiController controller, Fungi fungi)
   {
-    fungi.WillDestroy += new Action<Fungi>(this.OnFungiWillDestroy);
+    fungi.WillDestroy += this.OnFungiWillDestroy;
     // A new spawn drops every saved view, since positions saved for the previous life no longer
     // apply.
     this.ResetHotkeys();
   }
 
-  private void OnFungiWillDestroy(Fungi fungi) => fungi.WillDestroy -= new Action<Fungi>(this.OnFungiWillDestroy);
+  private void OnFungiWillDestroy(Fungi fungi) => fungi.WillDestroy -= this.OnFungiWillDestroy;
 
   /// <summary>
   /// Swaps in a fresh array rather than clearing the old one, so anyone still holding the old array
@@ -81,32 +81,23 @@ public partial class ViewportHotkeys : MonoBehaviour
   /// With assign true the digit saves the current view; otherwise it jumps to the saved view, or
   /// reports an empty slot through OnInvalidLockCall.
   /// </summary>
-  private void DoKey(int num, bool assign)
+  private void DoKey(int number, bool assign)
   {
     if (assign)
     {
-      this.locks[num] = new ViewportLock(this.view, num);
+      this.locks[number] = new ViewportLock(this.view, number);
       // Re-sorting after every save keeps SortedLocks in step with the slots.
       this.sortLocks();
-      Action<int> onSaveLock = this.OnSaveLock;
-      if (onSaveLock == null)
-        return;
-      onSaveLock(num);
+      this.OnSaveLock?.Invoke(number);
     }
-    else if (this.locks[num] != null)
+    else if (this.locks[number] != null)
     {
-      this.locks[num].Apply(this.view);
-      Action<int> onMoveToLock = this.OnMoveToLock;
-      if (onMoveToLock == null)
-        return;
-      onMoveToLock(num);
+      this.locks[number].Apply(this.view);
+      this.OnMoveToLock?.Invoke(number);
     }
     else
     {
-      Action<int> lockCall = this.OnInvalidLockCall;
-      if (lockCall == null)
-        return;
-      lockCall(num);
+      this.OnInvalidLockCall?.Invoke(number);
     }
   }
 
@@ -117,17 +108,17 @@ public partial class ViewportHotkeys : MonoBehaviour
   private void sortLocks()
   {
     this.SortedLocks.Clear();
-    for (int index = 0; index < this.locks.Length; ++index)
+    for (int slot = 0; slot < this.locks.Length; ++slot)
     {
-      if (this.locks[index] != null)
+      if (this.locks[slot] != null)
       {
-        int index1 = 0;
-        for (int index2 = 0; index2 < this.SortedLocks.Count; ++index2)
+        int insertAt = 0;
+        for (int sorted = 0; sorted < this.SortedLocks.Count; ++sorted)
         {
-          if ((double) this.locks[index].OrthoSize < (double) this.SortedLocks[index2].OrthoSize)
-            index1 = index2 + 1;
+          if (this.locks[slot].OrthoSize < this.SortedLocks[sorted].OrthoSize)
+            insertAt = sorted + 1;
         }
-        this.SortedLocks.Insert(index1, this.locks[index]);
+        this.SortedLocks.Insert(insertAt, this.locks[slot]);
       }
     }
   }
@@ -138,25 +129,21 @@ public partial class ViewportHotkeys : MonoBehaviour
     if (Input.GetKeyUp(KeyCode.LeftShift) || Input.GetKeyUp(KeyCode.RightShift))
     {
       this.PossiblyRestoreView();
-      Action overviewEnd = this.OnOverviewEnd;
-      if (overviewEnd != null)
-        overviewEnd();
+      this.OnOverviewEnd?.Invoke();
     }
     if (!Input.anyKeyDown)
       return;
     if (Input.GetKeyDown(KeyCode.LeftShift) || Input.GetKeyDown(KeyCode.RightShift))
     {
       this.Overview();
-      Action overviewStart = this.OnOverviewStart;
-      if (overviewStart != null)
-        overviewStart();
+      this.OnOverviewStart?.Invoke();
     }
     // While Shift is held a digit jumps to its saved view; without Shift the digit overwrites that
     // slot.
     bool assign = !Input.GetKey(KeyCode.RightShift) && !Input.GetKey(KeyCode.LeftShift);
     if (Input.GetKeyDown(KeyCode.C))
     {
-      if (!((UnityEngine.Object) this.controller != (UnityEngine.Object) null) || !((UnityEngine.Object) this.controller.Fungi != (UnityEngine.Object) null))
+      if (this.controller == null || this.controller.Fungi == null)
         return;
       // Leaves the method when there is no controller or Fungi, so C does nothing while the player
       // is not spawned.
@@ -195,47 +182,47 @@ public partial class ViewportHotkeys : MonoBehaviour
     this.beforeOverviewPos = this.view.Position;
     this.beforeOverviewOrthoSize = this.view.OrthoSize;
     // Starting from +infinity and -infinity lets the first Min/Max take the real values.
-    Vector2[] vector2Array = new Vector2[2]
+    Vector2[] overviewUlBr = new Vector2[2]
     {
       Vector2.positiveInfinity,
       Vector2.negativeInfinity
     };
-    bool flag = false;
-    for (int index = 0; index < this.locks.Length; ++index)
+    bool anythingToFrame = false;
+    for (int slot = 0; slot < this.locks.Length; ++slot)
     {
-      if (this.locks[index] != null)
+      if (this.locks[slot] != null)
       {
-        Vector2[] ulBr = this.locks[index].GetUlBr(this.view);
-        vector2Array[0] = Vector2.Min(vector2Array[0], ulBr[0]);
-        vector2Array[1] = Vector2.Max(vector2Array[1], ulBr[1]);
-        flag = true;
+        Vector2[] ulBr = this.locks[slot].GetUlBr(this.view);
+        overviewUlBr[0] = Vector2.Min(overviewUlBr[0], ulBr[0]);
+        overviewUlBr[1] = Vector2.Max(overviewUlBr[1], ulBr[1]);
+        anythingToFrame = true;
       }
     }
-    if ((UnityEngine.Object) this.controller.Fungi != (UnityEngine.Object) null)
+    if (this.controller.Fungi != null)
     {
       foreach (Node node in this.controller.Fungi.Nodes)
       {
-        Vector2 vector2 = new Vector2((float) node.CappedRange, (float) node.CappedRange);
-        vector2Array[0] = Vector2.Min(vector2Array[0], node.Position - vector2);
-        vector2Array[1] = Vector2.Max(vector2Array[1], node.Position + vector2);
-        flag = true;
+        Vector2 range = new Vector2(node.CappedRange, node.CappedRange);
+        overviewUlBr[0] = Vector2.Min(overviewUlBr[0], node.Position - range);
+        overviewUlBr[1] = Vector2.Max(overviewUlBr[1], node.Position + range);
+        anythingToFrame = true;
       }
     }
     // With nothing to frame, the overview target is set to the current view, so releasing Shift
     // never moves the camera.
-    if (!flag)
+    if (!anythingToFrame)
     {
       this.overviewOrthoSize = this.beforeOverviewOrthoSize;
       this.overviewPos = this.beforeOverviewPos;
     }
     else
     {
-      float num1 = Mathf.Abs(vector2Array[1].y - vector2Array[0].y);
-      double num2 = (double) Mathf.Abs(vector2Array[1].x - vector2Array[0].x) / (double) this.view.Aspect;
+      float vert = Mathf.Abs(overviewUlBr[1].y - overviewUlBr[0].y);
+      float horz = Mathf.Abs(overviewUlBr[1].x - overviewUlBr[0].x) / this.view.Aspect;
       // Half of whichever extent needs more room. Width is divided by aspect to compare it in
       // height units: 40x10 at aspect 2 gives size 10.
-      this.overviewOrthoSize = (double) num1 <= (double) (float) num2 ? 0.5f * (float) num2 : 0.5f * num1;
-      this.overviewPos = 0.5f * (vector2Array[0] + vector2Array[1]);
+      this.overviewOrthoSize = vert <= horz ? 0.5f * horz : 0.5f * vert;
+      this.overviewPos = 0.5f * (overviewUlBr[0] + overviewUlBr[1]);
       this.view.ScrollToImmediately(this.overviewPos, this.overviewOrthoSize);
     }
   }
@@ -246,7 +233,7 @@ public partial class ViewportHotkeys : MonoBehaviour
   /// </summary>
   private void PossiblyRestoreView()
   {
-    if ((double) (this.overviewPos - this.view.Position).sqrMagnitude >= 1.0 || (double) Mathf.Abs(this.overviewOrthoSize - this.view.OrthoSize) >= 1.0)
+    if ((this.overviewPos - this.view.Position).sqrMagnitude >= 1f || Mathf.Abs(this.overviewOrthoSize - this.view.OrthoSize) >= 1f)
       return;
     this.view.ScrollToImmediately(this.beforeOverviewPos, this.beforeOverviewOrthoSize);
   }
@@ -254,7 +241,7 @@ public partial class ViewportHotkeys : MonoBehaviour
   public void RemoveLock(int number)
   {
     // Only the slot is cleared; no callback fires for a removed lock.
-    this.locks[number] = (ViewportLock) null;
+    this.locks[number] = null;
     this.sortLocks();
   }
 }
