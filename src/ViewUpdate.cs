@@ -25,9 +25,9 @@ public class JSViewRect
   /// <summary>
   /// The corners are given as screen percentages, not world units.
   /// </summary>
-  public JSViewRect(ViewportLock l, ViewportController view, int lockNumber)
+  public JSViewRect(ViewportLock viewLock, ViewportController view, int lockNumber)
   {
-    Vector2[] screenUlBrPercent = l.GetScreenUlBrPercent(view);
+    Vector2[] screenUlBrPercent = viewLock.GetScreenUlBrPercent(view);
     this.UpperLeft = new JSViewRectPos(screenUlBrPercent[0]);
     this.BottomRight = new JSViewRectPos(screenUlBrPercent[1]);
     this.Number = lockNumber;
@@ -43,18 +43,18 @@ public class JSViewUpdate
   /// <summary>
   /// Adds every saved view in SortedLocks order, largest first.
   /// </summary>
-  public JSViewUpdate(ViewportHotkeys k)
+  public JSViewUpdate(ViewportHotkeys hotkeys)
   {
-    foreach (ViewportLock sortedLock in k.SortedLocks)
-      this.Rects.Add(new JSViewRect(sortedLock, k.view, sortedLock.Number));
+    foreach (ViewportLock sortedLock in hotkeys.SortedLocks)
+      this.Rects.Add(new JSViewRect(sortedLock, hotkeys.view, sortedLock.Number));
   }
 
   /// <summary>
   /// Sends a single lock with Flash set. The slot must not be null.
   /// </summary>
-  public JSViewUpdate(ViewportHotkeys k, int lockNumber)
+  public JSViewUpdate(ViewportHotkeys hotkeys, int lockNumber)
   {
-    this.Rects.Add(new JSViewRect(k.locks[lockNumber], k.view, lockNumber));
+    this.Rects.Add(new JSViewRect(hotkeys.locks[lockNumber], hotkeys.view, lockNumber));
     this.Flash = true;
   }
 }

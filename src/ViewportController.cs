@@ -331,11 +331,11 @@ public abstract partial class ViewportController : MonoBehaviour
 		{
 			t += Time.deltaTime;
 			float v = t / d;
-			Vector3 i = new Vector3(Mathf.SmoothStep(startScroll.x, targetScroll.x, v),
+			Vector3 scrollPos = new Vector3(Mathf.SmoothStep(startScroll.x, targetScroll.x, v),
 								   Mathf.SmoothStep(startScroll.y, targetScroll.y, v),
 								   Mathf.SmoothStep(startScroll.z, targetScroll.z, v));
 
-			positionCameras(i);
+			positionCameras(scrollPos);
 			CalculateScreenWorldRect();
 			yield return null;
 		}
@@ -498,7 +498,7 @@ public abstract partial class ViewportController : MonoBehaviour
 	/// Pans both axis -1 to 1 like above
 	/// </summary>
 	/// <param name="worldPos">World position.</param>
-	public Vector2 PanValue2(Vector2 worldPos)
+	public Vector2 PanValueBothAxes(Vector2 worldPos)
 	{
 		Vector3 result = Camera.WorldToScreenPoint(worldPos);
 		return new Vector2(-1f + 2f * (result.x / Camera.pixelWidth), -1f + 2f * (result.y / Camera.pixelHeight));
@@ -605,9 +605,9 @@ public abstract partial class ViewportController : MonoBehaviour
 		foreach (Node n in controller.Fungi.Nodes)
 		{
 			
-			Vector2 res = new Vector2(n.CappedRange, n.CappedRange);
-			ul_br[0] = Vector2.Min(ul_br[0], n.Position - res);  //min
-			ul_br[1] = Vector2.Max(ul_br[1], n.Position + res);//max
+			Vector2 range = new Vector2(n.CappedRange, n.CappedRange);
+			ul_br[0] = Vector2.Min(ul_br[0], n.Position - range);  //min
+			ul_br[1] = Vector2.Max(ul_br[1], n.Position + range);//max
 
 		}
 		float vert = Mathf.Abs(ul_br[1].y - ul_br[0].y);

@@ -40,8 +40,8 @@ public partial class ViewportControllerDesktop : ViewportController
 			Halt();
 			// prevMousePos is mapped with the current camera, so the delta reflects only mouse
 			// movement.
-			Vector3 pc = mouseWorldPos - Camera.ScreenToWorldPoint(prevMousePos);
-			cameraPos -= pc;
+			Vector3 dragDelta = mouseWorldPos - Camera.ScreenToWorldPoint(prevMousePos);
+			cameraPos -= dragDelta;
 		}
 		else
 		{
@@ -148,7 +148,7 @@ public partial class ViewportControllerDesktop : ViewportController
 	}
 	#endregion
 
-	#region MouseHelpersESfsdedfd
+	#region Mouse Helpers
 	protected override void calcMouseEdge()
 	{
 		// Edge scroll triggers only within one pixel of the window border.

@@ -171,7 +171,7 @@ public partial class ViewportControllerTouch : ViewportController
 
 	#endregion
 
-	#region MobileHelpersESfsdedfd
+	#region Mobile Helpers
 	protected override void calcMouseEdge()
 	{
 		//screen space

@@ -266,7 +266,7 @@ namespace Audio
             {
                 foreach (var unit in session.UnitManager.Query.BaseUnitsInDoubleViewport(unit => unit.IsLeeching || unit.IsBursting))
                 {
-                    ViewportController.Instance.PanValue2(unit.Position);
+                    ViewportController.Instance.PanValueBothAxes(unit.Position);
                     if (unit.IsBurstingAndTransporting)
                     {
                         burstingPosition += unit.Position;
