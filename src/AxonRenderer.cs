@@ -35,7 +35,7 @@ public class AxonRenderer : SmoothRenderer<Axon, AxonSprite>
     
     protected Coroutine springRoutine = null;
     
-    public override Vector3 HoveredAddScale => new Vector3(InvertAnimationDuration, 0, 1);
+    public override Vector3 HoveredAddScale => new Vector3(0.33f, 0, 1);
 
     public override float GetSmoothSizeOncePerFrame() => 0;
 

@@ -113,7 +113,7 @@ public class BlobManager : MonoBehaviour
 
     public void SetUseBlobSurface(bool use)
     {
-        var layer = use ? 31 : 0;
+        var layer = use ? GameConstants.BlobSurfaceLayer : 0;
         foreach (var renderer in activeRenderers)
             renderer.gameObject.layer = layer;
     }

@@ -44,9 +44,9 @@ public class BlobRenderer : Pool.PoolEntity
 
     public static BlobRenderer GetFromPool()
     {
-        var obj = Pool.Pools.BlobRendererPool.Get(BlobRendererKeyCounter++);
-        obj.gameObject.layer = GameOptions.UseBlobSurface ? 31 : 0;
-        return obj;
+        var renderer = Pool.Pools.BlobRendererPool.Get(BlobRendererKeyCounter++);
+        renderer.gameObject.layer = GameOptions.UseBlobSurface ? GameConstants.BlobSurfaceLayer : 0;
+        return renderer;
     }
 
     protected override void OnDidReturnToPool()
@@ -281,13 +281,13 @@ public class BlobRenderer : Pool.PoolEntity
             int q2 = a * 3 + 1;
             t = a * 3 + 2;
 
-            int flag;
+            int slot;
             do
             {
                 var unit = composite[i];
-                flag = i % 4;
+                slot = i % 4;
 
-                switch (flag)
+                switch (slot)
                 {
                     case 0:
                         v[q1].x = unit.Position.x;
@@ -316,9 +316,9 @@ public class BlobRenderer : Pool.PoolEntity
                 }
 
                 ++i;
-            } while (flag < 3 && i < composite.Count);
+            } while (slot < 3 && i < composite.Count);
 
-            switch (flag)
+            switch (slot)
             {
                 case 0:
                     v[t].y = 0f;

@@ -54,7 +54,7 @@ public class NodeCoreRenderer : SmoothRenderer<Node, CoreSprite>
     {
         get
         {
-            return 1f;
+            return _DestroyTime;
         }
     }
     public override float SpawnTime

@@ -57,7 +57,7 @@ public class SpawnRange2Cam : MonoBehaviour {
         ViewportController.Instance.OnOrientationChange += OnOrientationChange;
         // Each camera gets its own layer, and the mask is that layer's bit. For example, camIndex
         // 2 gives layer 12 and mask 4096. Layers stop at 31, so camIndex must not exceed 21.
-        spawnLayer = 10 + camIndex;
+        spawnLayer = SpawnRange2.StartLayerIndex + camIndex;
         spawnMask = Util.Math.UintPow(2,(uint) spawnLayer);
         cam.cullingMask = spawnMask;
         cam.backgroundColor = Color.clear;

@@ -117,7 +117,7 @@ public class SpawnRange2Unit : Pool.PoolEntity {
     public virtual void UpdateData(Node currentOrigin, TerrainData terrainData, Mods mods, UnitQuery unitQuery, bool isSpawning = false, bool upgradeRange = false) {
         // If upgradeRange: it means that range upgrade button was hovered over till now
 
-        float smooth;
+        float targetScale;
 
         float time = Time.time;
         float range = GetRange(currentOrigin);
@@ -129,26 +129,26 @@ public class SpawnRange2Unit : Pool.PoolEntity {
         // current range and the next level's range, where energy 999999 stands for an effectively
         // unlimited budget.
         if (Time.time - lastUpgradeTime > 0.5f && upgradeRange && (time % 0.5f > 0.25)) {
-            smooth = 2 * mods.EnergyToDistance(999999, currentOrigin.RangeLevel + 1);
+            targetScale = 2 * mods.EnergyToDistance(999999, currentOrigin.RangeLevel + 1);
         } else {
-            smooth = 2 * range;
+            targetScale = 2 * range;
         }
 
         // Leeched or leeching nodes get a target of zero, so the circle shrinks away.
         if (currentOrigin.IsLeeched || currentOrigin.IsLeeching) {
-            smooth = 0f;
+            targetScale = 0f;
         }
 
         // The scale jumps straight to the target on the first update after Activate or while
         // previewing an upgrade. Otherwise it eases, growing at rate 10 and shrinking twice as
         // fast at rate 20.
         if (!shouldSkipAnimation && (upgradeRange || wasActivated)) {
-            this.smoothScale = smooth;
+            this.smoothScale = targetScale;
         } else {
-            if (smooth > this.smoothScale) {
-                this.smoothScale = Mathf.Lerp(this.smoothScale, smooth, Time.deltaTime * 10 );
+            if (targetScale > this.smoothScale) {
+                this.smoothScale = Mathf.Lerp(this.smoothScale, targetScale, Time.deltaTime * 10 );
             } else {
-                this.smoothScale = Mathf.Lerp(this.smoothScale, smooth, Time.deltaTime * 20);
+                this.smoothScale = Mathf.Lerp(this.smoothScale, targetScale, Time.deltaTime * 20);
             }
         }
 

@@ -241,7 +241,6 @@ public abstract class UnitRenderer<UnitType, CoreRendererType> : MonoBehaviour, 
         get => coreRenderer.Show;
         set {
             // enabled is tied to Show, so a hidden unit also stops getting Update calls.
-            var lastValue = coreRenderer.Show;
             coreRenderer.Show = value;
             enabled = value;
         }
