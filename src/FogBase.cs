@@ -100,7 +100,7 @@ public abstract class Fog : MonoBehaviour {
     /// <summary>
     /// The discoverer hears at once of the units already seen, then of each new one.
     /// </summary>
-    public void BindDiscoverer2(IDiscoverer discoverer) {
+    public void BindDiscoverer(IDiscoverer discoverer) {
         discoverers.Add(discoverer);
         foreach (var pair in discovered) {
             if (!pair.Value.IsReturningToPoolOrInPool && pair.Value.Key == pair.Key) discoverer.OnDiscover(pair.Value);

@@ -13,11 +13,11 @@ public class GamePerformanceMeasurerer : MonoBehaviour
     {
         GameObject go = new GameObject("GamePerformanceMeasurerer");
 
-        GamePerformanceMeasurerer r = go.AddComponent<GamePerformanceMeasurerer>();
+        GamePerformanceMeasurerer measurer = go.AddComponent<GamePerformanceMeasurerer>();
 
-        r.Init(duration, callback);
+        measurer.Init(duration, callback);
 
-        return r;
+        return measurer;
     }
 
     void Init(float duration, Action<float> callback) 

@@ -122,8 +122,7 @@ public class SpawnRange2 : MonoBehaviour
     }
 
     public void ReInitAllBorders() {
-        int b = GameOptions.SpawnRangeBorder;
-        owner.SetBorder(b);
+        owner.SetBorder(GameOptions.SpawnRangeBorder);
     }
 
     void OnDestroy() {

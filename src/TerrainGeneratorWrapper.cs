@@ -12,8 +12,8 @@ public class TerrainGeneratorWrapper
     /// </summary>
     public static void WithoutUI(int maxPlayers, float areaPerPlayer, bool symmetric, UnityAction<float> progress, UnityAction<TerrainData> callback)
     {
-        TerrainGeneratorWrapper g = new TerrainGeneratorWrapper();
-        g.GenerateSafe(maxPlayers, areaPerPlayer, symmetric, progress, callback);
+        TerrainGeneratorWrapper generator = new TerrainGeneratorWrapper();
+        generator.GenerateSafe(maxPlayers, areaPerPlayer, symmetric, progress, callback);
     }
     public static void WithUI(int maxPlayers, float areaPerPlayer, bool symmetric, UnityAction<TerrainData> callback)
     {

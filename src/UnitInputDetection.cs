@@ -38,7 +38,7 @@ public abstract partial class UnitInputDetection : IDiscoverer {
         // here falls within the same world area.
         this.uiGrid = new SuperGrid2D.DynamicGrid2D<int, BaseUnit>(unitGrid.TopLeft, unitGrid.Width, unitGrid.Height, unitGrid.CellSize);
 
-        fog.BindDiscoverer2(this);
+        fog.BindDiscoverer(this);
         unitManager.OnUnitWillDestroy += OnUnitDestroy;
     }
 

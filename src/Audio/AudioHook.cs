@@ -193,11 +193,11 @@ namespace Audio
                 DoTransport();
             }
         }
-        private void onIsLeeched(Node node1, Node node2)
+        private void onIsLeeched(Node leechedNode, Node leechedBy)
         {
-            // Being leeched plays only when node1 is on screen.
-            if (ViewportController.Instance.PointOnScreen(node1.Position))
-                AudioManager.Instance.Play(AudioClips.Leech, source => { PanSound(node1, source); ZoomSound(source); });
+            // Being leeched plays only when leechedNode is on screen.
+            if (ViewportController.Instance.PointOnScreen(leechedNode.Position))
+                AudioManager.Instance.Play(AudioClips.Leech, source => { PanSound(leechedNode, source); ZoomSound(source); });
         }
         private void onNodeWillDestroy(Node node)
         {
@@ -228,9 +228,8 @@ namespace Audio
         }
         private void PanSound(BaseUnit unit, AudioSource source, float extra = 0f)
         {
-            float n;
-            n = ViewportController.Instance.PanValue(unit.Position);
-            source.panStereo = Mathf.Clamp(n + extra, -1, 1);
+            float pan = ViewportController.Instance.PanValue(unit.Position);
+            source.panStereo = Mathf.Clamp(pan + extra, -1, 1);
         }
         private void ZoomSound(AudioSource source)
         {
@@ -238,14 +237,14 @@ namespace Audio
         }
         private void ZoomTransportSound(Vector2 position, AudioSource source, float mul = 1f)
         {
-            float n = ViewportController.Instance.PanValue(position);
-            source.panStereo = Mathf.Clamp(n, -1, 1);
-            float n2 = ViewportController.Instance.OffCenterValue(position);
-            n2 *= n2;
+            float pan = ViewportController.Instance.PanValue(position);
+            source.panStereo = Mathf.Clamp(pan, -1, 1);
+            float offCenter = ViewportController.Instance.OffCenterValue(position);
+            offCenter *= offCenter;
             var volume = GetVolume(false);
             // Off-center distance squared is taken from the squared zoom volume and then scaled by
             // 0.75. Example: volume 1 with off-center 0.5 gives 0.75 × 0.75 = 0.5625.
-            source.volume = 0.75f * (mul * Mathf.Clamp01(volume * volume - n2));
+            source.volume = 0.75f * (mul * Mathf.Clamp01(volume * volume - offCenter));
         }
         // new transport that plays 1-2 sources instead of a bajillion
         public void DoTransport()

@@ -76,7 +76,7 @@ public class RenderTests : System.IDisposable
         var node = controller.Fungi.Nodes[0];
         var food = session.UnitManager.SpawnFood(node.Position + new Vector2(1, 1), 5);
         var discoverer = new CountingDiscoverer();
-        controller.Fog.BindDiscoverer2(discoverer);
+        controller.Fog.BindDiscoverer(discoverer);
         Frames(20);
 
         Assert.Equal(1, discoverer.Told[food.Key]);
