@@ -57,7 +57,7 @@ namespace Audio
             }
             if (controller != null)
             {
-                onControllerWillDestroy(controller);
+                releaseController(controller);
             }
         }
         private void Init(FungiLocalInputController controller, Session session)
@@ -117,7 +117,7 @@ namespace Audio
             this.fungi = null;
             StopAll();
         }
-        private void onControllerWillDestroy(FungiLocalInputController controller)
+        private void releaseController(FungiLocalInputController controller)
         {
             controller.OnSpawnEnd -= onSpawnEnd;
             controller.OnSpawnStart -= onSpawnStart;
