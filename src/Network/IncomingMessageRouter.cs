@@ -46,67 +46,67 @@ namespace Network {
 			this.boundaryEvents = boundaryEvents;
 			this.unitEvents = unitEvents;
 
-			clientOrServer.RegisterHandler(2002, spawnFoodHandler);
-        	clientOrServer.RegisterHandler(2003, spawnTriangleHandler);
-        	clientOrServer.RegisterHandler(2055, spawnPowerupHandler);
-        	clientOrServer.RegisterHandler(2056, powerupStateChangeHandler);
-        	clientOrServer.RegisterHandler(2020, baseUnitDestroyHandler);
-        	clientOrServer.RegisterHandler(2021, rectifyEnergyHandler);
-        	clientOrServer.RegisterHandler(2022, rectifyMulEnergyHandler);
-        	clientOrServer.RegisterHandler(2010, invertAxonHandler);
-        	clientOrServer.RegisterHandler(2012, detachAxonHandler);
-        	clientOrServer.RegisterHandler(2011, upgradeNodeRangeHandler);
-        	clientOrServer.RegisterHandler(2013, burstHandler);
-        	clientOrServer.RegisterHandler(2014, anchorHandler);
-        	clientOrServer.RegisterHandler(2005, killFungiHandler);
-        	clientOrServer.RegisterHandler(2004, spawnFungiHandler);
-        	clientOrServer.RegisterHandler(2006, spawnOptionsHandler);
-        	clientOrServer.RegisterHandler(2057, changeColorHandler);
-			clientOrServer.RegisterHandler(4010, rectBoundaryChangeHandler);
-			clientOrServer.RegisterHandler(5003, newRemoteControllerHandler);
-			clientOrServer.RegisterHandler(5004, removedRemoteControllerHandler);
+			clientOrServer.RegisterHandler(SpawnFoodType, spawnFoodHandler);
+        	clientOrServer.RegisterHandler(SpawnTriangleType, spawnTriangleHandler);
+        	clientOrServer.RegisterHandler(SpawnPowerupType, spawnPowerupHandler);
+        	clientOrServer.RegisterHandler(PowerupStateChangeType, powerupStateChangeHandler);
+        	clientOrServer.RegisterHandler(BaseUnitDestroyType, baseUnitDestroyHandler);
+        	clientOrServer.RegisterHandler(RectifyEnergyType, rectifyEnergyHandler);
+        	clientOrServer.RegisterHandler(RectifyMulEnergyType, rectifyMulEnergyHandler);
+        	clientOrServer.RegisterHandler(Bidirectional.InvertAxonType, invertAxonHandler);
+        	clientOrServer.RegisterHandler(Bidirectional.DetachAxonType, detachAxonHandler);
+        	clientOrServer.RegisterHandler(Bidirectional.UpgradeNodeRangeType, upgradeNodeRangeHandler);
+        	clientOrServer.RegisterHandler(Bidirectional.BurstType, burstHandler);
+        	clientOrServer.RegisterHandler(Bidirectional.AnchorType, anchorHandler);
+        	clientOrServer.RegisterHandler(Bidirectional.KillFungiType, killFungiHandler);
+        	clientOrServer.RegisterHandler(Bidirectional.SpawnFungiType, spawnFungiHandler);
+        	clientOrServer.RegisterHandler(Bidirectional.SpawnOptionsType, spawnOptionsHandler);
+        	clientOrServer.RegisterHandler(Bidirectional.ChangeColorType, changeColorHandler);
+			clientOrServer.RegisterHandler(PetriRadiusChangeType, rectBoundaryChangeHandler);
+			clientOrServer.RegisterHandler(NewRemoteControllerType, newRemoteControllerHandler);
+			clientOrServer.RegisterHandler(RemovedRemoteControllerType, removedRemoteControllerHandler);
 
-			clientOrServer.RegisterHandler(2000, chatMessageHandler);
-			clientOrServer.RegisterHandler (9998, accessCommandMessageHandler);
-			clientOrServer.RegisterHandler (9999, accessResponseMessageHandler);
+			clientOrServer.RegisterHandler(Bidirectional.ChatMessageType, chatMessageHandler);
+			clientOrServer.RegisterHandler (AccessCommandType, accessCommandMessageHandler);
+			clientOrServer.RegisterHandler (JSONDataType, accessResponseMessageHandler);
 
-			clientOrServer.RegisterHandler (8000, eligableHofHandler);
-			clientOrServer.RegisterHandler (8001, enteredHofHandler);
-			clientOrServer.RegisterHandler (9995, willMigrateMessageHandler);
+			clientOrServer.RegisterHandler (EligableForHallOfFameType, eligableHofHandler);
+			clientOrServer.RegisterHandler (EnteredHallOfFameType, enteredHofHandler);
+			clientOrServer.RegisterHandler (WillMigrateMessageType, willMigrateMessageHandler);
 		}
 
 		private void OnDestroy () {
 			isDestroyed = true;
 
-        	clientOrServer.UnregisterHandler (2002);
-        	clientOrServer.UnregisterHandler (2003);
-        	clientOrServer.UnregisterHandler (2020);
-        	clientOrServer.UnregisterHandler (2021);
-        	clientOrServer.UnregisterHandler (2022);
-			clientOrServer.UnregisterHandler(2055);
-			clientOrServer.UnregisterHandler(2056);
-        	clientOrServer.UnregisterHandler (2010);
-        	clientOrServer.UnregisterHandler (2012);
-        	clientOrServer.UnregisterHandler (2011);
-        	clientOrServer.UnregisterHandler (2013);
-        	clientOrServer.UnregisterHandler (2014);
-        	clientOrServer.UnregisterHandler (2005);
-        	clientOrServer.UnregisterHandler (2004);
-        	clientOrServer.UnregisterHandler (2006);
-        	clientOrServer.UnregisterHandler (2057);
-        	clientOrServer.UnregisterHandler (4010);
-        	clientOrServer.UnregisterHandler (5003);
-        	clientOrServer.UnregisterHandler (5004);
+        	clientOrServer.UnregisterHandler (SpawnFoodType);
+        	clientOrServer.UnregisterHandler (SpawnTriangleType);
+        	clientOrServer.UnregisterHandler (BaseUnitDestroyType);
+        	clientOrServer.UnregisterHandler (RectifyEnergyType);
+        	clientOrServer.UnregisterHandler (RectifyMulEnergyType);
+			clientOrServer.UnregisterHandler(SpawnPowerupType);
+			clientOrServer.UnregisterHandler(PowerupStateChangeType);
+        	clientOrServer.UnregisterHandler (Bidirectional.InvertAxonType);
+        	clientOrServer.UnregisterHandler (Bidirectional.DetachAxonType);
+        	clientOrServer.UnregisterHandler (Bidirectional.UpgradeNodeRangeType);
+        	clientOrServer.UnregisterHandler (Bidirectional.BurstType);
+        	clientOrServer.UnregisterHandler (Bidirectional.AnchorType);
+        	clientOrServer.UnregisterHandler (Bidirectional.KillFungiType);
+        	clientOrServer.UnregisterHandler (Bidirectional.SpawnFungiType);
+        	clientOrServer.UnregisterHandler (Bidirectional.SpawnOptionsType);
+        	clientOrServer.UnregisterHandler (Bidirectional.ChangeColorType);
+        	clientOrServer.UnregisterHandler (PetriRadiusChangeType);
+        	clientOrServer.UnregisterHandler (NewRemoteControllerType);
+        	clientOrServer.UnregisterHandler (RemovedRemoteControllerType);
             
-            clientOrServer.UnregisterHandler (6000);
+            clientOrServer.UnregisterHandler (SyncFinishType);
 	    
-	    clientOrServer.UnregisterHandler (2000);
-		clientOrServer.UnregisterHandler (9998);
-		clientOrServer.UnregisterHandler (9999);
+	    clientOrServer.UnregisterHandler (Bidirectional.ChatMessageType);
+		clientOrServer.UnregisterHandler (AccessCommandType);
+		clientOrServer.UnregisterHandler (JSONDataType);
 
-		clientOrServer.UnregisterHandler (9995);
-		clientOrServer.UnregisterHandler (8000);
-		clientOrServer.UnregisterHandler (8001);
+		clientOrServer.UnregisterHandler (WillMigrateMessageType);
+		clientOrServer.UnregisterHandler (EligableForHallOfFameType);
+		clientOrServer.UnregisterHandler (EnteredHallOfFameType);
 		}
 
 		private void onSessionWillDestroy (Session session) {

@@ -312,10 +312,10 @@ namespace Network {
 
             // The handler is registered before sending the request so that the reply on the same
             // message id cannot be missed.
-            Client.RegisterHandler(1999, onCompatibilityReceived);
+            Client.RegisterHandler(Bidirectional.CompatibilityType, onCompatibilityReceived);
 
-            Client.Send(1999, new Bidirectional.CompatibilityMessage {
-                CompVersion = 22,
+            Client.Send(Bidirectional.CompatibilityType, new Bidirectional.CompatibilityMessage {
+                CompVersion = Bidirectional.NetworkCompatibilityVersion,
                 ServerID = string.Empty,
                 PlayerSessionID = Arguments.PlayerSessionId,
                 ClientMigrated = Arguments.Migrated,
@@ -328,7 +328,7 @@ namespace Network {
         //receive compatibility response, then download mods
         private void onCompatibilityReceived(NetworkMessage msg) {
             wasWaitingForCompMsg = false;
-            Client.UnregisterHandler(1999);
+            Client.UnregisterHandler(Bidirectional.CompatibilityType);
 
             Bidirectional.CompatibilityMessage comp = msg.ReadMessage<Bidirectional.CompatibilityMessage>();
             if (!comp.IsClientCompatible()) {
@@ -349,9 +349,9 @@ namespace Network {
             Client.Log("Server ID: " + comp.ServerID);
 
             ClientState = SessionState.WaitingForMods;
-            Client.RegisterHandler(3001, OnModsRecieved);
+            Client.RegisterHandler(Commands.ModOptionsType, OnModsRecieved);
 
-            Client.Send(3000, new Requests.ClientModsRequestMsg { MixId = MixId });
+            Client.Send(Requests.ClientModsRequestType, new Requests.ClientModsRequestMsg { MixId = MixId });
         }
 
         //receive mods, then download terrain
@@ -365,7 +365,7 @@ namespace Network {
                 return;
             }
 
-            Client.UnregisterHandler(3001);
+            Client.UnregisterHandler(Commands.ModOptionsType);
             Commands.ModOptionsMsg mods = msg.ReadMessage<Commands.ModOptionsMsg>();
 
             this.Mods = CreateMods(mods);
@@ -378,9 +378,9 @@ namespace Network {
             Time.fixedDeltaTime = 99999;
 
             ClientState = SessionState.WaitingForBoundary;
-            Client.RegisterHandler(3003, OnBoundaryRecieved);
+            Client.RegisterHandler(Commands.BoundaryOptionsType, OnBoundaryRecieved);
 
-            Client.Send(3002, new Requests.ClientBoundaryRequestMsg { MixId = MixId });
+            Client.Send(Requests.ClientBoundaryRequestType, new Requests.ClientBoundaryRequestMsg { MixId = MixId });
         }
 
         //receive terrain, then sync state
@@ -486,7 +486,7 @@ namespace Network {
                 // client's own controller message.
                 verificationNumber = UnityEngine.Random.Range(1 + Time.renderedFrameCount, int.MaxValue - Time.renderedFrameCount - 1);
 
-                Client.Send(5002, new Requests.ClientRequestOwnedControllerMsg { VerificationNumber = verificationNumber, PlayerName = Arguments.initialPreferredPlayerName, MixId = MixId });
+                Client.Send(Requests.ClientRequestOwnedControllerType, new Requests.ClientRequestOwnedControllerMsg { VerificationNumber = verificationNumber, PlayerName = Arguments.initialPreferredPlayerName, MixId = MixId });
             });
         }
 
@@ -652,7 +652,7 @@ namespace Network {
         public void OnJSONDataMessage(Commands.JSONData msg) {
             string type;
             int packetType = Commands.JSONDataNestedData.GetNestedData(msg, out type);
-            if(packetType == 100) {
+            if(packetType == Commands.JSONMSG_AFK) {
                 Commands.JSONMsg_Afk afk = JsonUtility.FromJson<Commands.JSONMsg_Afk>(type);
 
                 FungiController fungi;
@@ -670,7 +670,7 @@ namespace Network {
                 Client.Log("No access key");
                 return;
             }
-            Client.Send(9998, new Commands.AccessCommand { Command = cmd });
+            Client.Send(Commands.AccessCommandType, new Commands.AccessCommand { Command = cmd });
         }
 
         /// <summary>

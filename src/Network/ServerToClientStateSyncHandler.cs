@@ -49,9 +49,9 @@ namespace Network {
             clientSideMixId = mixId;
             var requestmsg = new Requests.ClientSyncRequestMsg();
             requestmsg.MixId = mixId;
-            clientSideNetworkConnection.Send(3004, requestmsg);
-            clientSideNetworkConnection.RegisterHandler(5000, onReceiveSyncHandle); //routed via network client
-            clientSideNetworkConnection.RegisterHandler(6000, onReceiveSyncFinish); //routed via .
+            clientSideNetworkConnection.Send(Requests.ClientSyncRequestType, requestmsg);
+            clientSideNetworkConnection.RegisterHandler(SyncHandleType, onReceiveSyncHandle); //routed via network client
+            clientSideNetworkConnection.RegisterHandler(SyncFinishType, onReceiveSyncFinish); //routed via .
         }
 
         /// <summary>
@@ -59,8 +59,8 @@ namespace Network {
         /// </summary>
         public void Abort() {
             if (clientSideNetworkConnection != null) {
-                clientSideNetworkConnection.UnregisterHandler(5000);
-                clientSideNetworkConnection.UnregisterHandler(6000);
+                clientSideNetworkConnection.UnregisterHandler(SyncHandleType);
+                clientSideNetworkConnection.UnregisterHandler(SyncFinishType);
             }
             aborted = true;
         }
@@ -130,11 +130,11 @@ namespace Network {
                 BytesReceived = receivedBytes,
                 MixId = clientSideMixId
             };
-            msg.conn.Send(5001, confirm);
+            msg.conn.Send(Requests.SyncHandlePartialConfirmType, confirm);
 
             if (receivedBytes == handle.TotalSize) {
                 logger.Log("Sync done, received " + receivedBytes + " bytes");
-                msg.conn.UnregisterHandler(5000);
+                msg.conn.UnregisterHandler(SyncHandleType);
                 allReceived = true;
                 if (syncFinishReceived) {
                     doClientCallback(true, syncFinishEndTicks);
