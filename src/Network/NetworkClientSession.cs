@@ -155,8 +155,8 @@ namespace Network {
         int verificationNumber = -1;
 
         static NetworkClientSession create() {
-            GameObject spawn = new GameObject("ClientSession");
-            return spawn.AddComponent<NetworkClientSession>();
+            GameObject go = new GameObject("ClientSession");
+            return go.AddComponent<NetworkClientSession>();
         }
 
         /// <summary>
@@ -572,9 +572,9 @@ namespace Network {
                     //===========================
                     //NEW
                     //==========================
-                    RemoteClientPlayerController c = CreateMyController(msg.PlayerName, msg.ControllerColor, myKey, Client.Connection);
+                    RemoteClientPlayerController myController = CreateMyController(msg.PlayerName, msg.ControllerColor, myKey, Client.Connection);
                     MyControllerKey = myKey;
-                    FinalizeSession(c);
+                    FinalizeSession(myController);
                     return;
                 }
                 else {
@@ -650,14 +650,14 @@ namespace Network {
         /// Packet type 100 marks a controller as AFK; any other type is only logged.
         /// </summary>
         public void OnJSONDataMessage(Commands.JSONData msg) {
-            string type;
-            int packetType = Commands.JSONDataNestedData.GetNestedData(msg, out type);
+            string nestedData;
+            int packetType = Commands.JSONDataNestedData.GetNestedData(msg, out nestedData);
             if(packetType == Commands.JSONMSG_AFK) {
-                Commands.JSONMsg_Afk afk = JsonUtility.FromJson<Commands.JSONMsg_Afk>(type);
+                Commands.JSONMsg_Afk afk = JsonUtility.FromJson<Commands.JSONMsg_Afk>(nestedData);
 
-                FungiController fungi;
-                if (controllers.TryGetValue(afk.ControllerKey, out fungi)) {
-                    fungi.AFK = true;
+                FungiController controller;
+                if (controllers.TryGetValue(afk.ControllerKey, out controller)) {
+                    controller.AFK = true;
                 }
             }
             else {
