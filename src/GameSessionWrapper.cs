@@ -20,8 +20,7 @@ public partial class GameSessionWrapper : MonoBehaviour
     public static GameSessionWrapper Create()
     {
         var go = new GameObject("Client Container");
-        var container = go.AddComponent<GameSessionWrapper>();
-        return container;
+        return go.AddComponent<GameSessionWrapper>();
     }
 
 #region Chat
@@ -509,7 +508,7 @@ public partial class GameSessionWrapper : MonoBehaviour
             // than a successful join.
             if(playGameResponse.NetworkOptions == null)
             {
-                YieldError($"Connection error!");
+                YieldError("Connection error!");
             }else
             {
 
@@ -539,7 +538,7 @@ public partial class GameSessionWrapper : MonoBehaviour
                 // Stores the server's disconnect timeout for RecoverConnecter to use. The 5000
                 // fallback cannot be reached here, because the branch already requires
                 // NetworkOptions to be non-null.
-                lastDisconnectTimeoutOption = playGameResponse.NetworkOptions != null ? playGameResponse.NetworkOptions.DisconnectTimeout : 5000;
+                lastDisconnectTimeoutOption = playGameResponse.NetworkOptions != null ? playGameResponse.NetworkOptions.DisconnectTimeout : NetworkOptions.DefaultDisconnectTimeout;
                 Debug.Log("STARTING CLIENT");
                 StartClient(arguments);
             }
@@ -548,9 +547,9 @@ public partial class GameSessionWrapper : MonoBehaviour
 
     }
 
-    IEnumerator waitAndCall(float d, System.Action callback)
+    IEnumerator waitAndCall(float delay, System.Action callback)
     {
-        yield return new WaitForSeconds(d);
+        yield return new WaitForSeconds(delay);
         callback();
     }
 
@@ -597,16 +596,16 @@ public partial class GameSessionWrapper : MonoBehaviour
 
 
             FungiLogger.LogGlobal("Trying to connect with migrated server: queueName: " + migrateInfo.QueueName + " id: " + migrateInfo.MigrateId);
-            request.Send(YieldError, (success) =>
+            request.Send(YieldError, (response) =>
             {
                 // The migration may have been cancelled or already ended (IsMigrating cleared by
                 // YieldError or a finished session). A late response must then do nothing.
                 if (!IsMigrating)
                 {
-                    Debug.LogWarning("BREAKING OUT OF RESPONSE BECAUSE ISMIGRATING = FALSE ?? (response success was: " + success + ")");
+                    Debug.LogWarning("BREAKING OUT OF RESPONSE BECAUSE ISMIGRATING = FALSE ?? (response success was: " + response + ")");
                     return;
                 }
-                if (success.Status == "OK")
+                if (response.Status == "OK")
                 {                   
 					FungiLogger.LogGlobal("Removing old session");
                     // The old session is destroyed before the new one starts.
@@ -618,13 +617,13 @@ public partial class GameSessionWrapper : MonoBehaviour
                         clientSession = null;
                     }
                     migrator = null;
-					FungiLogger.LogGlobal("Reconnecting: " + success.PlayerSession.Port);
+					FungiLogger.LogGlobal("Reconnecting: " + response.PlayerSession.Port);
                     // HandlePlayResponse is delayed by one frame, so that the Destroy of the old
                     // session has finished before the new client connects.
                     StartCoroutine(CallAfterFrame(() => {
-                        HandlePlayResponse(success, true, false, migrateInfo.ControllerKey);
+                        HandlePlayResponse(response, true, false, migrateInfo.ControllerKey);
                     }));
-                }else if (success.Retry) {
+                }else if (response.Retry) {
                     if(totalTime < 30f)
                     {
                         FungiLogger.LogGlobal("Trying again to connect with migrated server");
@@ -635,13 +634,13 @@ public partial class GameSessionWrapper : MonoBehaviour
                     {
                         migrator = null;
                         IsMigrating = false;
-                        YieldError(success.Message);
+                        YieldError(response.Message);
                     }
                 }else
                 {
                     migrator = null;
                     IsMigrating = false;
-                    YieldError(success.Message);
+                    YieldError(response.Message);
                 }
 
             });
@@ -660,15 +659,15 @@ public partial class GameSessionWrapper : MonoBehaviour
     /// was lost within the last disconnect timeout, that timeout is added to the delay (5000 ms
     /// adds 5 s). Recovery gives up once the total delay reaches 12 s.
     /// </summary>
-    IEnumerator RecoverConnecter(RecoverOptions migrateInfo, float totalTime = 0)
+    IEnumerator RecoverConnecter(RecoverOptions recoverOptions, float totalTime = 0)
     {
         //mixing wait time
         float delay = UnityEngine.Random.Range( 0.5f , 3f );
 
         //if lost focus gotta wait extra
-        if(Time.realtimeSinceStartup - applicationLostFocusTime < ((float)lastDisconnectTimeoutOption / 1000f))
+        if(Time.realtimeSinceStartup - applicationLostFocusTime < (lastDisconnectTimeoutOption / 1000f))
         {
-            delay += ((float)lastDisconnectTimeoutOption / 1000f);
+            delay += (lastDisconnectTimeoutOption / 1000f);
         }
 
         yield return new WaitForSecondsRealtime(delay);
@@ -679,23 +678,23 @@ public partial class GameSessionWrapper : MonoBehaviour
 
             request.Params = new PlayRequest.PlayGameParams
             {
-                QueueName = migrateInfo.QueueName,
-                RoomId = migrateInfo.RoomId,
-                Protocol = migrateInfo.Protocol,
+                QueueName = recoverOptions.QueueName,
+                RoomId = recoverOptions.RoomId,
+                Protocol = recoverOptions.Protocol,
                 DevelopmentBuild = DevelopmentBuild,
                 PlayerId = Util.Misc.RandomId(),
                 PlayerData = JsonUtility.ToJson(PlayerData)
             };
 
-            FungiLogger.LogGlobal("Trying to recover: " + migrateInfo.QueueName + " recoverControllerKey: " + migrateInfo.ControllerKey);
-            request.Send(YieldError, (success) =>
+            FungiLogger.LogGlobal("Trying to recover: " + recoverOptions.QueueName + " recoverControllerKey: " + recoverOptions.ControllerKey);
+            request.Send(YieldError, (response) =>
             {
                 if (!IsMigrating)
                 {
-                    Debug.LogWarning("BREAKING OUT OF RESPONSE BECAUSE (recover) ISMIGRATING = FALSE ?? (response success was: " + success + ")");
+                    Debug.LogWarning("BREAKING OUT OF RESPONSE BECAUSE (recover) ISMIGRATING = FALSE ?? (response success was: " + response + ")");
                     return;
                 }
-                if (success.Status == "OK")
+                if (response.Status == "OK")
                 {                   
 					FungiLogger.LogGlobal("Removing old session");
                     if (clientSession != null && clientSession.gameObject != null)
@@ -704,18 +703,18 @@ public partial class GameSessionWrapper : MonoBehaviour
                         clientSession = null;
                     }
                     migrator = null;
-					FungiLogger.LogGlobal("Reconnecting: " + success.PlayerSession.Port);
+					FungiLogger.LogGlobal("Reconnecting: " + response.PlayerSession.Port);
                     
                     StartCoroutine(CallAfterFrame(() => {
-                        HandlePlayResponse(success, false, true, migrateInfo.ControllerKey);
+                        HandlePlayResponse(response, false, true, recoverOptions.ControllerKey);
                     }));
-                }else if (success.Retry) {
+                }else if (response.Retry) {
                     if(totalTime < 12f)
                     {
                         FungiLogger.LogGlobal("Trying again to recover session");
 
                         //try again 
-                        migrator = StartCoroutine(RecoverConnecter(migrateInfo, totalTime));
+                        migrator = StartCoroutine(RecoverConnecter(recoverOptions, totalTime));
 					}else
                     {
                         migrator = null;
@@ -983,7 +982,7 @@ public partial class GameSessionWrapper : MonoBehaviour
 	void OnApplicationQuit(){
 		isQuitting = true;
 	}
-    void onClientSessionWillDestroy(Session client) {
+    void onClientSessionWillDestroy(Session session) {
         if(isQuitting)
         {
             Debug.Log("Doing nothing with client destroy because application is quitting");
@@ -994,7 +993,7 @@ public partial class GameSessionWrapper : MonoBehaviour
 
         // Recovery options are read from the session being destroyed, since the migrate and recover
         // paths clear clientSession first. They are also read when the leave was voluntary.
-        LastRecoveryOptions = ((NetworkClientSession)client).GetRecoverOptions(Protocol);
+        LastRecoveryOptions = ((NetworkClientSession)session).GetRecoverOptions(Protocol);
 
         clientSession = null;
         myController = null;
