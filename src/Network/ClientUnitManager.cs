@@ -31,17 +31,17 @@ namespace Network
         }
         public override Triangle InstantiateTriangle(int key)
         {
-            var t = Pool.Pools.ClientTrianglePool.Get(key);
-            UnregisteredEnergyUnits.Add(key, t);
-            t.SetMods(session.Mods);
-            return t;
+            var triangle = Pool.Pools.ClientTrianglePool.Get(key);
+            UnregisteredEnergyUnits.Add(key, triangle);
+            triangle.SetMods(session.Mods);
+            return triangle;
         }
         public override Food InstantiateFood(int key)
         {
-            var t = Pool.Pools.ClientFoodPool.Get(key);
-            UnregisteredEnergyUnits.Add(key, t);
-            t.SetMods(session.Mods);
-            return t;
+            var food = Pool.Pools.ClientFoodPool.Get(key);
+            UnregisteredEnergyUnits.Add(key, food);
+            food.SetMods(session.Mods);
+            return food;
         }
         /// <summary>
         /// Unlike triangles, food and nodes, powerups and axons are not added to
@@ -49,22 +49,22 @@ namespace Network
         /// </summary>
         public override Powerup InstantiatePowerup(int key)
         {
-            var t = Pool.Pools.ClientPowerupPool.Get(key);
-            t.SetMods(session.Mods);
-            return t;
+            var powerup = Pool.Pools.ClientPowerupPool.Get(key);
+            powerup.SetMods(session.Mods);
+            return powerup;
         }
         public override Node InstantiateNode(int key)
         {
-            var t = Pool.Pools.ClientNodePool.Get(key);
-            t.SetMods(session.Mods);
-            UnregisteredEnergyUnits.Add(key, t);
-            return t;
+            var node = Pool.Pools.ClientNodePool.Get(key);
+            node.SetMods(session.Mods);
+            UnregisteredEnergyUnits.Add(key, node);
+            return node;
         }
         public override Axon InstantiateAxon(int key)
         {
-            var t = Pool.Pools.ClientAxonPool.Get(key);
-            t.SetMods(session.Mods);
-            return t;
+            var axon = Pool.Pools.ClientAxonPool.Get(key);
+            axon.SetMods(session.Mods);
+            return axon;
         }
         public override void ReturnAllToPool()
         {
