@@ -57,8 +57,7 @@ namespace Network {
 
             active = true;
             // Handle queue until it is empty
-            var lastHandledTick = handleUntilEmpty();
-            finishCallback(lastHandledTick);
+            finishCallback(handleUntilEmpty());
         }
 
         public float TimeOut { get; set; } = 10.0f;
@@ -79,9 +78,9 @@ namespace Network {
 
         private bool handleUntilEmpty() {
             var tickAcc = startTicks;
-            var lastHandleTick = 0;
+            var passes = 0;
             while (messageQueue.Count > 0) {
-                lastHandleTick++;
+                passes++;
                 handleQueue(qMsg => {
                     var msgTick = qMsg.Ticks - tickAcc;
                     tickCallback(msgTick);
@@ -89,10 +88,10 @@ namespace Network {
                         qMsg.Invoke(this);
                     tickAcc += msgTick;
                 });
-                if (lastHandleTick > 10000) {
+                if (passes > 10000) {
                     clientOrServer.LogError("TOTALTICKS EXCEEDED");
-                    foreach(var s in messageQueue)
-                        clientOrServer.LogWarning(s.GetType().ToString());
+                    foreach(var queuedMessage in messageQueue)
+                        clientOrServer.LogWarning(queuedMessage.GetType().ToString());
                     return false;
                 }
             }
@@ -193,11 +192,11 @@ namespace Network {
         private Coroutine timeOutRoutine;
         private bool isWaitingForOrder;
 
-        private IEnumerator queueTimeout(float d) {
+        private IEnumerator queueTimeout(float timeout) {
             isWaitingForOrder = true;
-            var t = 0.0f;
-            while (t < d) {
-                t += Time.deltaTime;
+            var waited = 0.0f;
+            while (waited < timeout) {
+                waited += Time.deltaTime;
                 yield return null;
                 handleQueue();
             }
