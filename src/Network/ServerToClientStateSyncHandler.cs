@@ -182,10 +182,10 @@ namespace Network {
                             int key = reader.ReadInt32();
                             bool isTriangle = reader.ReadBoolean();
                             if (isTriangle) {
-                                var triangle = session.UnitManager.SpawnTriangle(key, reader);
+                                session.UnitManager.SpawnTriangle(key, reader);
                             }
                             else {
-                                var food = session.UnitManager.SpawnFood(key, reader);
+                                session.UnitManager.SpawnFood(key, reader);
                             }
                         }
 
