@@ -50,7 +50,7 @@ public class ClientHofProvider
 
     private static void GetInitialHallOfFame(string protocol, Action<HallOfFameResponse> callback)
     {
-        Monolith.GameLiftClientAPI.GetHallOfFame x = new Monolith.GameLiftClientAPI.GetHallOfFame
+        Monolith.GameLiftClientAPI.GetHallOfFame request = new Monolith.GameLiftClientAPI.GetHallOfFame
         {
             Params = new Monolith.GameLiftClientAPI.GetHallOfFame.GetHallOfFameParams
             {
@@ -60,7 +60,7 @@ public class ClientHofProvider
 
         // On error only a warning is logged and the callback is never invoked, so callers must not
         // wait on it.
-        x.Send(
+        request.Send(
             
             errMessage =>
             {

@@ -70,7 +70,7 @@ public class NetworkGameWithUI : MonoBehaviour
 
         // Clearing the field first keeps onStartClientCancel from destroying a session that is
         // already going away.
-        clientSession.WillDestroy += (Session arg0) =>
+        clientSession.WillDestroy += (Session session) =>
         {
             clientSession = null;
             // Restarting during quit would open dialogs while Unity tears the scene down.
