@@ -27,7 +27,7 @@ public class NetworkOptions
 
     public const uint DefaultAllCostTimeout = 200;
 
-    public const int DefaultDefaultAcksType = 128;
+    public const int DefaultAcksType = 128;
 
     public readonly uint DisconnectTimeout = DefaultDisconnectTimeout;
 
@@ -100,9 +100,9 @@ public class NetworkOptions
         return config;
     }
 
-    public static ConnectionAcksType ParseAcks(int buffer)
+    public static ConnectionAcksType ParseAcks(int acks)
     {
-        switch (buffer)
+        switch (acks)
         {
             case 32:
                 return ConnectionAcksType.Acks32;

@@ -74,7 +74,7 @@ namespace StandInServer
                     PacketSize = NetworkOptions.DefaultPacketSize,
                     ResendTimeout = NetworkOptions.DefaultResendTimeout,
                     AllCostTimeout = NetworkOptions.DefaultAllCostTimeout,
-                    AcksType = NetworkOptions.DefaultDefaultAcksType
+                    AcksType = NetworkOptions.DefaultAcksType
                 }
             };
         }
