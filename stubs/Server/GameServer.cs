@@ -202,7 +202,7 @@ namespace StandInServer
         {
             var msg = m.ReadMessage<T>();
             if (!PlayerOf(m.conn, out var p)) return;
-            ((IControllerEvent)msg).ControllerKey = p.Key;
+            msg.ControllerKey = p.Key;
             if (prepare != null && !prepare(p, msg)) return;
             Queue(TypeOf(msg), msg, msg is ChangeColorMsg ? -1 : p.FungiKey, p.Key);
             after?.Invoke(p, msg);

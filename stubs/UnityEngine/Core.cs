@@ -246,16 +246,16 @@ public class AsyncOperation : YieldInstruction {
 
 // Time advances only through PlayerLoop.RunFrame; realtimeSinceStartup is the sum of the unscaled frame times.
 public static class Time {
-	internal static double t, ft, rt; internal static float dt, udt; internal static bool inFixed;
-	public static float time => (float)(inFixed ? ft : t);
-	public static float deltaTime => inFixed ? fixedDeltaTime : dt;
-	public static float unscaledDeltaTime => udt;
-	public static float realtimeSinceStartup => (float)rt;
+	internal static double scaledTime, fixedTime, realtime; internal static float delta, unscaledDelta; internal static bool inFixed;
+	public static float time => (float)(inFixed ? fixedTime : scaledTime);
+	public static float deltaTime => inFixed ? fixedDeltaTime : delta;
+	public static float unscaledDeltaTime => unscaledDelta;
+	public static float realtimeSinceStartup => (float)realtime;
 	public static float fixedDeltaTime { get; set; } = 0.02f;
 	public static float timeScale { get; set; } = 1f;
 	public static int frameCount { get; internal set; }
 	public static int renderedFrameCount => frameCount;
-	internal static void Reset() { t = ft = rt = 0; dt = udt = 0; inFixed = false; fixedDeltaTime = 0.02f; timeScale = 1f; frameCount = 0; }
+	internal static void Reset() { scaledTime = fixedTime = realtime = 0; delta = unscaledDelta = 0; inFixed = false; fixedDeltaTime = 0.02f; timeScale = 1f; frameCount = 0; }
 }
 
 public static class PlayerLoop {
@@ -274,11 +274,11 @@ public static class PlayerLoop {
 	/// end-of-frame coroutines, deferred destroys; then clears the one-frame input flags.</summary>
 	public static void RunFrame(float deltaTime) {
 		Time.frameCount++;
-		Time.dt = deltaTime * Time.timeScale; Time.udt = deltaTime;
-		Time.t += Time.dt; Time.rt += deltaTime;
+		Time.delta = deltaTime * Time.timeScale; Time.unscaledDelta = deltaTime;
+		Time.scaledTime += Time.delta; Time.realtime += deltaTime;
 		SceneManagement.SceneManager.ProcessPending();
-		while (Time.fixedDeltaTime > 0 && Time.ft + Time.fixedDeltaTime <= Time.t + 1e-6) {
-			Time.ft += Time.fixedDeltaTime;
+		while (Time.fixedDeltaTime > 0 && Time.fixedTime + Time.fixedDeltaTime <= Time.scaledTime + 1e-6) {
+			Time.fixedTime += Time.fixedDeltaTime;
 			Time.inFixed = true;
 			try { Pass("FixedUpdate"); } finally { Time.inFixed = false; }
 		}
@@ -364,7 +364,7 @@ public static class PlayerLoop {
 			var y = top.Current;
 			if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
 			co.wait = y; co.frame = Time.frameCount;
-			if (y is WaitForSeconds w) co.until = Time.t + w.seconds;
+			if (y is WaitForSeconds w) co.until = Time.scaledTime + w.seconds;
 			return;
 		}
 	}
@@ -374,7 +374,7 @@ public static class PlayerLoop {
 			if (Object.Dead(co.owner) || !co.owner.go.activeInHierarchy) { co.done = true; return false; }
 			if (co.wait is WaitForEndOfFrame) return endOfFrame;
 			if (endOfFrame || co.frame >= Time.frameCount) return false;
-			return co.wait switch { WaitForSeconds _ => Time.t >= co.until, Coroutine c => c.done, AsyncOperation a => a.isDone, _ => true };
+			return co.wait switch { WaitForSeconds _ => Time.scaledTime >= co.until, Coroutine c => c.done, AsyncOperation a => a.isDone, _ => true };
 		}).ToList();
 		foreach (var co in ready) if (!co.done) Step(co);
 	}

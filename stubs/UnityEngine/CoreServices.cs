@@ -29,7 +29,7 @@ public static class Debug {
 public static class PlayerPrefs {
 	static Dictionary<string, object> prefs;
 	static string FilePath => Environment.GetEnvironmentVariable("GAME_PLAYERPREFS") is string p && p != "" ? p : Path.Combine(Path.GetTempPath(), "game-playerprefs.json");
-	static Dictionary<string, object> D {
+	static Dictionary<string, object> Loaded {
 		get {
 			if (prefs != null) return prefs;
 			prefs = new Dictionary<string, object>();
@@ -41,16 +41,16 @@ public static class PlayerPrefs {
 		}
 	}
 	internal static void Forget() => prefs = null;
-	static T Get<T>(string key, T def) => D.TryGetValue(key, out var v) && v is T t ? t : def;
+	static T Get<T>(string key, T def) => Loaded.TryGetValue(key, out var v) && v is T t ? t : def;
 	public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
 	public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
 	public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
-	public static void SetInt(string key, int value) => D[key] = value;
-	public static void SetFloat(string key, float value) => D[key] = value;
-	public static void SetString(string key, string value) => D[key] = value;
-	public static void DeleteKey(string key) => D.Remove(key);
+	public static void SetInt(string key, int value) => Loaded[key] = value;
+	public static void SetFloat(string key, float value) => Loaded[key] = value;
+	public static void SetString(string key, string value) => Loaded[key] = value;
+	public static void DeleteKey(string key) => Loaded.Remove(key);
 	public static void Save() {
-		var data = D.ToDictionary(kv => kv.Key, kv => kv.Value switch {
+		var data = Loaded.ToDictionary(kv => kv.Key, kv => kv.Value switch {
 			int i => new[] { "i", i.ToString(CultureInfo.InvariantCulture) },
 			float f => new[] { "f", f.ToString("R", CultureInfo.InvariantCulture) },
 			_ => new[] { "s", (string)kv.Value } });
