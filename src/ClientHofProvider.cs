@@ -11,7 +11,7 @@ public class ClientHofProvider
 
     private static string prevProtocol;
 
-    public static void GetHOF(string protocol, System.Action<HallOfFameResponse> hof)
+    public static void GetHOF(string protocol, System.Action<HallOfFameResponse> callback)
     {
         // Switching protocol discards the cached data, because it belongs to the previous
         // protocol.
@@ -25,17 +25,17 @@ public class ClientHofProvider
         // succeeds.
         if (CurrentHallOfFame == null || needsRefresh)
         {
-            GetInitialHallOfFame(protocol, hof);
+            GetInitialHallOfFame(protocol, callback);
         }
         else
         {
             if (CurrentHallOfFame != null)
             {
-                hof?.Invoke(CurrentHallOfFame);
+                callback?.Invoke(CurrentHallOfFame);
             }
             else
             {
-                GetInitialHallOfFame(protocol, hof);
+                GetInitialHallOfFame(protocol, callback);
             }
         }
     }

@@ -15,9 +15,9 @@ public class RegionRetreiver {
   /// Callers get the cached list after the first success. On failure an empty list is passed and
   /// nothing is cached, so the next call asks the server again.
   /// </summary>
-  public static void GetAndCacheRegionsSorted(Action<List<GetRegionsResponse.Region>> regions) {
+  public static void GetAndCacheRegionsSorted(Action<List<GetRegionsResponse.Region>> callback) {
     if (cachedRegions != null) {
-      regions?.Invoke(cachedRegions);
+      callback?.Invoke(cachedRegions);
       return;
     }
 
@@ -25,19 +25,19 @@ public class RegionRetreiver {
     request.Send(
       (string err) => {
         FungiLogger.LogGlobalError("Error retreiving regions...");
-        regions?.Invoke(new List<GetRegionsResponse.Region>(0));
+        callback?.Invoke(new List<GetRegionsResponse.Region>(0));
       },
       (GetRegionsResponse response) => {
         cachedRegions = SortRegions(response.regions);
-        regions?.Invoke(cachedRegions);
+        callback?.Invoke(cachedRegions);
       }
     );
   }
 
-  public static void GetNextBestRegion(string current, Action<string> name) {
+  public static void GetNextBestRegion(string current, Action<string> callback) {
     GetAndCacheRegionsSorted((List<GetRegionsResponse.Region> regions) => {
       if (regions.Count == 0) {
-        name.Invoke(null);
+        callback.Invoke(null);
         return;
       }
         int currInd = -1;
@@ -50,7 +50,7 @@ public class RegionRetreiver {
         // When current is not in the list, currInd stays -1 and the first region is picked; with a
         // single matching region null is returned.
         int nextInd = (currInd + 1) % regions.Count;
-        name.Invoke(regions[nextInd].name != current ? regions[nextInd].name : null);
+        callback.Invoke(regions[nextInd].name != current ? regions[nextInd].name : null);
     });
   }
 
