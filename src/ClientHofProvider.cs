@@ -11,7 +11,7 @@ public class ClientHofProvider
 
     private static string prevProtocol;
 
-    public static void GetHOF(string protocol, System.Action<HallOfFameResponse> hof)
+    public static void GetHOF(string protocol, System.Action<HallOfFameResponse> callback)
     {
         // Switching protocol discards the cached data, because it belongs to the previous
         // protocol.
@@ -25,17 +25,17 @@ public class ClientHofProvider
         // succeeds.
         if (CurrentHallOfFame == null || needsRefresh)
         {
-            GetInitialHallOfFame(protocol, hof);
+            GetInitialHallOfFame(protocol, callback);
         }
         else
         {
             if (CurrentHallOfFame != null)
             {
-                hof?.Invoke(CurrentHallOfFame);
+                callback?.Invoke(CurrentHallOfFame);
             }
             else
             {
-                GetInitialHallOfFame(protocol, hof);
+                GetInitialHallOfFame(protocol, callback);
             }
         }
     }
@@ -50,7 +50,7 @@ public class ClientHofProvider
 
     private static void GetInitialHallOfFame(string protocol, Action<HallOfFameResponse> callback)
     {
-        Monolith.GameLiftClientAPI.GetHallOfFame x = new Monolith.GameLiftClientAPI.GetHallOfFame
+        Monolith.GameLiftClientAPI.GetHallOfFame request = new Monolith.GameLiftClientAPI.GetHallOfFame
         {
             Params = new Monolith.GameLiftClientAPI.GetHallOfFame.GetHallOfFameParams
             {
@@ -60,7 +60,7 @@ public class ClientHofProvider
 
         // On error only a warning is logged and the callback is never invoked, so callers must not
         // wait on it.
-        x.Send(
+        request.Send(
             
             errMessage =>
             {
