@@ -153,8 +153,8 @@ namespace Mobile
 		}
 
 		public void OnInviteButtonClick() {
-			if (MobileClient.Instance.GetInviteParams(out string code, out string fromUID, out string fromName)) {
-				BranchManager.Instance.ShareInvite(code, fromName, fromUID);
+			if (MobileClient.Instance.GetInviteParams(out string playerName, out string queueName, out string roomId)) {
+				BranchManager.Instance.ShareInvite(playerName, roomId, queueName);
 			} else {
 				Debug.LogWarning("Unable to retreive invite params");
 			}
@@ -237,48 +237,48 @@ namespace Mobile
 		/// takes about 0.167 s.
 		/// </summary>
 		private IEnumerator TransitionPage(InSessionMenuPage page, float d = 0.5f) {
-			CanvasGroup fadeOutCG = null;
-			GameObject fadeOutGO = null;
 			CanvasGroup fadeInCG = null;
 			GameObject fadeInGO = null;
+			CanvasGroup fadeOutCG = null;
+			GameObject fadeOutGO = null;
 
 			// Fade toggle VG
 			switch (page) {
 				case InSessionMenuPage.Menu:
-					fadeOutCG = MenuCG;
-					fadeOutGO = MenuGO;
-					fadeInCG = HowToCG;
-					fadeInGO = HowToGO;
-					break;
-				case InSessionMenuPage.HowTo:
+					fadeInCG = MenuCG;
+					fadeInGO = MenuGO;
 					fadeOutCG = HowToCG;
 					fadeOutGO = HowToGO;
-					fadeInCG = MenuCG;
-					fadeInGO = MenuGO;
+					break;
+				case InSessionMenuPage.HowTo:
+					fadeInCG = HowToCG;
+					fadeInGO = HowToGO;
+					fadeOutCG = MenuCG;
+					fadeOutGO = MenuGO;
 					break;
 				case InSessionMenuPage.Settings:
-					fadeOutCG = SettingsCG;
-					fadeOutGO = SettingsGO;
-					fadeInCG = MenuCG;
-					fadeInGO = MenuGO;
+					fadeInCG = SettingsCG;
+					fadeInGO = SettingsGO;
+					fadeOutCG = MenuCG;
+					fadeOutGO = MenuGO;
 					break;
 			}
-			// The outgoing page is hidden at once, then the page set in fadeInCG fades from 1 to
+			// The outgoing page is hidden at once, then the page set in fadeOutCG fades from 1 to
 			// 0.
-			fadeOutGO.SetActive(false);
-			fadeInCG.alpha = 1;
-			fadeInGO.SetActive(true);
+			fadeInGO.SetActive(false);
+			fadeOutCG.alpha = 1;
+			fadeOutGO.SetActive(true);
 
 			var half = d / 3;
 			float t = 0;
 			while (t < half) {
 				t += Time.deltaTime;
 				var f = t / half;
-				fadeInCG.alpha = 1 - f;
+				fadeOutCG.alpha = 1 - f;
 				yield return null;
 			}
-			fadeInCG.alpha = 0;
-			fadeInGO.SetActive(false);
+			fadeOutCG.alpha = 0;
+			fadeOutGO.SetActive(false);
 
 			// resize
 			var currSize = new Vector2(MyRT.rect.width, MyRT.rect.height);
@@ -311,16 +311,16 @@ namespace Mobile
 			MyRT.sizeDelta = dSize;
 
 			// Fade in and only when done set as active
-			fadeOutCG.alpha = 0;
-			fadeOutGO.SetActive(true);
+			fadeInCG.alpha = 0;
+			fadeInGO.SetActive(true);
 			t = 0;
 			while (t < half) {
 				t += Time.deltaTime;
 				var f = t / half;
-				fadeOutCG.alpha = f;
+				fadeInCG.alpha = f;
 				yield return null;
 			}
-			fadeOutCG.alpha = 1;
+			fadeInCG.alpha = 1;
 			transitionRoutine = null;
 		}
 
