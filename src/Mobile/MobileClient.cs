@@ -593,15 +593,14 @@ namespace Mobile
         private void onSpawnStart(InputSpawnHandle spawnHandle)
         { }
 
-        private void onSpawnEnd(InputSpawnHandle node)
+        private void onSpawnEnd(InputSpawnHandle spawnHandle)
         {
-            if (node.Origin == null || node.Origin.Fungi == null)
+            if (spawnHandle.Origin == null || spawnHandle.Origin.Fungi == null)
                 return;
 
             // The notice fires only when the count is exactly 256, so it appears once as the limit
             // is reached and not on every later spawn.
-            int maxNodes = 256;
-            if (node.Origin.Fungi.Nodes.Count == maxNodes)
+            if (spawnHandle.Origin.Fungi.Nodes.Count == GameConstants.MaxNodesPerFungi)
             {
                 MobileConsole.Instance.NewNotification(Theme.DarkGrayColor, "You've reached a maximum of 256 cells", 5f);
             }

@@ -111,7 +111,7 @@ namespace Mobile
             UpdateLayout();
         }
 
-        void onSpawnEnd(InputSpawnHandle node) {
+        void onSpawnEnd(InputSpawnHandle spawnHandle) {
             spawn = null;
             UpdateLayout();
         }
