@@ -69,7 +69,7 @@ public class MobileChatInput : MonoBehaviour {
         false, // secure
         false, // alert
         "Say something",
-        50); // max char count
+        GameConstants.MaxChatLength); // max char count
     prevAreaHeight = 0;
     IsOpen = true;
   }

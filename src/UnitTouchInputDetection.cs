@@ -111,7 +111,7 @@ public partial class UnitTouchInputDetection : UnitInputDetection {
                 if (wasOnButton) break;
                 // Moves within 0.3 s of the last lift are ignored so a quick second tap is not
                 // read as a drag.
-                if (Time.time - lastTouchEndTime <= 0.3f) break;
+                if (Time.time - lastTouchEndTime <= GameConstants.DoubleTapTime) break;
                 if (hoveredUnit != null && hoveredUnit.UnitType == BaseUnit.UnitTypes.Node) {
                     // A drag starts only once the finger has moved past a small threshold from the
                     // node. Eligibility is checked at where the touch began, not where it is now.
@@ -144,7 +144,7 @@ public partial class UnitTouchInputDetection : UnitInputDetection {
                         if (hoveredUnit.UnitType == BaseUnit.UnitTypes.Node) {
                             // Two lifts on the same owned node within 0.3 s count as a double tap
                             // and are sent as a right-click.
-                            if (Time.time - lastOwnedNodeTouchEndTime < 0.3f && hoveredUnit.Key == lastOwnedNodeTouchEndKey) target.OnNodeRightMouseUp(hoveredUnit as Node);
+                            if (Time.time - lastOwnedNodeTouchEndTime < GameConstants.DoubleTapTime && hoveredUnit.Key == lastOwnedNodeTouchEndKey) target.OnNodeRightMouseUp(hoveredUnit as Node);
                             lastOwnedNodeTouchEndTime = Time.time;
                             lastOwnedNodeTouchEndKey = hoveredUnit.Key;
                         } else if (hoveredUnit.UnitType == BaseUnit.UnitTypes.Axon) {

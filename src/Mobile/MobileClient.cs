@@ -326,14 +326,14 @@ namespace Mobile
             // quality is lowered automatically.
             if (GameOptions.NativeIsFirstTime)
             {
-                GamePerformanceMeasurerer.Measure(10f, avgFps =>
+                GamePerformanceMeasurerer.Measure(GameConstants.FirstTimeMeasureSeconds, avgFps =>
                 {
                     if (container.DebugMode)
                     {
                         Debug.Log("Avg FPS: " + avgFps);
                         OnConsoleMessage("Average FPS: " + avgFps, FungiLogger.LogType.Normal);
                     }
-                    if (avgFps < 47f)
+                    if (avgFps < GameConstants.FirstTimeLowQualityTreshold)
                     {
                         OnConsoleMessage("Average FPS below treshold, setting quality to low", FungiLogger.LogType.Normal);
                         GameOptions.AdjustQuality(false);
@@ -570,7 +570,7 @@ namespace Mobile
             // the stored count is persistent.
             if (UnityEngine.Random.value < 0.33f)
             {
-                if (viaButton && GameOptions.BurstTipsGotten < 5)
+                if (viaButton && GameOptions.BurstTipsGotten < GameOptions.MaxBurstTips)
                 {
                     GameOptions.IncreaseBurstTip(false);
                     MobileConsole.Instance.NewNotification(Color.gray, $"Pro tip: you can also burst with a double tap", 5f);

@@ -131,7 +131,7 @@ namespace Mobile
         /// Applies the hover only if the node is still out of the pool after 0.3 seconds.
         /// </summary>
         IEnumerator HoverAfterDoubleTapDelay(Node node) {
-            yield return new WaitForSeconds(0.3f);
+            yield return new WaitForSeconds(GameConstants.DoubleTapTime);
 
             if (!node.IsReturningToPoolOrInPool) {
                 hoveredNode = node;
