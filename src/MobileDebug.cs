@@ -42,7 +42,7 @@ public class MobileDebug : MonoBehaviour {
     fpsAcc += 1.0f / Time.deltaTime;
     fpsTicks++;    
     if (fpsTicks >= fpsMeasureTicks) {
-      fpsString = "FPS: " + Mathf.FloorToInt(fpsAcc / (float)fpsMeasureTicks);
+      fpsString = "FPS: " + Mathf.FloorToInt(fpsAcc / fpsMeasureTicks);
       fpsTicks = 0;
       fpsAcc = 0;
     }

@@ -66,7 +66,7 @@ namespace Mobile
                             col = Mathf.RoundToInt(dist) <= cornerSize ? 255 : 0;
                             if (col == 0f)
                             {
-                                col = (1f - Mathf.Clamp01((float)(dist - cornerSize) / antiAlias)) * 255f;
+                                col = (1f - Mathf.Clamp01((dist - cornerSize) / antiAlias)) * 255f;
                             }
                         }
                         if (y > h - 1 - cornerSize && bottomLeft)
@@ -76,7 +76,7 @@ namespace Mobile
                             col = Mathf.RoundToInt(dist) <= cornerSize ? 255 : 0;
                             if (col == 0f)
                             {
-                                col = (1f - Mathf.Clamp01((float)(dist - cornerSize) / antiAlias)) * 255f;
+                                col = (1f - Mathf.Clamp01((dist - cornerSize) / antiAlias)) * 255f;
                             }
                         }
                     }
@@ -90,7 +90,7 @@ namespace Mobile
                             col = Mathf.RoundToInt(dist) <= cornerSize ? 255 : 0;
                             if (col == 0f)
                             {
-                                col = (1f - Mathf.Clamp01((float)(dist - cornerSize) / antiAlias)) * 255f;
+                                col = (1f - Mathf.Clamp01((dist - cornerSize) / antiAlias)) * 255f;
                             }
                         }
                         if (y > h - 1 - cornerSize && bottomRight)
@@ -101,7 +101,7 @@ namespace Mobile
                             col = Mathf.RoundToInt(dist) <= cornerSize ? 255 : 0;
                             if (col == 0f)
                             {
-                                col = (1f - Mathf.Clamp01((float)(dist - cornerSize) / antiAlias)) * 255f;
+                                col = (1f - Mathf.Clamp01((dist - cornerSize) / antiAlias)) * 255f;
                             }
                         }
                     }

@@ -70,8 +70,8 @@ public class MobileProgressGraph : MonoBehaviour,IThemeElement
         for(int i=0; i<graph.Length-1; ++i)
         {
             // With 5 points and width 400, point i sits at x = 100*i.
-            float x0 = graphPixelDimensions.x * ((float)i / (float)(graph.Length-1));
-            float x1 = graphPixelDimensions.x * ((float)(i+1) / (float)(graph.Length-1));
+            float x0 = graphPixelDimensions.x * ((float)i / (graph.Length-1));
+            float x1 = graphPixelDimensions.x * ((float)(i+1) / (graph.Length-1));
             float y0 = graphPixelDimensions.y * graph[i];
             float y1 = graphPixelDimensions.y * graph[i+1];
 

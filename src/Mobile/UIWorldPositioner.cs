@@ -9,7 +9,7 @@ namespace Mobile
   {
     public static void PositionElement(RectTransform element, RectTransform parent, BaseUnit unit)
     {
-      PositionElement(element, parent, (Vector3)unit.Position);
+      PositionElement(element, parent, unit.Position);
     }
 
     /// <summary>
