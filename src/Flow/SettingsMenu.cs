@@ -120,12 +120,12 @@ namespace Flow
 
       for (int i = 0; i < regions.Count; i++)
       {
-        var b = Instantiate(TextButtonPrefab, RegionParentTransform).GetComponent<SelectableButton>();
-        b.Caption = regions[i].name;
+        var button = Instantiate(TextButtonPrefab, RegionParentTransform).GetComponent<SelectableButton>();
+        button.Caption = regions[i].name;
         // The button index equals the list position, and that same index is passed to SetRegion.
-        b.Index = i;
-        b.OnSelected.AddListener(OnRegionClick);
-        regionButtons.Add(b);
+        button.Index = i;
+        button.OnSelected.AddListener(OnRegionClick);
+        regionButtons.Add(button);
       }
 
       // A negative index means no region is selected, so no button is highlighted.

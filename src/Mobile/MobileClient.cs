@@ -508,18 +508,18 @@ namespace Mobile
         }
 
         /// <summary>
-        /// n counts the other controllers in the session. From 10 upward, one spawn in five gets
-        /// the "up against" message.
+        /// otherCount counts the other controllers in the session. From 10 upward, one spawn in
+        /// five gets the "up against" message.
         /// </summary>
         private void onOtherFungiSpawned(FungiController controller, Fungi fungi)
         {
-            int n = 0;
+            int otherCount = 0;
             if (container.clientSession != null)
-                n = container.clientSession.Controllers.Count - 1;
+                otherCount = container.clientSession.Controllers.Count - 1;
 
-            if (n >= 10 && UnityEngine.Random.value < 0.2f)
+            if (otherCount >= 10 && UnityEngine.Random.value < 0.2f)
             {
-                MobileConsole.Instance.NewNotification(fungi.Color, $"{controller.PlayerName} is up against {n} fungi!", 5f);
+                MobileConsole.Instance.NewNotification(fungi.Color, $"{controller.PlayerName} is up against {otherCount} fungi!", 5f);
             }
             else
             {

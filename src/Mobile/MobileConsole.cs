@@ -57,9 +57,9 @@ namespace Mobile
         public void NewNotification(Color color, string text, float lifespan = 5f)
         {
 
-            var cons = Instantiate(ItemPrefab, ContainerTransform).GetComponent<MobileConsoleItem>();
-            cons.Init(color, text, lifespan, AdjustBalloonWidth, () => OnItemKill(cons));
-            items.Enqueue(cons);
+            var item = Instantiate(ItemPrefab, ContainerTransform).GetComponent<MobileConsoleItem>();
+            item.Init(color, text, lifespan, AdjustBalloonWidth, () => OnItemKill(item));
+            items.Enqueue(item);
             if (items.Count > MaxItems)
             {
                 // ForceKill only flags the item; it leaves the queue through OnItemKill once its
