@@ -326,14 +326,14 @@ namespace Mobile
             // quality is lowered automatically.
             if (GameOptions.NativeIsFirstTime)
             {
-                GamePerformanceMeasurerer.Measure(10f, avgFps =>
+                GamePerformanceMeasurerer.Measure(GameConstants.FirstTimeMeasureSeconds, avgFps =>
                 {
                     if (container.DebugMode)
                     {
                         Debug.Log("Avg FPS: " + avgFps);
                         OnConsoleMessage("Average FPS: " + avgFps, FungiLogger.LogType.Normal);
                     }
-                    if (avgFps < 47f)
+                    if (avgFps < GameConstants.FirstTimeLowQualityTreshold)
                     {
                         OnConsoleMessage("Average FPS below treshold, setting quality to low", FungiLogger.LogType.Normal);
                         GameOptions.AdjustQuality(false);
@@ -508,18 +508,18 @@ namespace Mobile
         }
 
         /// <summary>
-        /// n counts the other controllers in the session. From 10 upward, one spawn in five gets
-        /// the "up against" message.
+        /// otherCount counts the other controllers in the session. From 10 upward, one spawn in
+        /// five gets the "up against" message.
         /// </summary>
         private void onOtherFungiSpawned(FungiController controller, Fungi fungi)
         {
-            int n = 0;
+            int otherCount = 0;
             if (container.clientSession != null)
-                n = container.clientSession.Controllers.Count - 1;
+                otherCount = container.clientSession.Controllers.Count - 1;
 
-            if (n >= 10 && UnityEngine.Random.value < 0.2f)
+            if (otherCount >= 10 && UnityEngine.Random.value < 0.2f)
             {
-                MobileConsole.Instance.NewNotification(fungi.Color, $"{controller.PlayerName} is up against {n} fungi!", 5f);
+                MobileConsole.Instance.NewNotification(fungi.Color, $"{controller.PlayerName} is up against {otherCount} fungi!", 5f);
             }
             else
             {
@@ -570,7 +570,7 @@ namespace Mobile
             // the stored count is persistent.
             if (UnityEngine.Random.value < 0.33f)
             {
-                if (viaButton && GameOptions.BurstTipsGotten < 5)
+                if (viaButton && GameOptions.BurstTipsGotten < GameOptions.MaxBurstTips)
                 {
                     GameOptions.IncreaseBurstTip(false);
                     MobileConsole.Instance.NewNotification(Color.gray, $"Pro tip: you can also burst with a double tap", 5f);
@@ -593,15 +593,14 @@ namespace Mobile
         private void onSpawnStart(InputSpawnHandle spawnHandle)
         { }
 
-        private void onSpawnEnd(InputSpawnHandle node)
+        private void onSpawnEnd(InputSpawnHandle spawnHandle)
         {
-            if (node.Origin == null || node.Origin.Fungi == null)
+            if (spawnHandle.Origin == null || spawnHandle.Origin.Fungi == null)
                 return;
 
             // The notice fires only when the count is exactly 256, so it appears once as the limit
             // is reached and not on every later spawn.
-            int maxNodes = 256;
-            if (node.Origin.Fungi.Nodes.Count == maxNodes)
+            if (spawnHandle.Origin.Fungi.Nodes.Count == GameConstants.MaxNodesPerFungi)
             {
                 MobileConsole.Instance.NewNotification(Theme.DarkGrayColor, "You've reached a maximum of 256 cells", 5f);
             }
