@@ -19,11 +19,11 @@ public class JSGameOverStats
 
   public JSGameOverStats(FungiStatsSampler statsSampler, int bestRank)
   {
-    if ((UnityEngine.Object) statsSampler == (UnityEngine.Object) null)
+    if (statsSampler == null)
     {
       // Logs the error and leaves every field at its default, so no NullReferenceException is
       // thrown.
-      Debug.LogError((object) "Stats sampler is null");
+      Debug.LogError("Stats sampler is null");
     }
     else
     {
@@ -37,12 +37,11 @@ public class JSGameOverStats
       this.CellsSpawned = statsSampler.CellsSpawned;
       StringBuilder stringBuilder = new StringBuilder();
       float[] graphOnce = statsSampler.GetGraphOnce();
-      for (int index = 0; index < Mathf.Min(100, graphOnce.Length); ++index)
+      for (int index = 0; index < Mathf.Min(MaxPoints, graphOnce.Length); ++index)
       {
         // Truncates each sample toward negative infinity at three decimals, so 1.23456 becomes
         // 1.234.
-        float num = Mathf.Floor(graphOnce[index] * 1000f) / 1000f;
-        stringBuilder.Append(num.ToString() + " ");
+        stringBuilder.Append((Mathf.Floor(graphOnce[index] * 1000f) / 1000f).ToString() + " ");
       }
       // Removes the trailing space; an empty graph has none and gives an empty path.
       if (stringBuilder.Length > 0)

@@ -43,12 +43,12 @@ public class JSHover
     this.RangeIsMaxed = node.RangeIsMaxed;
     this.ModsHaveAnchor = node.ModsHaveAnchor;
     // Leech names and energy stay null or 0 when the node has no partner.
-    if ((UnityEngine.Object) node.LeechingFrom != (UnityEngine.Object) null)
+    if (node.LeechingFrom != null)
     {
       this.LeechingFromName = node.LeechingFrom.UnitName;
       this.LeechingFromEnergy = node.LeechingFrom.Energy;
     }
-    if ((UnityEngine.Object) node.LeechedBy != (UnityEngine.Object) null)
+    if (node.LeechedBy != null)
       this.LeechedByName = node.LeechedBy.UnitName;
     // The powerup is sent as the underlying int value of its enum.
     this.HoldingPowerup = (int) node.HoldingPowerupType;

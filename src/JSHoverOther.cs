@@ -21,11 +21,11 @@ public class JSHoverOther
     this.Energy = node.Energy;
     this.IsLeeched = node.IsLeeched;
     this.IsAnchor = node.IsAnchor;
-    if ((UnityEngine.Object) node.LeechedBy != (UnityEngine.Object) null)
+    if (node.LeechedBy != null)
       this.LeechedByName = node.LeechedBy.UnitName;
     this.IsLeeching = node.IsLeeching;
     // With no leech source this returns early, leaving LeechingFrom fields at their defaults.
-    if (!((UnityEngine.Object) node.LeechingFrom != (UnityEngine.Object) null))
+    if (node.LeechingFrom == null)
       return;
     this.LeechingFromName = node.LeechingFrom.UnitName;
     this.LeechingFromEnergy = node.LeechingFrom.Energy;

@@ -17,7 +17,7 @@ public partial class JSLeaderboard
   public static JSLeaderboard Create(Session session, int localFungiKey)
   {
     List<JSLeaderboard.JSLeaderboardEntry> entryList = new List<JSLeaderboard.JSLeaderboardEntry>();
-    JSLeaderboard.JSLeaderboardEntry youEntry = (JSLeaderboard.JSLeaderboardEntry) null;
+    JSLeaderboard.JSLeaderboardEntry youEntry = null;
     foreach (Fungi fungi in session.UnitManager.AllFungi.Values)
     {
       // AFK players are left out of both the top list and YouRank.
@@ -49,10 +49,9 @@ public partial class JSLeaderboard
     }
     if (youEntry != null)
     {
-      int num = entryList.IndexOf(youEntry);
       // Rank counts from 1 across all non-AFK players, so it can be above 10. It is -1 when the
       // local player is absent or AFK.
-      jsLeaderboard.YouRank = num + 1;
+      jsLeaderboard.YouRank = entryList.IndexOf(youEntry) + 1;
       jsLeaderboard.YouEntry = youEntry;
       jsLeaderboard.YouEntry.Color = ColorHelper.ColorToHex(jsLeaderboard.YouEntry._color);
     }
