@@ -305,7 +305,7 @@ public partial class WebClient : MonoBehaviour
             {
                 // After a migration the tip manager is recreated with an extra true flag, which
                 // onSessionStarts does not pass.
-                var q = IngameTipManager.CreateWeb(mycontroller, container, OnIngameTipUpdate, true);
+                IngameTipManager.CreateWeb(mycontroller, container, OnIngameTipUpdate, true);
             }
         }
         else
@@ -330,7 +330,7 @@ public partial class WebClient : MonoBehaviour
         {
             if (GameOptions.ShouldCreateTipManager)
             {
-                var q = IngameTipManager.CreateWeb(mycontroller, container, OnIngameTipUpdate);
+                IngameTipManager.CreateWeb(mycontroller, container, OnIngameTipUpdate);
             }
         }
         else
@@ -351,7 +351,7 @@ public partial class WebClient : MonoBehaviour
                 GameOptions.AdjustQuality(true);
             }
 
-            GamePerformanceMeasurerer.Measure(10f, (float avgFps) => {
+            GamePerformanceMeasurerer.Measure(GameConstants.FirstTimeMeasureSeconds, (float avgFps) => {
 
                 if (container.DebugMode)
                 {
@@ -362,7 +362,7 @@ public partial class WebClient : MonoBehaviour
                 {
                     // If the 10-second average stays below 47 fps, quality drops to low and the
                     // page is told, so its quality toggle stays in sync.
-                    if (avgFps < 47)
+                    if (avgFps < GameConstants.FirstTimeLowQualityTreshold)
                     {
                         GameOptions.AdjustQuality(false);
                         JSBridge.OnQualityChange(false);
@@ -476,7 +476,7 @@ public partial class WebClient : MonoBehaviour
         // sessions through GameOptions.BurstTipsGotten.
         if(UnityEngine.Random.value < 0.33f)
         {
-            if(viaButton && GameOptions.BurstTipsGotten < 5)
+            if(viaButton && GameOptions.BurstTipsGotten < GameOptions.MaxBurstTips)
             {
                 GameOptions.IncreaseBurstTip(false);
                 JSBridge.OnNotification(new JSNotification()
@@ -546,13 +546,13 @@ public partial class WebClient : MonoBehaviour
 
     }
 
-    private void onSpawnEnd(InputSpawnHandle node)
+    private void onSpawnEnd(InputSpawnHandle spawnHandle)
     {
         spawn = null;
         JSBridge.OnSpawnEnd();
 
         // The notice fires only when the count is exactly 256, on the spawn that reaches it.
-        if(node.Origin != null && node.Origin.Fungi != null && node.Origin.Fungi.Nodes.Count == 256)
+        if(spawnHandle.Origin != null && spawnHandle.Origin.Fungi != null && spawnHandle.Origin.Fungi.Nodes.Count == GameConstants.MaxNodesPerFungi)
         {
             JSBridge.OnNotification(new JSNotification()
             {
@@ -656,8 +656,8 @@ public partial class WebClient : MonoBehaviour
         {
             // GetMyController is not null-checked here. It is assumed to exist whenever a session
             // is active and chat input is allowed.
-            var bc = container.GetMyController();
-            JSBridge.OnWantsChat(bc.PlayerName, bc.ControllerColor);
+            var myController = container.GetMyController();
+            JSBridge.OnWantsChat(myController.PlayerName, myController.ControllerColor);
             }
 
         // Full Screen
@@ -675,7 +675,7 @@ public partial class WebClient : MonoBehaviour
             JSBridge.OnQualityChange(GameOptions.CurrentQuality == GameOptions.QualityPreset.HQ);
             JSBridge.OnNotification(new JSNotification()
             {
-                Message = "Quality set to " + ((int)GameOptions.CurrentQuality == 0 ? " high " : "low"),
+                Message = "Quality set to " + (GameOptions.CurrentQuality == GameOptions.QualityPreset.HQ ? " high " : "low"),
                 Color = Util.ColorHelper.ColorToHex(Color.gray),
                 NotificationType = JSNotification.Type.DEFAULT,
             }) ;
