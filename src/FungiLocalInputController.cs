@@ -119,7 +119,7 @@ public class FungiLocalInputController : FungiController, IEventTarget, IFindTar
             // Owned node: a spawnable node shows the drag cursor only while drag is eligible. A
             // node that can't spawn shows Blocked if leeched or if its fungi already has 256 or
             // more nodes, otherwise Normal.
-            ChangeCursor(hoveredNode.CanSpawn ? (isEligableForDrag ? CursorTypes.NodeHover : CursorTypes.Normal) : ((hoveredNode.IsLeeched) ? CursorTypes.Blocked : hoveredNode.Fungi.Nodes.Count < 256 ? CursorTypes.Normal : CursorTypes.Blocked));
+            ChangeCursor(hoveredNode.CanSpawn ? (isEligableForDrag ? CursorTypes.NodeHover : CursorTypes.Normal) : ((hoveredNode.IsLeeched) ? CursorTypes.Blocked : hoveredNode.Fungi.Nodes.Count < GameConstants.MaxNodesPerFungi ? CursorTypes.Normal : CursorTypes.Blocked));
         }
         else if (hoveredAxon != null && IsOwned(hoveredAxon))
         {
@@ -382,7 +382,7 @@ public class FungiLocalInputController : FungiController, IEventTarget, IFindTar
     {
         // Scrolls before spawning so the view is already on the spawn point when the fungi
         // appears.
-        ViewportController.Instance.ScrollToImmediately(worldPos,14);
+        ViewportController.Instance.ScrollToImmediately(worldPos, GameConstants.StartZoom);
         if (base.ExecuteSpawnFungi(worldPos, energy, color, fungiKey, nodeKey) == null)
         {
             return null;
@@ -466,7 +466,7 @@ public class FungiLocalInputController : FungiController, IEventTarget, IFindTar
     }
     IEnumerator autoKill()
     {
-        yield return new WaitForSeconds(5);
+        yield return new WaitForSeconds(GameConstants.AutoKillDelay);
         if (checkmate)
             RequestKill();
     }
@@ -953,7 +953,7 @@ public class FungiLocalInputController : FungiController, IEventTarget, IFindTar
     public EnergyUnit findTargetUnit(Vector2 worldPos, Vector2 originPos, float originRange)
     {
         // Picks the closest selectable unit within a fixed pick radius of the pointer.
-        EnergyUnit unit = session.UnitManager.Query.ClosestSelectableUnit(worldPos, 1.7249999f);
+        EnergyUnit unit = session.UnitManager.Query.ClosestSelectableUnit(worldPos, GameConstants.InputTargetUnitSearchRange);
         if (unit == null)
         {
             return null;

@@ -26,7 +26,7 @@ public abstract partial class UnitInputDetection : IDiscoverer {
     /// 0.02 × 100 = 2 world units.
     /// </summary>
     protected float WorldFocusRadius(bool powerupIsPresent) {
-        return (ViewportController.Instance.Camera.orthographicSize * 2) / Screen.height * (powerupIsPresent ? 125 : 100);
+        return (ViewportController.Instance.Camera.orthographicSize * 2) / Screen.height * (powerupIsPresent ? 125 : GameConstants.HoverUIFocusRadius);
     }
 
     protected UnitInputDetection(IEventTarget target, Fog fog, UnitManager unitManager) {
@@ -99,7 +99,7 @@ public abstract partial class UnitInputDetection : IDiscoverer {
     protected virtual bool EligableForDrag(BaseUnit unit, Vector2 pointerWorldPos, bool powerupIsPresent) {
         // An owned unit counts only when the pointer is within the square root of this squared
         // distance. Touching the power-up button also counts, whoever owns the unit.
-        return (target.IsOwned(unit) && Util.Math.DistanceSquared(unit.Position, pointerWorldPos) < 2.9756246f) || (powerupIsPresent && OnPowerup(pointerWorldPos));
+        return (target.IsOwned(unit) && Util.Math.DistanceSquared(unit.Position, pointerWorldPos) < GameConstants.InputTargetUnitSearchRangeSquared) || (powerupIsPresent && OnPowerup(pointerWorldPos));
     }
 
     public virtual void ForceNewDetection() {
@@ -181,11 +181,11 @@ public abstract partial class UnitInputDetection : IDiscoverer {
 
     public static Vector2 PowerupWorldPos(Vector2 unitPos) {
         // Offset of 75 reference-resolution pixels above the unit, turned into world units.
-        return unitPos + ViewportController.Instance.ScreenDeltaToWorldDelta(new Vector2(0, 75), GameConstants.ReferenceResolution);
+        return unitPos + ViewportController.Instance.ScreenDeltaToWorldDelta(new Vector2(0, GameConstants.HoverPowerupYOffset), GameConstants.ReferenceResolution);
     }
 
     public static Vector2 PowerupWorldScale() {
-        float s = ViewportController.Instance.ScreenDeltaToWorldDelta(new Vector2(50, 50), GameConstants.ReferenceResolution).y;
+        float s = ViewportController.Instance.ScreenDeltaToWorldDelta(new Vector2(GameConstants.HoverPowerupPixelSize, GameConstants.HoverPowerupPixelSize), GameConstants.ReferenceResolution).y;
         return new Vector2(s, s);
     }
 }

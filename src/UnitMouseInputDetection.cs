@@ -92,7 +92,7 @@ public class UnitMouseInputDetection : UnitInputDetection
 		BaseUnit closestUnit = null;
 		foreach (BaseUnit unit in this.uiGrid.ContactWhich(new SuperGrid2D.Circle(this.mouseWorldPos, this.WorldFocusRadius(powerupIsPresent)), (BaseUnit u) => !u.IsReturningToPoolOrInPool && u.SharedRenderer.Visible))
 		{
-			if (unit.UnitType != BaseUnit.UnitTypes.Powerup || (unit as Powerup).State == default(Powerup.PowerupState))
+			if (unit.UnitType != BaseUnit.UnitTypes.Powerup || (unit as Powerup).State == Powerup.PowerupState.Free)
 			{
 				if (unit.SharedRenderer.Visible)
 				{
