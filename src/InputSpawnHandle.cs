@@ -227,18 +227,18 @@ public class InputSpawnHandle : SpawnHandle {
     }
 
     void DoAnchorCrossings () {
-        HashSet<int> ks = session.UnitManager.Query.GetOwnedAnchorCrossings (
+        HashSet<int> crossedAxons = session.UnitManager.Query.GetOwnedAnchorCrossings (
             OriginPosition, targetPosition, fungiKey, true
         );
-        HashSet<int> currentBlinkers = BuildBlinkers (ks);
+        HashSet<int> currentBlinkers = BuildBlinkers (crossedAxons);
         StartBlinkers (currentBlinkers);
         StopBlinkers (currentBlinkers, prevBlinkers);
         prevBlinkers = currentBlinkers;
     }
 
     void DoCutCrossings() {
-        HashSet<int> ks = session.UnitManager.Query.GetAllCrossings(OriginPosition, targetPosition);
-        HashSet<int> currentBlinkers = BuildBlinkers (ks);
+        HashSet<int> crossedAxons = session.UnitManager.Query.GetAllCrossings(OriginPosition, targetPosition);
+        HashSet<int> currentBlinkers = BuildBlinkers (crossedAxons);
         StartBlinkers(currentBlinkers);
         StopBlinkers(currentBlinkers, prevBlinkers);
         prevBlinkers = currentBlinkers;
@@ -249,20 +249,20 @@ public class InputSpawnHandle : SpawnHandle {
     /// endpoints join only when HasOrIsRoot is false for the crossed set.
     /// </summary>
     HashSet<int> BuildBlinkers (HashSet<int> disappearingAxons) {
-        var hashset = new HashSet<int> ();
+        var blinkers = new HashSet<int> ();
         foreach (var key in disappearingAxons) {
-            hashset.Add (key);
+            blinkers.Add (key);
             var to = session.UnitManager.AllAxons[key].To;
             var from = session.UnitManager.AllAxons[key].From;
 
-            if (!hashset.Contains (to.Key) && !to.HasOrIsRoot (disappearingAxons)) {
-                hashset.Add (to.Key);
+            if (!blinkers.Contains (to.Key) && !to.HasOrIsRoot (disappearingAxons)) {
+                blinkers.Add (to.Key);
             }
-            if (!hashset.Contains (from.Key) && !from.HasOrIsRoot (disappearingAxons)) {
-                hashset.Add (from.Key);
+            if (!blinkers.Contains (from.Key) && !from.HasOrIsRoot (disappearingAxons)) {
+                blinkers.Add (from.Key);
             }
         }
-        return hashset;
+        return blinkers;
     }
 
     void StartBlinkers(HashSet<int> blinkers) {
@@ -270,7 +270,7 @@ public class InputSpawnHandle : SpawnHandle {
             // Direct indexing, so every key must still be present in AllUnits.
             var unit = session.UnitManager.AllUnits[blinker];
             if(!unit.SharedRenderer.IsBlinking) {
-                unit.SharedRenderer.StartBlinking(0.15f, 0.15f);
+                unit.SharedRenderer.StartBlinking(GameConstants.DefaultBlinkTempo, 0.15f);
             }
         }
     }
