@@ -84,8 +84,8 @@ public class ClientConsole : Console {
 		}
 		// Caps the channel sum at 525 out of a possible 765, which rules out colors close to full
 		// white.
-		if (r + g + b > 525) {
-			return "Accumulated color components may not exceed " + 525;
+		if (r + g + b > GameConstants.MaxAccumulatedColorComponentValue) {
+			return "Accumulated color components may not exceed " + GameConstants.MaxAccumulatedColorComponentValue;
 		}
 		clientSession.Controllers[clientSession.MyControllerKey].RequestChangeColor(r, g, b);
 		return "Color change requested: [" + r + " " + g + " " + b + "]";

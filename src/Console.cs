@@ -414,7 +414,7 @@ public class Console
     string TerrainArea()
     {
         return "Approx: " + session.Terrain.TerrainData.GetArea() +
-            " in " + 64 +
+            " in " + TerrainData.TerrainSteps +
             " terrain nodes, radius: " + session.Terrain.TerrainData.CurrentRadius;
     }
 

@@ -139,11 +139,11 @@ namespace UI
 			if (lastIssuedCommands.Count > 32) {
 				lastIssuedCommands.RemoveAt (0);
 			}
-			string str = (server ? ServerConsole : ClientConsole) + msg;
-			if (this.lastIssuedCommands.Count > 0 && this.lastIssuedCommands [this.lastIssuedCommands.Count - 1] != str) {
-				this.lastIssuedCommands.Add (str);
+			string command = (server ? ServerConsole : ClientConsole) + msg;
+			if (this.lastIssuedCommands.Count > 0 && this.lastIssuedCommands [this.lastIssuedCommands.Count - 1] != command) {
+				this.lastIssuedCommands.Add (command);
 			} else if (this.lastIssuedCommands.Count == 0) {
-				this.lastIssuedCommands.Add (str);
+				this.lastIssuedCommands.Add (command);
 			}
 			this.lastIssuedCommandIndex = this.lastIssuedCommands.Count - 1;
 

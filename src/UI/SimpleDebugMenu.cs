@@ -61,7 +61,7 @@ namespace UI
 			fpsAcc += 1f / Time.unscaledDeltaTime;
 			fpsTicks++;
 			if (fpsTicks >= fpsMeasureTicks) {
-				fpsString = "FPS: " + Mathf.FloorToInt (fpsAcc / (float)fpsMeasureTicks);
+				fpsString = "FPS: " + Mathf.FloorToInt (fpsAcc / fpsMeasureTicks);
 				fpsTicks = 0;
 				fpsAcc = 0f;
 			}
