@@ -18,7 +18,7 @@ namespace UI
 		public const float AfterUpgradeButtonBlockTime = .15f;
 		/// <summary>
 		/// Seconds the burst button stays replaced by "Bursting..." after a click; the anchor and
-		/// upgrade blocks both use the upgrade time of .15 seconds.
+		/// upgrade blocks both last .15 seconds.
 		/// </summary>
 		public const float AfterBurstButtonBlockTime = 1f;
 
@@ -37,12 +37,12 @@ namespace UI
 		{
 			// IMGUI has y pointing down while screen points have y up, so y is flipped; the
 			// 200x200 box is centred on the unit.
-			return new Rect(screenPos.x - 100f, Screen.height - screenPos.y - 100f, 200f, 200f);
+			return new Rect(screenPos.x - 100f, Screen.height - screenPos.y - 100f, GameConstants.HoverUIWidth, GameConstants.HoverUIHeight);
 		}
 
 		public static void DrawFood(Food hoveredUnit)
 		{
-			Vector3 screenPos = Camera.main.WorldToScreenPoint((Vector2)hoveredUnit.Position);
+			Vector3 screenPos = Camera.main.WorldToScreenPoint(hoveredUnit.Position);
 			Rect areaRect = new Rect(screenPos.x - 64f, Screen.height - screenPos.y - 64f, 128f, 128f);
 			GUILayout.BeginArea(areaRect);
 			GUILayout.BeginVertical(GUILayout.Height(areaRect.height));
@@ -55,7 +55,7 @@ namespace UI
 
 		public static void DrawPowerup(Powerup hoveredUnit)
 		{
-			Vector3 screenPos = Camera.main.WorldToScreenPoint((Vector2)hoveredUnit.Position);
+			Vector3 screenPos = Camera.main.WorldToScreenPoint(hoveredUnit.Position);
 			Rect areaRect = new Rect(screenPos.x - 64f, Screen.height - screenPos.y - 64f, 128f, 128f);
 			GUILayout.BeginArea(areaRect);
 			GUILayout.BeginVertical(GUILayout.Height(areaRect.height));
@@ -68,7 +68,7 @@ namespace UI
 
 		public static void DrawOwnedNode(Node lastHoveredUnit, Action<Node> onBurstButtonClick, Action<Node> onRangeUpgradeButtonClick, Action<Node> onAnchorButtonClick, Action<Node> onUpgradeHoverStart, Action<Node> onUpgradeHoverEnd, Action<Node> onBurstHoverStart, Action<Node> onBurstHoverEnd, Action<Node> onAnchorHoverStart, Action<Node> onAnchorHoverEnd) {
 			// Begin and End calls must stay balanced on every path, or IMGUI throws layout errors.
-			GUILayout.BeginArea (GetRect (Camera.main.WorldToScreenPoint ((Vector2)lastHoveredUnit.Position)));
+			GUILayout.BeginArea (GetRect (Camera.main.WorldToScreenPoint (lastHoveredUnit.Position)));
 			GUILayout.BeginVertical ();
 
 			if (lastHoveredUnit.DisplayAnchorAtOrAnchorButton) {
@@ -76,14 +76,14 @@ namespace UI
 				// when the button disappears.
 				if (justAnchored || lastHoveredUnit.IsAnchor) {
 					GUILayout.Label ("");
-					if (Time.time - justAnchoredTimer > AfterUpgradeButtonBlockTime) {
+					if (Time.time - justAnchoredTimer > AfterAnchorButtonBlockTime) {
 						justAnchored = false;
 					}
 				} else if (!lastHoveredUnit.CanAnchor) {
 					GUILayout.Label ("");
 					// Clears the just-anchored flag once more than .15 seconds have passed since
 					// the click, the same as the branch above.
-					justAnchored &= (Time.time - justAnchoredTimer <= AfterUpgradeButtonBlockTime);
+					justAnchored &= (Time.time - justAnchoredTimer <= AfterAnchorButtonBlockTime);
 				} else if (GUILayout.Button ("Anchor")) {
 					if (onAnchorButtonClick != null) {
 						onAnchorButtonClick (lastHoveredUnit);
@@ -204,7 +204,7 @@ namespace UI
 		}
 
 		public static void DrawOtherNode(Node hoveredUnit) {
-			Vector3 screenPos = Camera.main.WorldToScreenPoint ((Vector2)hoveredUnit.Position);
+			Vector3 screenPos = Camera.main.WorldToScreenPoint (hoveredUnit.Position);
 			// Nodes of other players get a 256 box, twice the 128 used for food and powerups.
 			Rect areaRect = new Rect (screenPos.x - 128f,Screen.height-screenPos.y-128f,256f,256f);
 			GUILayout.BeginArea (areaRect);
@@ -218,7 +218,7 @@ namespace UI
 		}
 
 		public static void DrawSpawningNode(Node spawningNode) {
-			Vector3 screenPos = Camera.main.WorldToScreenPoint ((Vector2)spawningNode.Position);
+			Vector3 screenPos = Camera.main.WorldToScreenPoint (spawningNode.Position);
 			Rect areaRect = new Rect (screenPos.x - 128f,Screen.height-screenPos.y-128f,256f,256f);
 			GUILayout.BeginArea (areaRect);
 			GUILayout.BeginVertical(GUILayout.Height(areaRect.height));
