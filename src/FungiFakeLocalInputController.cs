@@ -11,8 +11,7 @@ public class FungiFakeLocalInputController : RemoteClientPlayerController
     public static FungiFakeLocalInputController CreateFake(string playerName, Color color, 
 		NetworkClientSession session, int key, NetworkConnection networkConnection)
     {
-	    const string s = "FAKE RemoteClient + LocalInput Controller";
-	    var go = new GameObject(s);
+	    var go = new GameObject("FAKE RemoteClient + LocalInput Controller");
 	    var local = go.AddComponent<FungiFakeLocalInputController>();
 
         local.InitNew(playerName, color, session, key);

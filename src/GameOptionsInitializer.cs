@@ -51,8 +51,6 @@ public class GameOptionsInitializer : MonoBehaviour
     public void SetOptions(string data)
     {
         // The data is expected to be JSON matching JSWebOptions.
-        JSWebOptions o = JsonUtility.FromJson<JSWebOptions>(data);
-
-        o.Apply();
+        JsonUtility.FromJson<JSWebOptions>(data).Apply();
     }
 }

@@ -198,12 +198,12 @@ public class LogToFile : MonoBehaviour
 		return $"profile {Misc.FilenameCompatibleTimestring(dt)}.raw";
     }
 
-	IEnumerator _startProfiling(string path, float d, Action<string> result)
+	IEnumerator _startProfiling(string path, float duration, Action<string> result)
 	{
 		Profiler.logFile = path;
 		Profiler.enableBinaryLog = true;
 		Profiler.enabled = true;
-		yield return new WaitForSecondsRealtime(d);
+		yield return new WaitForSecondsRealtime(duration);
 		// Sampling stops here, but the binary log may still be flushing, hence the extra wait
 		// below.
 		Profiler.enabled = false;
@@ -211,7 +211,7 @@ public class LogToFile : MonoBehaviour
 
 		// The wait is twice the profile duration; e.g. a 10 s profile is renamed 20 s after
 		// sampling stops.
-		yield return new WaitForSecondsRealtime(d * 2); //Wait for log to finish writing
+		yield return new WaitForSecondsRealtime(duration * 2); //Wait for log to finish writing
 		// Replaces the three-character "raw" extension with "txt".
 		var txtpath = path.Substring(0, path.Length - 3) + "txt";
 		File.Move(path, txtpath);

@@ -454,13 +454,13 @@ public partial class SimpleNotifications : MonoBehaviour
         }
     }
 
-    void OnVpLockSave(int num)
+    void OnVpLockSave(int lockNumber)
     {
         var notification = new Notification()
         {
             PushedTime = Time.time,
             Clickable = false,
-            Message = "View saved at " + "<b>#" + num + "</b>"
+            Message = "View saved at " + "<b>#" + lockNumber + "</b>"
         };
         addNotification(notification);
     }
@@ -468,18 +468,18 @@ public partial class SimpleNotifications : MonoBehaviour
     /// <summary>
     /// Moving to a saved view posts no notification.
     /// </summary>
-    void OnVpLockMove(int num)
+    void OnVpLockMove(int lockNumber)
     {
         
     }
 
-    void OnVpLockInvalid(int num)
+    void OnVpLockInvalid(int lockNumber)
     {
         var notification = new Notification()
         {
             PushedTime = Time.time,
             Clickable = false,
-            Message = Util.ColorHelper.EncloseRichTextColor("No saved view at " + "<b>#" + num + "</b>" + " or out of bounds", VpLockInvalidColor)
+            Message = Util.ColorHelper.EncloseRichTextColor("No saved view at " + "<b>#" + lockNumber + "</b>" + " or out of bounds", VpLockInvalidColor)
         };
         addNotification(notification);
     }
