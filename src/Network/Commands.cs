@@ -57,34 +57,31 @@ namespace Network
             public bool HasPowerups = true;
             public bool AllowDetach;
             public bool Burst = true;
-            public bool Anchor = true;
+            public bool Anchor = GameConstants.DefaultAnchor;
 
-            public int TravelUnitsPerUnit = 5;
-            public int PowerupTravelSpeed = 1;
-            public float AxonLength = 8;
+            public int TravelUnitsPerUnit = GameConstants.DefaultTravelUnitsPerUnit;
+            public int PowerupTravelSpeed = GameConstants.DefaultPowerupTravelSpeed;
+            public float AxonLength = GameConstants.DefaultAxonLength;
             public int UnderEnergyTransferRate = 1;
-            public int TransferRate = 7;
-            public int LeechRate = 18;
+            public int TransferRate = GameConstants.DefaultTransferRate;
+            public int LeechRate = GameConstants.DefaultLeechRate;
             public float BurstFactor = 0.075f;
             public int MinBurstRate = 48;
             public int AxonCost = 25, AxonSquaredCost = 15;
-            /// <summary>
-            /// 1000 * 256 = 256000.
-            /// </summary>
-            public int MaxNodeEnergy = 1000 * 256;
+            public int MaxNodeEnergy = GameConstants.DefaultMaxNodeEnergy;
             public float NodeEnergyToScaleRatio = .002f;
             public float FoodEnergyToScaleRatio = .002f;
-            public int BulkPowerupMass = 10000;
-            public float Omit = 0.1f;
-            public int MaxEnergyDensity = 50000;
-            public float TakeOverFactor = .5f;
+            public int BulkPowerupMass = GameConstants.DefaultBulkPowerupMass;
+            public float Omit = GameConstants.DefaultOmit;
+            public int MaxEnergyDensity = GameConstants.DefaultMaxEnergyDensity;
+            public float TakeOverFactor = GameConstants.TakeOverFactor;
             public int NewNodeEnergy = 25;
             public int DieOffEnergy = 10;
-            public int RangeUpgradeCost = 250;
-            public float RangeUpgradeLengthIncrement = 1.7f;
-            public int RangeUpgradeMaxLevelZeroBased = 10;
-            public int SpawnEnergy = 1000;
-            public int RewardedSpawnEnergy = 25000;
+            public int RangeUpgradeCost = GameConstants.DefaultRangeUpgradeCost;
+            public float RangeUpgradeLengthIncrement = GameConstants.DefaultRangeUpgradeLengthIncrement;
+            public int RangeUpgradeMaxLevelZeroBased = GameConstants.DefaultRangeUpgradeMaxLevelZeroBased;
+            public int SpawnEnergy = GameConstants.DefaultSpawnEnergy;
+            public int RewardedSpawnEnergy = GameConstants.DefaultRewardedSpawnEnergy;
             public float UpdateTime = 0.15f;
 
             /// <summary>
@@ -235,10 +232,10 @@ namespace Network
             /// </summary>
             public TerrainOptionsMsg()
             {
-                LowerTreshold = 1.1f;
-                Nodes = new Vector3[64];
-                MaxRadius = 1024f;
-                AreaPerPlayer = 3000f;
+                LowerTreshold = TerrainData.DefaultSymTreshold;
+                Nodes = new Vector3[TerrainData.TerrainSteps];
+                MaxRadius = GameConstants.MaxTerrainRadius;
+                AreaPerPlayer = GameConstants.DefaultAreaPerPlayer;
             }
 
             public override void Serialize(NetworkWriter writer)
