@@ -142,7 +142,7 @@ public abstract partial class ViewportController : MonoBehaviour
 		ScrollSensitivity = GameOptions.DesktopScrollSensitivity;
 
 		// currentOrthoSize mirrors the camera size so it can be restored after the aspect changes.
-		Camera.orthographicSize = currentOrthoSize = 14f;
+		Camera.orthographicSize = currentOrthoSize = GameConstants.StartZoom;
 
 		prevOrientation = Screen.orientation;
 		prevAspect = Camera.aspect;
@@ -415,10 +415,10 @@ public abstract partial class ViewportController : MonoBehaviour
 	public void FocusOn(BaseUnit unit)
 	{
 		ScrollToImmediately(unit.Position);
-		// After a very wide view, snaps back to the default size of 14 so the unit is visible.
+		// After a very wide view, snaps back to the start zoom (14) so the unit is visible.
 		if (Camera.orthographicSize > 100)
 		{
-			Camera.orthographicSize = currentOrthoSize = 14;
+			Camera.orthographicSize = currentOrthoSize = GameConstants.StartZoom;
 		}
 	}
 
