@@ -263,8 +263,8 @@ namespace Mobile
 					fadeOutGO = MenuGO;
 					break;
 			}
-			// The outgoing page is hidden at once, then the page set in fadeOutCG fades from 1 to
-			// 0.
+			// The incoming page is hidden at once, then the outgoing page in fadeOutCG fades from 1
+			// to 0.
 			fadeInGO.SetActive(false);
 			fadeOutCG.alpha = 1;
 			fadeOutGO.SetActive(true);
